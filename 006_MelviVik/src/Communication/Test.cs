@@ -1,0 +1,10 @@
+namespace MelviVik.Communication
+{
+    /// <summary>
+    /// This class has no members.
+    /// </summary>
+    class Test
+    {
+        
+    }
+}

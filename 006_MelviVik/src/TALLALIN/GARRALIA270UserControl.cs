@@ -1,0 +1,43 @@
+using System.Windows.Forms;
+using MelviVik.Communication;
+using MelviVik.Properties;
+using GARRALIA.SharedClasses;
+using MelviVik.TALLALIN.ProtocolCommunication;
+using MelviVik.GARRALIAChecker;
+using MelviVik.Helpers;
+
+namespace MelviVik.TALLALIN
+{
+    #region this is a copy of the ftp delegate
+    /// <summary>
+    ///  A delegate type for hooking up update notifications.
+    /// </summary>
+    /// <param name="min">Minimum value</param>
+    /// <param name="max">Maximum value</param>
+    /// <param name="value">Current value.</param>
+    public delegate void DelegateSetupProgressBar(int min, int max, int value);
+    /// <summary>
+    /// A delegate type for hooking up update notifications.
+    /// </summary>
+    /// <param name="value">Value to be updated.</param>
+    public delegate void DelegateUpdateProgressBar(int value);
+    /// <summary>
+    /// A delegate type for hooking up update notifications.
+    /// </summary>
+    /// <param name="msg">Messaged updated.</param> 
+    public delegate void DelegateUpdateStatus(object msg);
+    /// <summary>
+    /// A delegate type for hooking up update ThreadFinished.
+    /// </summary>
+    /// <param name="msg">Message updated.</param>
+    /// <param name="code">Error code.</param>
+    public delegate void DelegateThreadFinished(string msg, int code);
+
+    /// <summary>
+    /// These internal copies mirror the public progress and status delegates.
+    /// </summary>
+    internal delegate void LocalDelegateSetupProgressBar(int min, int max, int value);
+    internal delegate void LocalDelegateUpdateProgressBar(int value);
+    internal delegate void LocalDelegateUpdateStatus(object obj);
+    #endregion
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using TankTest.Common.Interfaces;
+using TankTest.Common;
+
+namespace TankTest.DAL.Entities
+{
+    public class Operator : TankTest.Common.Operator, IOperator
+    {
+        public static string DataPath;
+
+        public Operator()
+        {
+        }
+
+        /// <summary>
+        /// Copies the properties of o into a new entity, so o must be a Common.Operator or the cast
+        /// throws.
+        /// </summary>
+        public Operator(IOperator o)
+        {
+            Common.Converter.CopyProperties<Common.Operator, Operator>((Common.Operator)o, this);
+        }
+
+        /// <summary>
+        /// Filename selects which database's session factory is used, so each file has its own
+        /// operators.
+        /// </summary>
+        public static System.Collections.Generic.IList<IOperator> GetData(string Filename)
+        {
+            List<IOperator> doc = new List<IOperator>();
+            try
+            {
+                using (NHibernate.ISession session = TankTestDomain.sessionFactory(Filename).OpenSession())
+                {
+                    using (NHibernate.ITransaction tx = session.BeginTransaction())
+                        doc = (List<IOperator>)session.CreateCriteria(typeof(IOperator)).List<IOperator>();
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+            return doc;
+        }
+
+        /// <summary>
+        /// Save an Operator.
+        /// </summary>
+        /// <param name="Operator">The Operator to be saved.</param>
+        public static void Save(string dbFile, IOperator Operator)
+        {
+            using (NHibernate.ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            {
+                using (NHibernate.ITransaction tx = session.BeginTransaction())
+                {
+                    // The wrapper copy is saved, not the caller's object, so the generated key is
+                    // set only on the copy.
+                    Operator entity = new Operator(Operator);
+                    session.Save(entity);
+                    tx.Commit(); //commit
+                }
+            }
+        }
+    }
+}
