@@ -29,7 +29,7 @@ namespace TankTest.DAL
         private static ISessionFactory CreateSessionFactory()
         {
             return Fluently.Configure()
-              .Database(SQLiteConfiguration.Standard
+              .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()
                 .UsingFile(DbFile)
                 .ShowSql().FormatSql())
                 .Mappings(m => m.FluentMappings.Add(typeof(Mappings.DownloadMap)))
@@ -99,7 +99,7 @@ namespace TankTest.DAL
                 if (CreateCleanDataFile)
                 {
                     return Fluently.Configure()
-                      .Database(SQLiteConfiguration.Standard
+                      .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()
                         .UsingFile(dataFile)
                         .ShowSql().FormatSql())
                         .Mappings(m => m.FluentMappings.Add(typeof(Mappings.PCInformationMapGARRALIA340)))
@@ -114,7 +114,7 @@ namespace TankTest.DAL
                 else
                 {
                     return Fluently.Configure()
-                      .Database(SQLiteConfiguration.Standard
+                      .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()
                         .UsingFile(dataFile)
                         .ShowSql().FormatSql())
                         .Mappings(m => m.FluentMappings.Add(typeof(Mappings.PCInformationMapGARRALIA340)))
@@ -131,7 +131,7 @@ namespace TankTest.DAL
                 if (CreateCleanDataFile)
                 {
                     return Fluently.Configure()
-                      .Database(SQLiteConfiguration.Standard
+                      .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()
                         .UsingFile(dataFile)
                         .ShowSql().FormatSql())
                         .Mappings(m => m.FluentMappings.Add(typeof(Mappings.PCInformationMap)))
@@ -147,7 +147,7 @@ namespace TankTest.DAL
                 else
                 {
                     return Fluently.Configure()
-                      .Database(SQLiteConfiguration.Standard
+                      .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()
                         .UsingFile(dataFile)
                         .ShowSql().FormatSql())
                         .Mappings(m => m.FluentMappings.Add(typeof(Mappings.PCInformationMap)))

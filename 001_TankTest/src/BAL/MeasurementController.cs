@@ -51,7 +51,7 @@ namespace TankTest.BAL
             }
 
             // Build the hierachy
-            data = new TreeNodeList(data.Items.RecursiveJoin(
+            data = new TreeNodeList(data.Items.RecursiveJoin<TreeNode, int, TreeNode>(
             element => element.Id,
             element => element.ParentId,
             (element, index, depth, children) => new TreeNode

@@ -9,6 +9,9 @@ namespace TankTest.Common.Enums
         MTTReference = 1,
         MTTTest = 2,
         MTTTestDetail = 3,
-        Other = 4
+        Other = 4,
+        // GARRALIA340 names of the stored mode values: the same rows as MTTReference / MTTTest
+        Reference = MTTReference,
+        DynamicPressure = MTTTest
     }
 }

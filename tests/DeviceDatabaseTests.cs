@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using TankTest.BAL;
+using TankTest.Common;
+using TankTest.DAL;
+using Xunit;
+
+namespace MelviVik.Tests
+{
+    public class DeviceDatabaseTests
+    {
+        [Theory]
+        [InlineData("tanktest.db")]
+        [InlineData("garralia280_tanktest.db")]
+        public void CleanDatabaseStoresPcAndDeviceInformation(string name)
+        {
+            string file = TestFiles.NewDbFile(name);
+            TankTestDomain.CleanSessionFactory(file).Dispose();
+            PCInformationController.Add(file, new PCInformation { SoftwareID = 7, SerialNumber = 4711, DevDate = new DateTime(2020, 1, 2) });
+            DeviceInformationController.Add(file, new DeviceInformation { EquipmentNr = 99 });
+
+            Assert.Equal(4711, PCInformationController.GetData(file).SerialNumber);
+            Assert.Equal(99, DeviceInformationController.GetData(file).EquipmentNr);
+        }
+    }
+
+    static class TestFiles
+    {
+        public static string NewDbFile(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tt-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, name);
+        }
+    }
+}

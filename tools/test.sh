@@ -1,0 +1,21 @@
+#!/bin/bash
+# Installs what is missing (Debian packages, as root), builds the solution, starts the stand-ins,
+# runs the tests under Mono and Xvfb, stops the stand-ins and ends with "N passed, N failed".
+set -u
+cd "$(dirname "$0")/.."
+PKGS="mono-devel libgdiplus xvfb xauth"
+missing=""
+for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
+if [ -n "$missing" ]; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null || exit 1
+fi
+dotnet build MelviVik.slnx -nologo -v q || exit 1
+export MONO_IOMAP=all
+export PUBLIC="$(mktemp -d)"
+[ -x stubs/start.sh ] && { stubs/start.sh || exit 1; trap 'stubs/stop.sh' EXIT; }
+LOG="$(mktemp)"
+xvfb-run -a dotnet test tests/Tests.csproj --no-build 2>&1 | tee "$LOG"
+passed=$(grep -oE 'Passed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
+failed=$(grep -oE 'Failed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
+echo "${passed:-0} passed, ${failed:-0} failed"
+[ -n "$passed" ] && [ "${failed:-1}" = 0 ]
