@@ -7,6 +7,7 @@ using Xunit;
 
 namespace MelviVik.Tests
 {
+    [Collection("TankTest")]
     public class DeviceDatabaseTests
     {
         [Theory]
@@ -15,6 +16,7 @@ namespace MelviVik.Tests
         public void CleanDatabaseStoresPcAndDeviceInformation(string name)
         {
             string file = TestFiles.NewDbFile(name);
+            File.WriteAllText(file, "a stale file that is no database");
             TankTestDomain.CleanSessionFactory(file).Dispose();
             PCInformationController.Add(file, new PCInformation { SoftwareID = 7, SerialNumber = 4711, DevDate = new DateTime(2020, 1, 2) });
             DeviceInformationController.Add(file, new DeviceInformation { EquipmentNr = 99 });

@@ -63,14 +63,11 @@ namespace TankTest.DAL
                     if (filename == Settings.GARRALIA340DeviceDatabaseName)
                     {
                         // On the reduced branch only the Reference category is read from reference
-                        // records and only DynamicPressure from dynamic records; summaries are
-                        // taken in full.
+                        // records and only DynamicPressure from dynamic records; the 340 mappings
+                        // hold no summaries.
                         result = session.QueryOver<ReferenceMeasurement>()
                              .Where(r => r.MeasurementCategory == MeasurementCategory.Reference)
                              .List<MeasurementBase>() as List<MeasurementBase>;
-
-                        result.AddRange(session.QueryOver<TestMeasurementSummary>()
-                                            .List<MeasurementBase>() as List<MeasurementBase>);
 
                         result.AddRange(session.QueryOver<DynamicMeasurement>()
                                 .Where(r => r.MeasurementCategory == MeasurementCategory.DynamicPressure)

@@ -92,6 +92,7 @@ namespace TankTest.DAL
         /// </summary>
         private static ISessionFactory CreateSessionFactory(string dataFile, bool CreateCleanDataFile)
         {
+            DbFile = dataFile;
             // The comparison is exact and case-sensitive on the file name alone; any other name
             // gets the default mappings.
             if (Path.GetFileName(dataFile) == Common.Settings.GARRALIA340DeviceDatabaseName)
@@ -162,10 +163,6 @@ namespace TankTest.DAL
             }
         }
 
-        /// <summary>
-        /// DbFile is never assigned in this class, so these file checks act on a null path rather
-        /// than on the dataFile passed to CreateSessionFactory.
-        /// </summary>
         private static void BuildSchema(Configuration config)
         {
             //if the file exists then lets override it

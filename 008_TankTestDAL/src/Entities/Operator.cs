@@ -23,15 +23,14 @@ namespace TankTest.DAL.Entities
         }
 
         /// <summary>
-        /// Filename selects which database's session factory is used, so each file has its own
-        /// operators.
+        /// Operators live in the host database (OperatorMap is a host mapping); Filename is not read.
         /// </summary>
         public static System.Collections.Generic.IList<IOperator> GetData(string Filename)
         {
             List<IOperator> doc = new List<IOperator>();
             try
             {
-                using (NHibernate.ISession session = TankTestDomain.sessionFactory(Filename).OpenSession())
+                using (NHibernate.ISession session = TankTestHostDomain.sessionFactory.OpenSession())
                 {
                     using (NHibernate.ITransaction tx = session.BeginTransaction())
                         doc = (List<IOperator>)session.CreateCriteria(typeof(IOperator)).List<IOperator>();
@@ -50,7 +49,7 @@ namespace TankTest.DAL.Entities
         /// <param name="Operator">The Operator to be saved.</param>
         public static void Save(string dbFile, IOperator Operator)
         {
-            using (NHibernate.ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (NHibernate.ISession session = TankTestHostDomain.sessionFactory.OpenSession())
             {
                 using (NHibernate.ITransaction tx = session.BeginTransaction())
                 {

@@ -20,7 +20,7 @@ namespace TankTest.DAL.Mappings
             // Reports load eagerly through one subselect for all loaded downloads, and every save
             // or delete of a download cascades to its reports and, through ReportMap, to their
             // documents.
-            HasMany(x => x.Reports)
+            HasMany<Report>(x => x.Reports)
                 .KeyColumn("download_id")
                 .Cascade.All()
                 .Fetch.Subselect()

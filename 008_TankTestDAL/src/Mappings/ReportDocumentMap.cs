@@ -20,7 +20,7 @@ namespace TankTest.DAL.Mappings
 
             // Many-to-one on report_id, the same column ReportMap uses as the key of its Documents
             // collection.
-            References(x => x.Report, "report_id");
+            References<Report>(x => x.Report, "report_id");
         }
     }
 }

@@ -18,7 +18,7 @@ namespace TankTest.DAL.Mappings
 
             // Documents load eagerly with the report, up to 20 collections per batch, and every
             // save or delete of a report cascades to its documents.
-            HasMany(x => x.Documents)
+            HasMany<ReportDocument>(x => x.Documents)
                 .KeyColumn("report_id")
                 .Cascade.All()
                 .BatchSize(20)
