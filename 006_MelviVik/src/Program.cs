@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using GARRALIA.SharedClasses.Enums;
 using SingletonLogger.Logger;
+using Environment = System.Environment;
 
 namespace MelviVik
 {

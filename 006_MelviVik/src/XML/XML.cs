@@ -603,7 +603,7 @@ namespace MelviVik.XML
         /// <summary>
         /// Resolved once when the class is first used and shared by every instance.
         /// </summary>
-        private static string m_MyDocFolder = BusinessLogic.GetAllUsersPublicFolder();
+        private static string m_MyDocFolder = Helpers.General.GetAllUsersPublicFolder();
 
         // Device version variables
         private string m_infoVersion = null;
