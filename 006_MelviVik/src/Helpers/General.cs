@@ -165,6 +165,7 @@ namespace MelviVik.Helpers
                 {
                     // Replacing the source prefix keeps each file's subfolder layout under the
                     // destination, and existing files are overwritten.
+                    Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(runtimeCheckerSource, Path.Combine(cPath, "Resources\\GARRALIAChecker"))));
                     File.Copy(file, file.Replace(runtimeCheckerSource, Path.Combine(cPath, "Resources\\GARRALIAChecker")), true);
                 }
             }

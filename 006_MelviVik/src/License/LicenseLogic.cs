@@ -111,6 +111,7 @@ namespace MelviVik.License
         public bool CheckForValidLicence(SoftwareCode softcode = SoftwareCode.Framework_Updater)
         {
             m_updateLicence = false;
+            m_updateLicenceNumber = 0;
 
             try
             {
@@ -130,7 +131,7 @@ namespace MelviVik.License
 
                 xmlLicInfo.LoadLicenceParameters(ref licInfo);
 
-                if ((licInfo.p_HardwareCode.Length < 6 && licInfo.p_HardwareCode.Length <= 9) || (licInfo.p_SerialNr.Length < 6 && licInfo.p_SerialNr.Length <= 9))
+                if ((licInfo.p_HardwareCode.Length < 6 || licInfo.p_HardwareCode.Length > 9) || (licInfo.p_SerialNr.Length < 6 || licInfo.p_SerialNr.Length > 9))
                     return false;
 
                 serial = Convert.ToInt32(licInfo.p_SerialNr);

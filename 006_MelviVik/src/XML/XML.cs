@@ -96,7 +96,7 @@ namespace MelviVik.XML
             }
             catch (DirectoryNotFoundException ex)
             {
-                Log.Instance.LogMsg("XML config file " + m_configFileName + "not found, creating new file\n" + ex.Message, Log.Level.ERR);
+                Log.Instance.LogMsg("XML config file " + m_configFileName + " not found, creating new file\n" + ex.Message, Log.Level.ERR);
                 // A fresh document is needed because Load may have left partial state;
                 // CreateNewXML then appends a declaration to it.
                 m_xmlDoc = new XmlDocument();
@@ -105,7 +105,7 @@ namespace MelviVik.XML
 
             catch (FileNotFoundException)
             {
-                Log.Instance.LogMsg("XML config file " + m_configFileName + "not found, creating new file", Log.Level.ERR);
+                Log.Instance.LogMsg("XML config file " + m_configFileName + " not found, creating new file", Log.Level.ERR);
                 m_xmlDoc = new XmlDocument();
                 CreateNewXML();
             }
@@ -500,12 +500,12 @@ namespace MelviVik.XML
             {
                 this.OpenDocument();
                 this.WriteSubElement(m_devConElement, m_devConTALLALIN_ipAddress, ip);
-                Log.Instance.LogMsg("Reading TALLALIN IP address: " + ip, Log.Level.DEBUG);
+                Log.Instance.LogMsg("Writing TALLALIN IP address: " + ip, Log.Level.DEBUG);
 
             }
             catch (Exception ex)
             {
-                Log.Instance.LogMsg("Error reading TALLALIN IP address: " + ex.Message, Log.Level.FLOW);
+                Log.Instance.LogMsg("Error writing TALLALIN IP address: " + ex.Message, Log.Level.FLOW);
             }
         }
 
@@ -537,12 +537,12 @@ namespace MelviVik.XML
             {
                 this.OpenDocument();
                 this.WriteSubElement(m_devConElement, m_devConGARRALIA170_ComPort, comPort);
-                Log.Instance.LogMsg("Reading GARRALIA170 Com port: " + comPort, Log.Level.DEBUG);
+                Log.Instance.LogMsg("Writing GARRALIA170 Com port: " + comPort, Log.Level.DEBUG);
 
             }
             catch (Exception ex)
             {
-                Log.Instance.LogMsg("Error reading GARRALIA170 Com port: " + ex.Message, Log.Level.FLOW);
+                Log.Instance.LogMsg("Error writing GARRALIA170 Com port: " + ex.Message, Log.Level.FLOW);
             }
         }
         #endregion
@@ -666,12 +666,12 @@ namespace MelviVik.XML
             }
             catch (DirectoryNotFoundException ex)
             {
-                Log.Instance.LogMsg("XML config file " + p_FileName + "not found", Log.Level.FLOW);
+                Log.Instance.LogMsg("XML config file " + p_FileName + " not found", Log.Level.FLOW);
                 throw new Exception(ex.Message);
             }
             catch (FileNotFoundException ex)
             {
-                Log.Instance.LogMsg("XML config file " + p_FileName + "not found", Log.Level.FLOW);
+                Log.Instance.LogMsg("XML config file " + p_FileName + " not found", Log.Level.FLOW);
                 throw new Exception(ex.Message);
             }
         }

@@ -59,7 +59,7 @@ namespace MelviVik.XML
             }
             catch (DirectoryNotFoundException ee)
             {
-                Log.Instance.LogMsg("XML file " + p_FileName + "not found", Log.Level.warning);
+                Log.Instance.LogMsg("XML file " + p_FileName + " not found", Log.Level.warning);
 
                 try
                 {
@@ -72,7 +72,7 @@ namespace MelviVik.XML
             }
             catch (FileNotFoundException ee)
             {
-                Log.Instance.LogMsg("XML file " + p_FileName + "not found", Log.Level.warning);
+                Log.Instance.LogMsg("XML file " + p_FileName + " not found", Log.Level.warning);
 
                 try
                 {
@@ -135,7 +135,7 @@ namespace MelviVik.XML
             }
             catch (Exception ee)
             {
-                Log.Instance.LogMsg("Error reading update license parameters: " + ee.Message, Log.Level.error);
+                Log.Instance.LogMsg("Error reading license parameters: " + ee.Message, Log.Level.error);
             }
 
             Log.Instance.LogMsg("Reading: " + ToString(), Log.Level.info);
@@ -169,7 +169,7 @@ namespace MelviVik.XML
             }
             catch (Exception ee)
             {
-                Log.Instance.LogMsg("Error writing analysis license parameters: " + ee.Message, Log.Level.error);
+                Log.Instance.LogMsg("Error writing license parameters: " + ee.Message, Log.Level.error);
             }
             Log.Instance.LogMsg("Writing: " + ToString(), Log.Level.info);
         }
