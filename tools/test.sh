@@ -3,7 +3,7 @@
 # runs the tests under Mono and Xvfb, stops the stand-ins and ends with "N passed, N failed".
 set -u
 cd "$(dirname "$0")/.."
-PKGS="mono-devel libgdiplus xvfb xauth"
+PKGS="mono-devel libgdiplus xvfb xauth xdotool"
 missing=""
 for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
 if [ -n "$missing" ]; then
