@@ -40,4 +40,14 @@ namespace MelviVik.TALLALIN
     internal delegate void LocalDelegateUpdateProgressBar(int value);
     internal delegate void LocalDelegateUpdateStatus(object obj);
     #endregion
+
+    /// <summary>
+    /// OnlineMode's callbacks to its host.
+    /// </summary>
+    /// <param name="restarted">Whether the device was updated and restarts.</param>
+    public delegate void DelegateDoEventsStatus(bool restarted);
+    public delegate void DelegateEnabledForceUpdateCheckBox(bool enable);
+    public delegate void DelegateEnabledUpdateSoftware(bool enable);
+    public delegate void DelegateAddDeviceInList(GARRALIADeviceInfo deviceInfo);
+    public delegate DialogResult DelegateShowModalMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton);
 }
