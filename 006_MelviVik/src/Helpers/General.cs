@@ -109,6 +109,23 @@ namespace MelviVik.Helpers
         }
 
         /// <summary>
+        /// Get the update folder of an application: the update folder itself for null, else its
+        /// subfolder of that name.
+        /// </summary>
+        public static string GetUpdateFolder(string appName)
+        {
+            return appName == null ? GetUpdateFolder() : Path.Combine(GetUpdateFolder(), appName);
+        }
+
+        /// <summary>
+        /// Get the folder the RAPsodyBox update package is downloaded to; the same for every product.
+        /// </summary>
+        public static string GetRAPsodyBoxUpdateFolder(GARRALIA.SharedClasses.Enums.SoftwareCode softwareCode)
+        {
+            return GetUpdateFolder("SDTRAPsodyBox");
+        }
+
+        /// <summary>
         /// Get the folder save storage.
         /// </summary>
         /// <returns>The path for the folder save storage.</returns>
