@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using GARRALIA.SharedClasses;
 using WebserviceInterface;
 using MelviVik.TALLALIN;
+using MelviVik.GARRALIADevice;
 using MelviVik.Business;
 using MelviVik.Update;
 using System.IO;
@@ -33,7 +34,7 @@ namespace MelviVik.GARRALIAChecker
         private ExtranetProxy m_Extranet;
         private CheckerCommunication m_checkerCommunication;
         private OnlineMode online;
-        private GARRALIA270UserControl uc;
+        private GARRALIADeviceUserControl uc;
         private Connection connectionChecker;
 
         private string APPNAME;               //get type of software
@@ -71,7 +72,7 @@ namespace MelviVik.GARRALIAChecker
         /// Constructor.
         /// </summary>
         /// <param name="userCtrl">GARRALIAUserControl</param>
-        public UpdateChecker(GARRALIA270UserControl userCtrl, bool waitUpdate = false)
+        public UpdateChecker(GARRALIADeviceUserControl userCtrl, bool waitUpdate = false)
         {
             Helpers.General.CreateCheckerUpdateFolder();
             uc = userCtrl;
@@ -114,7 +115,7 @@ namespace MelviVik.GARRALIAChecker
         /// <summary>
         /// Get or set the user control.
         /// </summary>
-        public GARRALIA270UserControl UserContronl
+        public GARRALIADeviceUserControl UserContronl
         {
             get { return uc; }
         }
@@ -162,8 +163,8 @@ namespace MelviVik.GARRALIAChecker
                     }
 
                     //Debugger connected in COM 1
-                    if (uc.DeviceConnect == GARRALIA270UserControl.DeviceTypeDetected.CHECKER ||
-                        uc.DeviceConnect == GARRALIA270UserControl.DeviceTypeDetected.GARRALIA_NONE)//Device connected to software
+                    if (uc.DeviceConnect == GARRALIADeviceUserControl.DeviceTypeDetected.CHECKER ||
+                        uc.DeviceConnect == GARRALIADeviceUserControl.DeviceTypeDetected.GARRALIA_NONE)//Device connected to software
                     {
                         // Polling pauses during an update or a scan so it does not compete with
                         // them for the serial port.
@@ -476,7 +477,7 @@ namespace MelviVik.GARRALIAChecker
                             string updateImageLocalPath = Helpers.General.GetCheckerUpdateFolder();
                             // A hidden control is built only to reuse the OnlineMode downloader,
                             // with message boxes turned off.
-                            GARRALIA270UserControl su = new GARRALIA270UserControl(Enums.SoftwareCode.DynamicUpdate, true);
+                            GARRALIADeviceUserControl su = new GARRALIADeviceUserControl(Enums.SoftwareCode.DynamicUpdate, true);
                             if (su.UpdatePanel.Controls[0] is OnlineMode)
                             {
                                 OnlineMode on = (OnlineMode)su.UpdatePanel.Controls[0];
