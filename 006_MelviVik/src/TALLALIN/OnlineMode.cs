@@ -10,7 +10,6 @@ using FSM.DotNetSSH;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Reflection;
-using MelviVik.PortCOMDLL;
 using System.Linq;
 using GARRALIA.SharedClasses.Helpers;
 using GARRALIA.SharedClasses.Style;
@@ -19,6 +18,7 @@ using WelreDor;
 using MelviVik.RAPSODY;
 using SingletonLogger.Logger;
 using System.IO;
+using General = MelviVik.Helpers.General;
 
 namespace MelviVik.TALLALIN
 {
@@ -1180,7 +1180,7 @@ namespace MelviVik.TALLALIN
 
             int wsVersion = 0;
 
-            if (ipAddress == "192.168.200.1")
+            if (ipAddress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx))
             {
                 try
                 {
@@ -1281,7 +1281,7 @@ namespace MelviVik.TALLALIN
                 deviceInfo.p_UbootVersionNo = tmpValue;
             }
 
-            if (ipAddress == "192.168.210.1")
+            if (ipAddress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
             {
                 deviceInfo.p_DeviceType = GARRALIA.SharedClasses.Enums.DeviceType.deviceGT340;
                 mainDeviceUser.p_GARRALIA340.p_device340Info = new WelreDor.GARRALIA340DeviceInfo();
@@ -1328,7 +1328,7 @@ namespace MelviVik.TALLALIN
         private string GetDeviceXmlPath(string IpAdress)
         {
             mainDeviceUser.ValidateIPAddress(true);
-            if (IpAdress == "192.168.210.1")
+            if (IpAdress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
             {
                 return "/var/garralia280info/sdtappInfo.xml";
             }
@@ -1683,7 +1683,7 @@ namespace MelviVik.TALLALIN
         public bool TestFlash(int noOfTests)
         {
             if (tf == null)
-                tf = new TransferForm("192.168.200.1", !m_ShowMessageBoxes, mainDeviceUser.sshCp_OnTransferStart, mainDeviceUser.sshCp_OnTransferProgress, mainDeviceUser.sshCp_OnTransferEnd);
+                tf = new TransferForm(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx), !m_ShowMessageBoxes, mainDeviceUser.sshCp_OnTransferStart, mainDeviceUser.sshCp_OnTransferProgress, mainDeviceUser.sshCp_OnTransferEnd);
 
             bool result = true;
             String targetFilePath = BusinessLogic.p_UpdateFolder + "//firmware.tallalin";
@@ -2200,7 +2200,7 @@ namespace MelviVik.TALLALIN
             {
                 MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo m_KeyBitInfo = new MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo();
 
-                MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer digMessTransfer = new MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer("192.168.200.1");
+                MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer digMessTransfer = new MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx));
                 digMessTransfer.ReadKeyBitInformation(m_KeyBitInfo);
                 MessageBox.Show(m_KeyBitInfo.p_KeyBit[20].ToString(), "Webservice key enabled");
             }
@@ -2229,7 +2229,7 @@ namespace MelviVik.TALLALIN
         {
             bool isOk = false;
 
-            SshExec sshCmd = new SshExec("192.168.210.1", GARRALIA.SharedClasses.Helpers.Utils.GetDeviceUser(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340), GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340));
+            SshExec sshCmd = new SshExec(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340), GARRALIA.SharedClasses.Helpers.Utils.GetDeviceUser(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340), GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340));
             try
             {
                 sshCmd.Connect();
