@@ -93,6 +93,14 @@ def pids(name):
     return [int(p) for p in out]
 
 
+def installed_key():
+    try:
+        with open("/home/%s.key" % APP, "rb") as k:
+            return k.read()
+    except OSError:
+        return None
+
+
 def write_info():
     """The instrument's information file, from the EEPROM's device block."""
     pcb = int.from_bytes(EEPROM[2:6], "big")
@@ -251,6 +259,8 @@ class Control(socketserver.BaseRequestHandler):
                     return frame(0x79, b"\x01Key size does not match the announced size")
                 if len(body) < 120:
                     return frame(0x79, b"\x02Key too short")
+                if installed_key() == bytes(body):
+                    return frame(0x79, b"\x03Key already installed")
                 with open("/home/%s.key" % APP, "wb") as k:
                     k.write(body)
                 return frame(0x79, b"\x00Key accepted (%d bytes)" % len(body))
@@ -287,10 +297,12 @@ class KeyService(socketserver.BaseRequestHandler):
             ans = {"status": "1", "message": "%s is running: stop it before upgrading the key" % APP, "keyname": ""}
         elif len(key) < 120:
             ans = {"status": "2", "message": "Key too short", "keyname": ""}
+        elif installed_key() == key.encode("latin-1"):
+            ans = {"status": "4", "message": "Key already installed", "keyname": ""}
         else:
             name = "key-" + hashlib.sha1(key.encode("latin-1")).hexdigest()[:8]
-            with open("/home/%s.key" % APP, "w") as k:
-                k.write(key)
+            with open("/home/%s.key" % APP, "wb") as k:
+                k.write(key.encode("latin-1"))
             ans = {"status": "0", "message": "Key upgraded", "keyname": name}
         try:
             self.request.sendall(json.dumps({"": ans}).encode())

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Collections;
 using System.Windows.Forms;
+using MelviVik.TALLALIN.Synchronisation.Base;
 using MelviVik.TALLALIN.Synchronisation.Messages;
 using System.Runtime.InteropServices;
 using GARRALIA.SharedClasses;
@@ -1200,9 +1201,8 @@ namespace MelviVik.TALLALIN.Synchronisation
             CnvtFloat cnv;
             cnv.fvalue = 0f;
 
-            // This buffer is sized from ADDR_CALIBRATION_SIZE, while the request length is
-            // ADDR_CALIBRATION_BASEBAND_SIZE. The 61 bytes filled below fit in either size.
-            paramInfo.p_data = new byte[ADDR_CALIBRATION_SIZE];
+            // The buffer matches the request length; the 61 bytes filled below fit in it.
+            paramInfo.p_data = new byte[ADDR_CALIBRATION_BASEBAND_SIZE];
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)

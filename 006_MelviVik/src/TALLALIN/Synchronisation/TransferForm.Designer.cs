@@ -77,6 +77,7 @@ namespace MelviVik.TALLALIN.Synchronisation
             m_DelegateUpdateProgressBar = new DelegateUpdateProgressBar(this.UpdateProgressBar);
             m_DelegateThreadFinished = new DelegateThreadFinished(this.ThreadFinished);
             m_DelegateProcessInfo = new DelegateProcessInfo(this.ProcessInfo);
+            m_DelegateStatusBarText = new DelegateStatusBarText(this.StatusBarText);
 
             m_EventStopThread = new ManualResetEvent(false);
             m_EventThreadStopped = new ManualResetEvent(false);
@@ -87,6 +88,20 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             this.WindowState = FormWindowState.Minimized;
 
+        }
+
+        public TransferForm(string ipAddress, bool HideMode)
+            : this(ipAddress, HideMode, null, null, null)
+        {
+        }
+
+        /// <summary>
+        /// The form frmKeyUpload opens around the key upgrade; it names its callbacks and passes
+        /// none (all null), so none is hooked up.
+        /// </summary>
+        public TransferForm(string ipAddress, bool HideMode, object currentFileTransfer, object totalFileTransfer, object log)
+            : this(ipAddress, HideMode)
+        {
         }
 
         public void AddDownloadScpFile(string localfile, string remotefile)
@@ -173,6 +188,11 @@ namespace MelviVik.TALLALIN.Synchronisation
                 if (!m_silentMode)
                 {
                     MessageBox.Show("Key upgrade failed. Key upgrade code unknown!");
+                }
+                else
+                {
+                    // a silent caller (frmKeyUpload) reports the device's answer itself
+                    throw new Exception(s);
                 }
             }
         }

@@ -27,6 +27,18 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         private const byte TYPE_KEYSIZEUPLOADREPLY = 0x77;
         private const byte TYPE_KEYUPLOADREQUEST = 0x78;
         private const byte TYPE_KEYUPLOADREPLY = 0x79;
+        // These type bytes are not in the sources that came with the program: they were picked
+        // among the unused ones, and the instrument stand-in (stubs/Instrument) uses the same.
+        private const byte TYPE_RUNCMDREQUEST = 0x34;
+        private const byte TYPE_RUNCMDREQUESTACK = 0x35;
+        private const byte TYPE_RUNCMD = 0x36;
+        private const byte TYPE_RUNCMDACK = 0x37;
+        private const byte TYPE_SETTIMEDATE = 0x50;
+        private const byte TYPE_SETTIMEDATEACK = 0x51;
+        private const byte TYPE_DS2438READPAGE = 0x56;
+        private const byte TYPE_DS2438READPAGEREPLY = 0x57;
+        private const byte TYPE_DS2438WRITEPAGE = 0x58;
+        private const byte TYPE_DS2438WRITEPAGEACK = 0x59;
 
         /// <summary>
         /// Fixed 6-byte request: STX 0x02, length 0x0006, type, a 0 byte, then ETX 0x03. The
@@ -1306,6 +1318,209 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[3] = 0x54;
             message[4] = 0x00;
             message[5] = 0x03;
+        }
+
+        public void CreateRunCmdRequestMessage(ref byte[] message, out int length)
+        {
+            CreateCommandMessage(TYPE_RUNCMDREQUEST, 0, ref message, out length);
+        }
+
+        public int HandleRunCmdRequestAckMessage(byte[] data, int size)
+        {
+            return HandleAckMessage(TYPE_RUNCMDREQUESTACK, data, size);
+        }
+
+        /// <summary>
+        /// The command text as in CreateProcessStopMessage: one byte per char, length n + 5.
+        /// </summary>
+        public void CreateRunCmdMessage(string command, ref byte[] message, out int length)
+        {
+            length = command.Length + 5;
+
+            message[0] = 0x02;
+            message[1] = (byte)((length >> 8) & 0xff);
+            message[2] = (byte)(length & 0xff);
+            message[3] = TYPE_RUNCMD;
+
+            int i;
+
+            for (i = 0; i < command.Length; i++)
+            {
+                message[4 + i] = (byte)command[i];
+            }
+
+            message[4 + i] = 0x03;
+        }
+
+        public int HandleRunCmdAckMessage(byte[] data, int size)
+        {
+            return HandleAckMessage(TYPE_RUNCMDACK, data, size);
+        }
+
+        /// <summary>
+        /// 10-byte frame: the time as Unix seconds, 4 bytes low byte first (as the calibration
+        /// dates are stored), a 0 byte, then ETX.
+        /// </summary>
+        public void CreateSetTimeDateMessage(DateTime time, ref byte[] message, out int length)
+        {
+            int secondsSince1970 = (int)(time - new DateTime(1970, 1, 1)).TotalSeconds;
+
+            length = 10;
+
+            message[0] = 0x02;
+            message[1] = (byte)((length >> 8) & 0xff);
+            message[2] = (byte)(length & 0xff);
+            message[3] = TYPE_SETTIMEDATE;
+            message[4] = (byte)(secondsSince1970 & 0xff);
+            message[5] = (byte)((secondsSince1970 >> 8) & 0xff);
+            message[6] = (byte)((secondsSince1970 >> 16) & 0xff);
+            message[7] = (byte)((secondsSince1970 >> 24) & 0xff);
+            message[8] = 0x00;
+            message[9] = 0x03;
+        }
+
+        public int HandleTimeAckMessage(byte[] data, int size)
+        {
+            return HandleAckMessage(TYPE_SETTIMEDATEACK, data, size);
+        }
+
+        /// <summary>
+        /// Reads one 8-byte page of the battery monitor: 02 00 06 56 page 03.
+        /// </summary>
+        public void CreateDS2438ReadPageMessage(ref byte[] message, out int length, int page)
+        {
+            CreateCommandMessage(TYPE_DS2438READPAGE, (byte)page, ref message, out length);
+        }
+
+        /// <summary>
+        /// Parses the 14-byte reply: STX, length 14, type 0x57, status 0, the 8 page bytes, ETX.
+        /// </summary>
+        public int HandleDS2438ReadPageMessage(byte[] data, int size, out byte[] page)
+        {
+            page = new byte[8];
+
+            if (size != 14)
+            {
+                return (-1);
+            }
+
+            if (data[0] != 0x02)
+            {
+                return (-2);
+            }
+
+            if (data[1] != 0x00)
+            {
+                return (-3);
+            }
+
+            if (data[2] != 14)
+            {
+                return (-4);
+            }
+
+            if (data[3] != TYPE_DS2438READPAGEREPLY)
+            {
+                return (-5);
+            }
+
+            if (data[4] != 0x00)
+            {
+                return (-6);
+            }
+
+            if (data[13] != 0x03)
+            {
+                return (-7);
+            }
+
+            Array.Copy(data, 5, page, 0, 8);
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Writes one 8-byte page of the battery monitor: 02 00 0E 58 page, 8 bytes, ETX.
+        /// </summary>
+        public void CreateDS2438WritePageMessage(ref byte[] message, out int length, int page, byte[] pageData)
+        {
+            length = 14;
+
+            message[0] = 0x02;
+            message[1] = (byte)((length >> 8) & 0xff);
+            message[2] = (byte)(length & 0xff);
+            message[3] = TYPE_DS2438WRITEPAGE;
+            message[4] = (byte)page;
+
+            for (int i = 0; i < 8; i++)
+            {
+                message[5 + i] = pageData[i];
+            }
+
+            message[13] = 0x03;
+        }
+
+        public int HandleDS2438WritePageMessage(byte[] data, int size)
+        {
+            return HandleAckMessage(TYPE_DS2438WRITEPAGEACK, data, size);
+        }
+
+        /// <summary>
+        /// Fixed 6-byte request 02 00 06 type value 03, like the other plain commands.
+        /// </summary>
+        private void CreateCommandMessage(byte type, byte value, ref byte[] message, out int length)
+        {
+            length = 6;
+
+            message[0] = 0x02;
+            message[1] = (byte)((length >> 8) & 0xff);
+            message[2] = (byte)(length & 0xff);
+            message[3] = type;
+            message[4] = value;
+            message[5] = 0x03;
+        }
+
+        /// <summary>
+        /// Checks a fixed 6-byte ack with the return codes of the other ack handlers.
+        /// </summary>
+        private int HandleAckMessage(byte type, byte[] data, int size)
+        {
+            if (size != 6)
+            {
+                return (-1);
+            }
+
+            if (data[0] != 0x02)
+            {
+                return (-2);
+            }
+
+            if (data[1] != 0x00)
+            {
+                return (-3);
+            }
+
+            if (data[2] != 0x06)
+            {
+                return (-4);
+            }
+
+            if (data[3] != type)
+            {
+                return (-5);
+            }
+
+            if (data[4] != 0x00)
+            {
+                return (-6);
+            }
+
+            if (data[5] != 0x03)
+            {
+                return (-7);
+            }
+
+            return 0;
         }
     }
 }

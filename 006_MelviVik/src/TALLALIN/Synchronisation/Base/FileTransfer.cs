@@ -46,7 +46,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         /// </summary>
         private const int m_REMOTEPORT = 3491;
 
-        private Messages m_tm;
+        private DigitalMessages m_tm;
 
         private string m_ipAddress;
 
@@ -127,19 +127,19 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             m_RemoteHostActionProgress = remoteHostActionProgress;
             m_RemoteHostActionEnd = remoteHostActionEnd;
             m_form = form;
-            m_tm = new Messages();
+            m_tm = new DigitalMessages();
             m_ipAddress = ipAddress;
-            // The device password is chosen from the fixed IP address each device family answers
-            // on; any other address leaves m_pwd null until the Pwd setter is used.
-            if (m_ipAddress == "192.168.210.1")
+            // The device password is chosen from the address set for each device family; any other
+            // address leaves m_pwd null until the Pwd setter is used.
+            if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA340))
             {
                 m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA340);
             }
-            else if (m_ipAddress == "192.168.200.1")
+            else if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA2xx))
             {
                 m_pwd = m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA2xx);
             }
-            else if (m_ipAddress == "10.10.10.10")
+            else if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA300))
             {
                 m_pwd = m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA300);
             }
@@ -594,7 +594,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 String host = m_ipAddress;
                 string user;
                 // The device at this address uses a fixed user name instead of the per-family one.
-                if (m_ipAddress == ("10.10.10.10"))
+                if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA300))
                 {
                     user = "pi";
                 }
@@ -838,7 +838,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             }
             catch (SshTransferException)
             {
-                string device = this.m_ipAddress == "192.168.210.1" ? "GARRALIA340" : "GARRALIA2XX";
+                string device = this.m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA340) ? "GARRALIA340" : "GARRALIA2XX";
                 throw new SshTransferException("Unable to find device information in the " + device + ".\nReboot the device and retry the operation.");
             }
             catch (Exception exe)
@@ -1570,9 +1570,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 client.ReceiveTimeout = 100;
                 Log.Instance.LogMsg("Sending request to update time.", Log.Level.Info);
                 int messageLength;
-                // The device clock is set to the local current time; the time argument is not
-                // used.
-                m_tm.CreateSetTimeDateMessage(System.DateTime.Now, ref message, out messageLength);
+                m_tm.CreateSetTimeDateMessage(time, ref message, out messageLength);
                 client.Send(message, messageLength, SocketFlags.None);
                 int bytes;
                 try
