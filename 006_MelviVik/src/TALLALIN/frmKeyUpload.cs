@@ -73,11 +73,11 @@ namespace MelviVik.TALLALIN
           data = sr.ReadBytes(length);
         }
 
-        if (data.Length < 120)
-          throw new Exception("Key size too small. File probably corrupt.\n");
-
         try
         {
+          if (data.Length < 120)
+            throw new Exception("Key size too small. File probably corrupt.\n");
+
           TransferForm tf = new TransferForm(m_IPAddress, true);
           if (m_ConnectedDeviceFamily == DeviceFamilyType.GARRALIA27x)
           {
