@@ -11,8 +11,11 @@
 #      0x34/0x35 run-command request/ack, 0x36/0x37 run-command(text)/ack,
 #      0x50/0x51 set time (uint32 Unix seconds, little-endian)/ack,
 #      0x56/0x57 DS2438 read page/reply (8 bytes), 0x58/0x59 DS2438 write page (8 bytes)/ack.
+#    A key (0x78) is stored in /home/<application>.key; one of the announced size and at least 120
+#    bytes is taken (code 0), the key already installed is refused (code 3).
 #  - TCP 3492, the JSON key service: {"upgradekey":"<key>"} -> {"":{"status","message","keyname"}};
-#    refused while the instrument's application runs (it must be stopped first).
+#    refused while the instrument's application runs (it must be stopped first) and for the key
+#    already installed.
 #  - HTTP 80, cgi-bin/xmlservice.cgi (action=getversion reads /home/webservice.version).
 import hashlib
 import http.server
