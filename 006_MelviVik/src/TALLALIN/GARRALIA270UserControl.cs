@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using MelviVik.Communication;
 using MelviVik.Properties;
 using GARRALIA.SharedClasses;
-using MelviVik.TALLALIN.ProtocolCommunication;
 using MelviVik.GARRALIAChecker;
 using MelviVik.Helpers;
 
