@@ -29,7 +29,7 @@ namespace GARRALIA.SharedClasses.Enums
         Family_GARRALIA2xxs,
         GARRALIA340,
         RAPsodyBox,
-        Rapsody,
+        Rapsody = RAPsodyBox,
         GARRALIA300
     }
 

@@ -39,7 +39,6 @@ namespace GARRALIA.SharedClasses.Helpers
                 case DeviceFamilyType.GARRALIA340:
                     return ConfigurationManager.AppSettings[prefix + "GARRALIA340"];
                 case DeviceFamilyType.RAPsodyBox:
-                case DeviceFamilyType.Rapsody:
                 case DeviceFamilyType.GARRALIA300:
                     return ConfigurationManager.AppSettings[prefix + "RAPsodyBox"];
                 default:
