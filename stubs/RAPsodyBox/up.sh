@@ -60,7 +60,7 @@ echo 'pi ALL=(ALL) NOPASSWD: ALL' > $RUN/sudoers.d/pi; chmod 440 $RUN/sudoers.d/
 head -c 256 /dev/zero | tr '\0' '\377' > $BOX/eeprom
 printf '\x07\x5b\xcd\x15' | dd of=$BOX/eeprom bs=1 seek=1 conv=notrunc status=none
 printf '\x00\x00\x12\x67' | dd of=$BOX/eeprom bs=1 seek=16 conv=notrunc status=none
-printf '\x02' | dd of=$BOX/eeprom bs=1 seek=32 conv=notrunc status=none
+printf '\x01' | dd of=$BOX/eeprom bs=1 seek=32 conv=notrunc status=none
 printf '\x0c\x05\x18' | dd of=$BOX/eeprom bs=1 seek=80 conv=notrunc status=none
 chown -R 1000:1000 $BOX
 
