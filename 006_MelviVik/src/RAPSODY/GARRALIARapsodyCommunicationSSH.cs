@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Renci.SshNet;
 using System.Windows.Forms;
-using Infragistics.Win.UltraWinMaskedEdit;
 using System.Threading;
 using FSM.DotNetSSH;
 using System.IO;
 using GARRALIA.SharedClasses;
 using GARRALIA.SharedClasses.Helpers;
 using GARRALIA.SharedClasses.Enums;
-using Newtonsoft.Json.Linq;
 
 namespace MelviVik.RAPSODY
 {
@@ -81,7 +79,7 @@ namespace MelviVik.RAPSODY
                 //check if the device is connected
                 if (GARRALIA2xxDriverInstallation.DeviceDetection.IsDeviceConnected(DeviceFamilyType.Rapsody))
                 {
-                    string ip = "10.10.10.10";
+                    string ip = Utils.GetDeviceIPAdresse(DeviceFamilyType.Rapsody);
 
                     // get username and password
                     string username = Utils.GetDeviceUser(DeviceFamilyType.Rapsody);
@@ -116,9 +114,7 @@ namespace MelviVik.RAPSODY
             catch (Exception e)
             {
                 isConnected = false;
-                // If the SshClient constructor itself threw, sshClient is still null here and this
-                // line throws a NullReferenceException instead of the original error.
-                sshClient.Disconnect();
+                sshClient?.Disconnect();
                 sshClient = null;
                 throw new Exception(e.Message);
             }
@@ -506,8 +502,8 @@ namespace MelviVik.RAPSODY
                     // line breaks are then stripped, e.g. "...\n0X1A2B\n" gives "1A2B".
                     int indexFirstCharOfSerialID = serialNumber.IndexOf("0X");
 
-                    if (indexFirstCharOfSerialID != -1)
-                        serialNumber = serialNumber.Substring(indexFirstCharOfSerialID);
+                    // Without "0X" (e.g. cat's error text) there is no serial ID.
+                    serialNumber = indexFirstCharOfSerialID != -1 ? serialNumber.Substring(indexFirstCharOfSerialID) : string.Empty;
                 }
 
                 serialNumber = serialNumber.Replace("\n", string.Empty).Replace("0X", string.Empty);
@@ -927,9 +923,8 @@ namespace MelviVik.RAPSODY
 
             try
             {
-                // Uppercase hex with no padding, e.g. 255 becomes "FF" and 4096 becomes "1000";
-                // DecomposedHexaNumber pads odd lengths.
-                hexIntPcbNo = int_.ToString("X");
+                // Uppercase hex padded to the 4 bytes the getters read, e.g. 255 becomes "000000FF".
+                hexIntPcbNo = int_.ToString("X8");
             }
             catch (Exception e) { }
 
@@ -1017,9 +1012,8 @@ namespace MelviVik.RAPSODY
 
         public void CopyFileLinuxToWindows(string pathLinux, string pathWindows)
         {
-            // A separate SFTP session per copy, to the same fixed address used by the SSH
-            // connection.
-            using (SftpClient client = new SftpClient("10.10.10.10", Utils.GetDeviceUser(DeviceFamilyType.Rapsody), Utils.GetDevicePwd(DeviceFamilyType.Rapsody)))
+            // A separate SFTP session per copy, to the same address used by the SSH connection.
+            using (SftpClient client = new SftpClient(Utils.GetDeviceIPAdresse(DeviceFamilyType.Rapsody), Utils.GetDeviceUser(DeviceFamilyType.Rapsody), Utils.GetDevicePwd(DeviceFamilyType.Rapsody)))
             {
                 client.Connect();
 
@@ -1073,7 +1067,7 @@ namespace MelviVik.RAPSODY
             string user = Utils.GetDeviceUser(DeviceFamilyType.Rapsody);
             string pwd = Utils.GetDevicePwd(DeviceFamilyType.Rapsody);
 
-            using (SftpClient client = new SftpClient("10.10.10.10", user, pwd))
+            using (SftpClient client = new SftpClient(Utils.GetDeviceIPAdresse(DeviceFamilyType.Rapsody), user, pwd))
             {
                 client.Connect();
 
