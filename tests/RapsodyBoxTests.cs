@@ -8,11 +8,16 @@ using Xunit;
 
 namespace MelviVik.Tests
 {
+    [CollectionDefinition("RAPsodyBox", DisableParallelization = true)]
+    public class RapsodyBoxCollection { }
+
     /// <summary>
     /// The RAPsodyBox jobs against the box stand-in (stubs/RAPsodyBox, 127.0.0.4): serial file
     /// 123456789 / 000004711 / 0X1A2B3C4D, EEPROM with the same numbers, issue 1, batch 12/5/24,
-    /// update package 1.0.0. Tests that change the box put it back.
+    /// update package 1.0.0. Tests that change the box put it back. They run alone: the class
+    /// connects with the program's 1.5 s timeout and reads the shell after 200 ms.
     /// </summary>
+    [Collection("RAPsodyBox")]
     public class RapsodyBoxTests
     {
         private const string SWITCH_FILE = "/run/rapsodybox/box/switch";

@@ -82,6 +82,8 @@ EOF2
 chmod 755 $RUN/bin/*
 
 ssh-keygen -q -N '' -t ed25519 -f $RUN/host_ed25519
+# KexAlgorithms: the curve25519 exchange of an older Pi's sshd; the post-quantum default costs SSH.NET
+# about 0.5 s a connection under Mono, against the program's 1.5 s timeout.
 cat > $RUN/sshd_config <<EOF2
 ListenAddress 127.0.0.4:22
 HostKey $RUN/host_ed25519
@@ -93,6 +95,7 @@ PermitRootLogin no
 AllowUsers pi
 PrintMotd no
 PrintLastLog no
+KexAlgorithms curve25519-sha256,curve25519-sha256@libssh.org
 Subsystem sftp internal-sftp
 EOF2
 
