@@ -104,18 +104,13 @@ namespace TankTest.DAL
             }
         }
 
-        /// <summary>
-        /// Opens its session through TankTestDomain with an empty file name, not through this
-        /// instance's factory.
-        /// </summary>
         public object GetById<T>(int id)
         {
             object result;
 
-            string dbFile = "";
             try
             {
-                using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (ISession session = m_SessionFactory.OpenSession())
                 using (session.BeginTransaction())
                 {
                     result = session.Get<T>(id);

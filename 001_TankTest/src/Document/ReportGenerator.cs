@@ -12,6 +12,8 @@ using TankTest.Common;
 using TankTest.Common.Interfaces;
 using WordDocumentGenerator.Library;
 using TankTest.BAL.Translation;
+using Chart = DocumentFormat.OpenXml.Drawing.Charts.Chart;
+using Settings = TankTest.Common.Settings;
 
 
 namespace TankTest.Document
@@ -314,7 +316,7 @@ namespace TankTest.Document
             // The data context must be a ReportDocument. The as-cast yields null otherwise, and
             // the cases below then dereference reportDocument.
             ReportDocument reportDocument = openXmlElementDataContext.DataContext as ReportDocument;
-            DocumentFormat.OpenXml.Wordprocessing.GarraliaElement garraliaElement = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.GarraliaElement;
+            DocumentFormat.OpenXml.Wordprocessing.SdtElement garraliaElement = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement;
             switch (placeholderTag)
             {
                 case TagChkConclusionAllReadingsOK:
@@ -324,7 +326,7 @@ namespace TankTest.Document
                     // template's state.
                     if (reportDocument.DetermineIfTight() == true)
                     {
-                        base.ToggleCheckboxContentControl((OpenXmlCompositeElement)(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.GarraliaElement), true);
+                        base.ToggleCheckboxContentControl((OpenXmlCompositeElement)(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement), true);
                         // Returning here skips the GARRALIA340 lock, so a ticked conclusion box is
                         // never locked by this method.
                         return;
@@ -332,8 +334,8 @@ namespace TankTest.Document
                     // Add lock to fields just for garralia340 reports. If the control is not added as locked - isChecked option doesn't work (for lock contentControlProtection = "4")
                     if (m_isGARRALIA340)
                     {
-                        Lock item = new Lock() { Val = LockingValues.GarraliaContentLocked };
-                        garraliaElement.GarraliaProperties.Append(new OpenXmlElement[] { item });
+                        Lock item = new Lock() { Val = LockingValues.SdtContentLocked };
+                        garraliaElement.SdtProperties.Append(new OpenXmlElement[] { item });
 
                         break;
                     }
@@ -367,7 +369,7 @@ namespace TankTest.Document
 
             // The switch below dispatches on the inner tag read from the element itself, not on
             // placeholderTag.
-            base.GetTagValue(openXmlElementDataContext.Element as GarraliaElement, out innerTag, out innerTagDescription);
+            base.GetTagValue(openXmlElementDataContext.Element as SdtElement, out innerTag, out innerTagDescription);
 
             // Only the site name sets this. A non-empty description causes the control's tag to be
             // rewritten further down so that it combines tag and description.
@@ -646,16 +648,16 @@ namespace TankTest.Document
             if (string.IsNullOrEmpty(innerTagReportDescription) == false)
             {
                 // Runs only for the site name, and it runs before the content is set.
-                base.SetTagValue(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.GarraliaElement, base.GetFullTagValue(innerTag, innerTagReportDescription));
+                base.SetTagValue(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement, base.GetFullTagValue(innerTag, innerTagReportDescription));
             }
 
-            GarraliaElement garraliaElement = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.GarraliaElement;
+            SdtElement garraliaElement = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement;
 
             // Add lock to fields just for garralia340 reports. If the control is not added as locked - isChecked option doesn't work (for lock contentControlProtection = "4")
             if (m_isGARRALIA340)    
             {
-                Lock item = new Lock() { Val = LockingValues.GarraliaContentLocked };
-                garraliaElement.GarraliaProperties.Append(new OpenXmlElement[] { item });
+                Lock item = new Lock() { Val = LockingValues.SdtContentLocked };
+                garraliaElement.SdtProperties.Append(new OpenXmlElement[] { item });
             }
 
             // A tag not matched above still reaches this call with innerTagValue empty, so its

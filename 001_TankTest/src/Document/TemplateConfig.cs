@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using TankTest.BAL.ReportGenerator;
-using TankTest.BAL.Shared;
 using TankTest.Common;
 using TankTest.Common.Enums;
 

@@ -8,11 +8,8 @@ using TankTest.Common.Interfaces;
 using TankTest.Common.Enums;
 using TankTest.BAL.ReportGenerator;
 using TankTest.BAL.Translation;
-using TankTest.BAL.Shared;
 using System.Windows.Forms;
 using TankTest.BAL;
-using TankTest.BAL.Helpers;
-using TankTest.BAL.Logging;
 
 namespace TankTest.Document
 {
