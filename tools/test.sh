@@ -10,6 +10,8 @@ if [ -n "$missing" ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null || exit 1
 fi
 dotnet build MelviVik.slnx -nologo -v q || exit 1
+# one run at a time on this machine: the stand-ins take fixed loopback addresses
+exec 9>/tmp/melvivik-tests.lock; flock 9
 export MONO_IOMAP=all
 export PUBLIC="$(mktemp -d)"
 [ -x stubs/start.sh ] && { stubs/start.sh || exit 1; trap 'stubs/stop.sh' EXIT; }
