@@ -16,7 +16,7 @@ namespace MelviVik.Update
 {
     class FtpConnection
     {
-        public LocalDelegateUpdateProgressBar m_DelegateUpdateProgressBarWithProgressChanged;
+        public DelegateUpdateProgressBar m_DelegateUpdateProgressBarWithProgressChanged;
         public DelegateSetupProgressBar m_DelegateSetupProgressBar;
 
         private Starksoft.Net.Ftp.FtpClient ftp;
@@ -29,14 +29,18 @@ namespace MelviVik.Update
         private string m_passwd;
         private string m_remoteFile;
         private string m_localFile;
-        private ResourceManager _ResManager = new ResourceManager("UltraWave_Suite.UASUpdate.UpdateStrings", Assembly.GetExecutingAssembly());
+        private ResourceManager _ResManager = new ResourceManager("MelviVik.Update.UpdateStrings", Assembly.GetExecutingAssembly());
 
-        public FtpConnection(LocalDelegateUpdateProgressBar upb, DelegateSetupProgressBar spb)
+        public FtpConnection(DelegateUpdateProgressBar upb, DelegateSetupProgressBar spb)
         {
             ftp = new FtpClient();
             m_DelegateUpdateProgressBarWithProgressChanged = upb;
             m_DelegateSetupProgressBar = spb;
         }
+
+        // OnlineMode's progress bar takes the bytes downloaded of the file size the setup delegate gives it.
+        public FtpConnection(TALLALIN.DelegateUpdateProgressBar upb, TALLALIN.DelegateSetupProgressBar spb)
+            : this(e => upb((int)e.BytesDownloaded), (min, max, value) => spb(min, max, value)) { }
 
         private void SetupFTPParameters()
         {
@@ -126,7 +130,9 @@ namespace MelviVik.Update
                 ////////////////////////////////////////////////////////////////////////
                 /// FTP Server Set Up
                 Log.Instance.LogMsg("Sending GET command.", Log.Level.info);
+                responseStream = new MemoryStream();
                 ftp.GetFile(m_remoteFile, responseStream, false);
+                responseStream.Position = 0;
                 byte[] buffer = new byte[BUFFERSIZE];
 
                 Log.Instance.LogMsg("Start reading in file.", Log.Level.info);
@@ -159,7 +165,6 @@ namespace MelviVik.Update
             catch (Exception e)
             {
                 Log.Instance.LogMsg("ERROR:" + e.Message, Log.Level.error);
-                throw new Exception(_ResManager.GetString("String4", BLShared.CurrentUICulture) + e.Message);
             }
             finally
             {
@@ -189,7 +194,7 @@ namespace MelviVik.Update
         private void setProperties()
         {
             ftp.Port = Convert.ToInt32("21");
-            ftp.Host = "ftp.updates.example";
+            ftp.Host = m_server;
 
             ftp.FileTransferType = TransferType.Binary;
             ftp.DataTransferMode = TransferMode.Passive;
@@ -210,6 +215,7 @@ namespace MelviVik.Update
                 HttpProxyClient proxy = new HttpProxyClient();
                 proxy.ProxyHost = sysConfigBusinessLogic.ProxySetting.Address;
                 proxy.ProxyPort = proxyport;
+                ftp.Proxy = proxy;
             }
         }
 
