@@ -11,6 +11,7 @@ using Xunit;
 
 namespace MelviVik.Tests
 {
+    [Collection("Settings")]
     public class XmlSettingsTests
     {
         [Fact]
