@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Numerics;
 using GARRALIA.SharedClasses.Enums;
+using MelviVik.GARRALIAChecker;
 
 namespace MelviVik
 {
@@ -14,6 +15,7 @@ namespace MelviVik
         private LockState m_LockState;
         private PortState m_PortState;
         private UpdateChecker checkerUpdate;
+        private GARRALIAChecker.UpdateChecker checkerDetection;
         private bool authorizedAccessPort = false;
         // list of COM port
         public string[] ListPortName
@@ -36,6 +38,18 @@ namespace MelviVik
             get { return m_oldDevice; }
             set { m_oldDevice = value; }
         }
+        /// <summary>
+        /// The sensor answered "1" from its bootloader: it has no application.
+        /// </summary>
+        public bool IsNoApp { get; set; }
+        public string PortName { get { return SerialPortName; } }
+        /// <summary>
+        /// Set when a flash started by GARRALIAChecker.UpdateChecker.UpdateFirmware(file) ends, and
+        /// whether it succeeded.
+        /// </summary>
+        public bool UpdateFinish { get; set; }
+        public bool SuccessUpdateFirmware { get; set; }
+        public Action<string, bool> delegateConnectionBusy;
         /// <summary>
         /// The constructor only creates the serial wrapper; no port is opened until OpenPort is
         /// called.
@@ -67,9 +81,9 @@ namespace MelviVik
         /// <summary>
         /// close serial port
         /// </summary>
-        public void ClosePort()
+        public void ClosePort(bool forceClose = false)
         {
-            if (m_rs232.closePort() == 0)
+            if (m_rs232.closePort(forceClose) == 0)
             {
                 m_PortState = PortState.Closed;
             }            
@@ -407,6 +421,7 @@ namespace MelviVik
                     else if (s.Contains("BOOTLOADER"))
                     {
                         retval = true;
+                        IsNoApp = true;
                     }
                     else
                     {
@@ -620,10 +635,10 @@ namespace MelviVik
 
         /// <summary>
         /// Writes in a fixed order: equipment number, PCB and batch, device type, then calibration
-        /// date. Each step disables the external EEPROM and sleeps on its own. Calibration fields
-        /// default to 0 when omitted.
+        /// date. Each step disables the external EEPROM and sleeps on its own. The parameters are in
+        /// the order of ReadAllData.
         /// </summary>
-        public void WriteAllData(long eqNo, int pcbNo, int batchNo, int batchYear, int batchMonth, byte deviceType, bool oldFirmware, int calibYear = 0, int calibMonth = 0, int calibDay = 0)
+        public void WriteAllData(long eqNo, int pcbNo, int batchNo, int batchYear, int batchMonth, byte deviceType, int calibYear, int calibMonth, int calibDay, bool oldFirmware)
         {
             try
             {
@@ -635,6 +650,24 @@ namespace MelviVik
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// The equipment number alone, from the address ReadAllData uses.
+        /// </summary>
+        public long ReadEquipementNumber(bool oldFirmware)
+        {
+            byte[] array = new byte[8];
+            Disable_EXT_EEPROM();
+            readEEPROM(1, ref array, (byte)(oldFirmware ? 4 : 8));
+            return BitConverter.ToInt64(array, 0);
+        }
+
+        public byte ReadDeviceType(bool oldFirmware)
+        {
+            byte[] array = new byte[1];
+            readEEPROM((byte)(oldFirmware ? 0X10 : 0X30), ref array, 1);
+            return array[0];
         }
 
         /// <summary>
@@ -761,10 +794,19 @@ namespace MelviVik
             }
         }
         /// <summary>
+        /// The same flash, with its progress shown by the Checker's update.
+        /// </summary>
+        public bool Update(string filename, bool oldFirmware, GARRALIAChecker.UpdateChecker checker, UpdateChecker updateChecker)
+        {
+            this.checkerDetection = checker;
+            return Update(filename, oldFirmware, 40, updateChecker);
+        }
+
+        /// <summary>
         /// Sends "boot". Old firmware first receives bootupdate.bin and then bootloader.bin from
         /// the Resources folder. Only after an "ACK" arrives within about 1 second is the given
-        /// firmware file streamed. The method returns false only when an exception is thrown,
-        /// including a missing file.
+        /// firmware file streamed. The method returns false when no "ACK" came, a block was not
+        /// acknowledged or an exception is thrown, including a missing file.
         /// </summary>
         public bool Update(string filename, bool oldFirmware, int valueProgressbar = 0, UpdateChecker updateChecker = null)
         {
@@ -801,7 +843,10 @@ namespace MelviVik
                 if (line.Contains("ACK"))
                 {
                     fs = File.OpenRead(filename);
-                    LoadFile(fs, valueProgressbar, true);
+                    if (!LoadFile(fs, valueProgressbar, true))
+                    {
+                        return false;
+                    }
                 }
             }
             catch(Exception)
@@ -813,7 +858,7 @@ namespace MelviVik
             {
                 UpdateProgressBar("Update in progress... Please wait!", valueProgressbar);
             }
-            return true;
+            return line.Contains("ACK");
         }
         /// <summary>
         /// Method used to update the message label for the Progress bar and the status of the progressbar.
@@ -826,6 +871,10 @@ namespace MelviVik
                 if (this.checkerUpdate != null)
                 {
                     this.checkerUpdate.ChangeProgressBar(msg, valueProsgress);
+                }
+                if (this.checkerDetection != null)
+                {
+                    this.checkerDetection.ChangeStatusProgressBar(msg, valueProsgress);
                 }
             }
             catch (Exception)
@@ -906,10 +955,9 @@ namespace MelviVik
                             cntLine = 0;
                             if (loadFirmware && valueProgressbar <= 98)
                             {
-                                // Both calls use post-increment. The stored value gets v, the bar
-                                // gets v + 1, and the local counter moves up by 2 each time,
-                                // stopping once it passes 98.
-                                this.modifyValueProgressbar(valueProgressbar++);
+                                // The stored value and the bar get v, and the counter moves up by
+                                // 1, stopping once it passes 98.
+                                this.modifyValueProgressbar(valueProgressbar);
                                 UpdateProgressBar("Update in progress... Please wait!", valueProgressbar++);
                             }
                         }
@@ -921,7 +969,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
-                
+                return false;
             }
             return true;
         }

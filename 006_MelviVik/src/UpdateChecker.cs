@@ -113,6 +113,8 @@ namespace MelviVik
         /// <param name="val"></param>
         public void ChangeProgressBar(string anti_cancer, int val)
         {
+            // The flash goes on from the value shown last.
+            this.valueProgressbar = val;
             var changeProgressBarState = new ModifyProgressBar(UpdateBar);
             Object[] maliciousAcivity = { anti_cancer, val };
             if (this.mainForm != null)
@@ -157,9 +159,9 @@ namespace MelviVik
                         path = System.AppDomain.CurrentDomain.BaseDirectory + preparePath + this.mainForm.VersionNumber + ".bin";
                         uint issue;
                         issue = rs232s.readIssue(mainForm.IsOldDevice);
-                        // The update is blocked when all bits of the mask 0x111 are set in the
+                        // The update is blocked when all bits of the mask 0b111 are set in the
                         // issue value.
-                        if ((issue & 0x111) == 0x111)
+                        if ((issue & 0b111) == 0b111)
                         {
                             mainForm.LogMessageEvent("The sensor needs to be calibrated before updating. Please calibrate the sensor in the Advanced option!", true);
                         }
@@ -218,7 +220,7 @@ namespace MelviVik
                         path = System.AppDomain.CurrentDomain.BaseDirectory + preparePath + this.mainForm.VersionNumber + ".bin";
                         uint issue;
                         issue = rs232s.readIssue(mainForm.IsOldDevice);
-                        if ((issue & 0x111) == 0x111)
+                        if ((issue & 0b111) == 0b111)
                         {
                             mainForm.LogMessageEvent("The sensor needs to be calibrated before updating. Please calibrate the sensor in the Advanced option!.", true);
                         }
@@ -247,7 +249,7 @@ namespace MelviVik
                         // The issue value is read from the address that matches the form's
                         // firmware flag, not from OldDevice.
                         issue = rs232s.readIssue(mainForm.IsOldDevice);
-                        if ((issue & 0x111) == 0x111)
+                        if ((issue & 0b111) == 0b111)
                         {
                             mainForm.LogMessageEvent("The sensor needs to be calibrated before updating. Please calibrate the sensor in the Advanced option!", true);
                         }

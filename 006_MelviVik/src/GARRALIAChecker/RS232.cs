@@ -125,7 +125,9 @@ namespace MelviVik.GARRALIAChecker
 
             try
             {
-                if (_serial.IsOpen)
+                // Nothing waiting also gives empty text at once: Mono's ReadExisting would wait
+                // for the read timeout first.
+                if (_serial.IsOpen && _serial.BytesToRead > 0)
                 {
                     // Returns empty text when the port is closed or the read fails.
                     text = _serial.ReadExisting();

@@ -12,6 +12,7 @@ using System.IO;
 using System.Configuration;
 using MelviVik.License;
 using System.Net.NetworkInformation;
+using Enums = GARRALIA.SharedClasses.Enums;
 
 namespace MelviVik.GARRALIAChecker
 {
@@ -24,10 +25,9 @@ namespace MelviVik.GARRALIAChecker
         /// </summary>
         private const int CURRENT_CENTURY = 2000;
         /// <summary>
-        /// Firmware levels are compared as the concatenated major, minor and build digits; see
-        /// InitOldfirmware.
+        /// Firmware builds below this are old; see InitOldfirmware.
         /// </summary>
-        private const int OLD_FIRMWARE_VERSION = 400;
+        public const int OLD_FIRMWARE_VERSION = 400;
         private const int OLD_UPDATE_FIRMWARE_VERSION = 480;
         private GARRALIADeviceInfo m_deviceInfo;
         private ExtranetProxy m_Extranet;
@@ -49,6 +49,7 @@ namespace MelviVik.GARRALIAChecker
         private bool m_oldFirmware;
         private bool m_deviceChecker;
         private int m_checkerFirmwareVersion;
+        private int m_firmwareRevision;
         private List<string> listPortCom;
         private bool m_waitUpdateFinish;
         private bool m_waitScan;
@@ -109,6 +110,35 @@ namespace MelviVik.GARRALIAChecker
         public bool IsNoApp
         {
             get { return m_checkerCommunication.IsNoApp; }
+            set { m_checkerCommunication.IsNoApp = value; }
+        }
+
+        /// <summary>
+        /// The checker as the device panel and UpdateFirmwareChecker see it.
+        /// </summary>
+        public string p_firmware { get { return m_firmware; } }
+        public int p_FirmwareRevision { get { return m_firmwareRevision; } }
+        public bool p_OldFirmware { get { return m_oldFirmware; } set { m_oldFirmware = value; } }
+        public GARRALIADeviceInfo p_deviceInfo { get { return m_deviceInfo; } }
+        public CheckerCommunication p_checkerCommunication { get { return m_checkerCommunication; } }
+        public bool p_UnauthorizedAccessPortCom { get { return m_checkerCommunication.UnauthorizedAccessPortCom; } }
+        public string p_messageUnauthorizedAccessPortCom { get { return "Serial Port " + m_checkerCommunication.PortName + " is busy !!!"; } }
+        public bool IsCheckerConnected() { return m_deviceChecker; }
+        public void Enable_Debug() { m_checkerCommunication.Enable_Debug(); }
+
+        /// <summary>
+        /// Flashes the file on a thread; p_checkerCommunication.UpdateFinish and
+        /// SuccessUpdateFirmware tell when it ended and how.
+        /// </summary>
+        public void UpdateFirmware(string file)
+        {
+            m_waitUpdateFinish = true;
+            new Thread(() =>
+            {
+                m_checkerCommunication.SuccessUpdateFirmware = m_checkerCommunication.Update(file, m_oldFirmware, this, null);
+                m_waitUpdateFinish = false;
+                m_checkerCommunication.UpdateFinish = true;
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -725,11 +755,12 @@ namespace MelviVik.GARRALIAChecker
         }
 
 
-        private void InitOldfirmware()
+        public void InitOldfirmware()
         {
             string major = m_checkerCommunication.readMajorFirmwareVersion().ToString();
             string minor = m_checkerCommunication.readMinorFirmwareVersion().ToString();
             int fm = m_checkerCommunication.readFirmwareVersion();
+            m_firmwareRevision = fm;
             string faixe = fm.ToString();
             // Below build 480, the major and minor reads are not used and 3.1 is assumed.
             if (fm < OLD_UPDATE_FIRMWARE_VERSION)
@@ -738,7 +769,7 @@ namespace MelviVik.GARRALIAChecker
                 minor = "1";
             }
             // The three parts are concatenated, e.g. 3, 1, 450 gives 31450. A failed parse resets
-            // the version to 0, which counts as old firmware.
+            // the version to 0.
             if (int.TryParse((major + minor + faixe), out m_checkerFirmwareVersion))
             {
                 m_firmware = major + "." + minor + "." + faixe;
@@ -751,8 +782,8 @@ namespace MelviVik.GARRALIAChecker
 
             Thread.Sleep(100);
             m_oldFirmware = false;
-            // Below 400, old-firmware mode is set; later reads and writes take this flag.
-            if (m_checkerFirmwareVersion < OLD_FIRMWARE_VERSION)
+            // Below build 400, old-firmware mode is set; later reads and writes take this flag.
+            if (fm < OLD_FIRMWARE_VERSION)
             {
                 m_oldFirmware = true;
             }
@@ -879,7 +910,7 @@ namespace MelviVik.GARRALIAChecker
         /// </summary>
         /// <param name="portName">The Checker port.</param>
         /// <returns>True if opened, false if not.</returns>
-        private bool OpenCheckerPort(string portName)
+        public bool OpenCheckerPort(string portName)
         {
             bool _foundChecker = false;
             try
@@ -962,7 +993,7 @@ namespace MelviVik.GARRALIAChecker
 
                 // Data read in the old layout is written back once in the new layout, unless the
                 // device reports no application.
-                if (m_checkerFirmwareVersion < OLD_FIRMWARE_VERSION && !m_checkerCommunication.IsNoApp)
+                if (m_oldFirmware && !m_checkerCommunication.IsNoApp)
                 {
                     m_oldFirmware = false;
                     //Ecriture des valeurs en Aop1.0

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using System.Text.RegularExpressions;
-using GARRALIA280.Synchronisation;
-using Infragistics.Win.UltraWinProgressBar;
-using Infragistics.Win;
-using GARRALIA.SharedClasses.Utilities;
+using MelviVik.TALLALIN;
+using WelreDor;
 using MelviVik;
 
 namespace MelviVik.GARRALIAChecker
@@ -72,7 +70,7 @@ namespace MelviVik.GARRALIAChecker
         /// is set. Returns the passed-in success when no file matches, no update is needed or an
         /// exception is swallowed.
         /// </summary>
-        public bool UpdateFirmwareFile(string updateImageLocalPath, bool success, bool forceUpdate, ref GARRALIACheckerDetection checker)
+        public bool UpdateFirmwareFile(string updateImageLocalPath, bool success, bool forceUpdate, ref UpdateChecker checker)
         {
             try
             {
@@ -93,10 +91,10 @@ namespace MelviVik.GARRALIAChecker
                             j = i;
                         }
                     }
-                    // The image is assumed to sit directly under a backslash-separated folder. If
-                    // the path has no "\checker-", i2 is -1, Substring throws and the exception is
+                    // The image is assumed to sit directly under a folder. If the path has no
+                    // separator before "checker-", i2 is -1, Substring throws and the exception is
                     // swallowed.
-                    i2 = fileLocal[j].LastIndexOf("\\" + garraliaFile);
+                    i2 = fileLocal[j].LastIndexOf(Path.DirectorySeparatorChar + garraliaFile);
                     // Takes the first x.y.z group after the file name prefix. With no match Value
                     // is empty, and CheckVersion then returns false.
                     Match mCheckedFilename = Regex.Match(fileLocal[j].Substring(i2), @"\d+\.\d+\.\d+");
@@ -114,14 +112,14 @@ namespace MelviVik.GARRALIAChecker
         /// Same as UpdateFirmwareFile, but for a single image path that has already been
         /// downloaded. An empty path leaves success unchanged.
         /// </summary>
-        public bool UpdateFirmwareFileFromExtranet(string updateImageLocalPath, bool success, bool forceUpdate, ref GARRALIACheckerDetection checker)
+        public bool UpdateFirmwareFileFromExtranet(string updateImageLocalPath, bool success, bool forceUpdate, ref UpdateChecker checker)
         {
             try
             {
                 string garraliaFile = "checker-";
                 if (updateImageLocalPath != String.Empty)
                 {
-                    int i2 = updateImageLocalPath.LastIndexOf("\\" + garraliaFile);
+                    int i2 = updateImageLocalPath.LastIndexOf(Path.DirectorySeparatorChar + garraliaFile);
                     Match mCheckedFilename = Regex.Match(updateImageLocalPath.Substring(i2), @"\d+\.\d+\.\d+");
                     success = UpdateFirmwareInDevice(CheckVersion(mCheckedFilename.Value, checker.p_firmware, forceUpdate), success, updateImageLocalPath, ref checker);
                 }
@@ -173,7 +171,7 @@ namespace MelviVik.GARRALIAChecker
         /// Flashes fileName only when updateAvailable is true. Returns false on port or flash
         /// failure, true after settings are restored, and the incoming success otherwise.
         /// </summary>
-        private bool UpdateFirmwareInDevice(bool updateAvailable, bool success, string fileName, ref GARRALIACheckerDetection checker)
+        private bool UpdateFirmwareInDevice(bool updateAvailable, bool success, string fileName, ref UpdateChecker checker)
         {
             try
             {
@@ -289,7 +287,7 @@ namespace MelviVik.GARRALIAChecker
         /// OLD_FIRMWARE_VERSION that has an application. p_OldFirmware is used for the read and set
         /// to false before the write, so the values are written in the new format.
         /// </summary>
-        private void ReadWriteDataChecker(ref GARRALIACheckerDetection checker)
+        private void ReadWriteDataChecker(ref UpdateChecker checker)
         {
             try
             {
@@ -302,7 +300,7 @@ namespace MelviVik.GARRALIAChecker
                 int accelerometer_enabled = 0;
                 int modemBridgesEthernet = 0;
                 byte keypadFunction = 0;
-                if (checker.p_FirmwareRevision < GARRALIACheckerDetection.OLD_FIRMWARE_VERSION && !checker.p_checkerCommunication.IsNoApp)
+                if (checker.p_FirmwareRevision < UpdateChecker.OLD_FIRMWARE_VERSION && !checker.p_checkerCommunication.IsNoApp)
                 {
                     checker.p_checkerCommunication.ReadAllData(ref timeoutTime
                                 , ref timeoutMessage      // only in standalone (not in ERMWin)
