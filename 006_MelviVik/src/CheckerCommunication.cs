@@ -15,7 +15,6 @@ namespace MelviVik
         private LockState m_LockState;
         private PortState m_PortState;
         private UpdateChecker checkerUpdate;
-        private GARRALIAChecker.UpdateChecker checkerDetection;
         private bool authorizedAccessPort = false;
         // list of COM port
         public string[] ListPortName
@@ -794,15 +793,6 @@ namespace MelviVik
             }
         }
         /// <summary>
-        /// The same flash, with its progress shown by the Checker's update.
-        /// </summary>
-        public bool Update(string filename, bool oldFirmware, GARRALIAChecker.UpdateChecker checker, UpdateChecker updateChecker)
-        {
-            this.checkerDetection = checker;
-            return Update(filename, oldFirmware, 40, updateChecker);
-        }
-
-        /// <summary>
         /// Sends "boot". Old firmware first receives bootupdate.bin and then bootloader.bin from
         /// the Resources folder. Only after an "ACK" arrives within about 1 second is the given
         /// firmware file streamed. The method returns false when no "ACK" came, a block was not
@@ -871,10 +861,6 @@ namespace MelviVik
                 if (this.checkerUpdate != null)
                 {
                     this.checkerUpdate.ChangeProgressBar(msg, valueProsgress);
-                }
-                if (this.checkerDetection != null)
-                {
-                    this.checkerDetection.ChangeStatusProgressBar(msg, valueProsgress);
                 }
             }
             catch (Exception)

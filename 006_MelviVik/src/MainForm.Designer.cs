@@ -20,6 +20,11 @@ namespace MelviVik
             this.rtbLog = new System.Windows.Forms.RichTextBox();
             this.lblStatus = new System.Windows.Forms.Label();
             this.progressBar = new System.Windows.Forms.ProgressBar();
+            this.menuStrip = new System.Windows.Forms.MenuStrip();
+            this.menuSensor = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuUpdateSensor = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuUpdateSensorAdvanced = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuStrip.SuspendLayout();
             this.SuspendLayout();
             // 
             // rtbLog
@@ -43,16 +48,47 @@ namespace MelviVik
             this.progressBar.Size = new System.Drawing.Size(584, 23);
             this.progressBar.TabIndex = 2;
             // 
+            // menuStrip
+            // 
+            this.menuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.menuSensor});
+            this.menuStrip.Name = "menuStrip";
+            this.menuStrip.TabIndex = 3;
+            // 
+            // menuSensor
+            // 
+            this.menuSensor.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.menuUpdateSensor,
+            this.menuUpdateSensorAdvanced});
+            this.menuSensor.Name = "menuSensor";
+            this.menuSensor.Text = "Sensor";
+            // 
+            // menuUpdateSensor
+            // 
+            this.menuUpdateSensor.Name = "menuUpdateSensor";
+            this.menuUpdateSensor.Text = "Update sensor";
+            this.menuUpdateSensor.Click += new System.EventHandler(this.menuUpdateSensor_Click);
+            // 
+            // menuUpdateSensorAdvanced
+            // 
+            this.menuUpdateSensorAdvanced.Name = "menuUpdateSensorAdvanced";
+            this.menuUpdateSensorAdvanced.Text = "Update sensor (advanced)";
+            this.menuUpdateSensorAdvanced.Click += new System.EventHandler(this.menuUpdateSensorAdvanced_Click);
+            // 
             // MainForm
             // 
             this.ClientSize = new System.Drawing.Size(584, 361);
             this.Controls.Add(this.rtbLog);
             this.Controls.Add(this.lblStatus);
             this.Controls.Add(this.progressBar);
+            this.Controls.Add(this.menuStrip);
+            this.MainMenuStrip = this.menuStrip;
             this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "GARRALIA Dynamic Update";
+            this.menuStrip.ResumeLayout(false);
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
 
         #endregion
@@ -60,5 +96,9 @@ namespace MelviVik
         private System.Windows.Forms.RichTextBox rtbLog;
         private System.Windows.Forms.Label lblStatus;
         private System.Windows.Forms.ProgressBar progressBar;
+        private System.Windows.Forms.MenuStrip menuStrip;
+        private System.Windows.Forms.ToolStripMenuItem menuSensor;
+        private System.Windows.Forms.ToolStripMenuItem menuUpdateSensor;
+        private System.Windows.Forms.ToolStripMenuItem menuUpdateSensorAdvanced;
     }
 }

@@ -69,10 +69,12 @@ namespace MelviVik
         }
 
         /// <summary>
-        /// Lists the serial ports of this PC in the log box.
+        /// Lists the serial ports of this PC in the log box, and takes whether the sensor on the
+        /// flasher's port is an old one from its identification.
         /// </summary>
         public void GetPortInformation()
         {
+            IsOldDevice = m_sensor.OldDevice;
             LogMessageEvent("Serial ports: " + string.Join(", ", SerialPort.GetPortNames()), false);
         }
     }

@@ -55,6 +55,8 @@ def load():
                     d[k] = v
     except FileNotFoundError:
         pass
+    for k in ('eeprom', 'ext_eeprom'):
+        d[k] = d[k].ljust(512, '0')
     st = d
     save()
 

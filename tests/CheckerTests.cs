@@ -1,0 +1,183 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using GARRALIA.SharedClasses.Classes;
+using GARRALIA.SharedClasses.Enums;
+using MelviVik.Properties;
+using Xunit;
+
+namespace MelviVik.Tests
+{
+    /// <summary>
+    /// The Checker jobs against the serial stand-in (stubs/Checker).
+    /// </summary>
+    public class CheckerTests
+    {
+        [Theory]
+        [InlineData("", true, false, false)]
+        [InlineData("build=350", true, true, false)]
+        [InlineData("app=0", true, false, true)]
+        [InlineData("present=0", false, false, false)]
+        public void IdentifySensorTellsNewOldAndBootloaderOnlyCheckers(string state, bool identified, bool oldDevice, bool noApp)
+        {
+            StandIn.Set(state);
+            CheckerCommunication checker = StandIn.Open();
+            string id = string.Empty;
+
+            Assert.Equal(identified, checker.IdentifySensor(ref id));
+            Assert.Equal(oldDevice, checker.OldDevice);
+            Assert.Equal(noApp, checker.IsNoApp);
+            checker.ClosePort();
+        }
+
+        [Fact]
+        public void DetectionReadsIdVersionAndEquipmentNumber()
+        {
+            StandIn.Set("");
+            CheckerCommunication checker = StandIn.Open();
+            string id = string.Empty;
+
+            Assert.True(checker.IdentifySensor(ref id));
+            Assert.Equal("0123456789ABCDEF0123456789ABCDEF", id);
+            Assert.Equal(3, checker.readMajorFirmwareVersion());
+            Assert.Equal(2, checker.readMinorFirmwareVersion());
+            Assert.Equal(500, checker.readFirmwareVersion());
+            Assert.Equal(123456, checker.ReadEquipementNumber(false));
+            checker.ClosePort();
+        }
+
+        [Theory]
+        [InlineData(false, 8)]
+        [InlineData(true, 4)]
+        public void EepromIdentityIsWrittenAndReadBackInEitherLayout(bool oldFirmware, int eqLength)
+        {
+            StandIn.Set("");
+            CheckerCommunication checker = StandIn.Open();
+            long eq = 0; int pcb = 0, batchNo = 0, batchYear = 0, batchMonth = 0, calibYear = 0, calibMonth = 0, calibDay = 0; byte type = 0;
+
+            checker.WriteAllData(987654, 4242, 9, 24, 11, 2, 25, 3, 14, oldFirmware);
+            checker.ReadAllData(ref eq, ref pcb, ref batchNo, ref batchYear, ref batchMonth, ref type, ref calibYear, ref calibMonth, ref calibDay, oldFirmware);
+
+            Assert.Equal(new object[] { 987654L, 4242, 9, 24, 11, (byte)2, 25, 3, 14 }, new object[] { eq, pcb, batchNo, batchYear, batchMonth, type, calibYear, calibMonth, calibDay });
+            // The equipment number at 0x01, 4 bytes in the old layout and 8 in the new.
+            Assert.Equal(BitConverter.ToString(BitConverter.GetBytes(987654L), 0, eqLength).Replace("-", ""), StandIn.Get("eeprom").Substring(2, eqLength * 2));
+            checker.ClosePort();
+        }
+
+        [Fact]
+        public void MeasurementCommandsAnswerWhatTheCheckerHolds()
+        {
+            StandIn.Set("rms=2.5");
+            CheckerCommunication checker = StandIn.Open();
+
+            Assert.Equal(2.5f, checker.GetRMS());
+            checker.setPeriod(12345);
+            Assert.Equal(12345, checker.GetPeriod());
+            checker.SetCompensation(18, 0.75f);
+            checker.WriteCompensation();
+            checker.SetCompensation(18, 0.5f);
+            Assert.Equal(0.5f, checker.GetCompensation(18));
+            checker.LoadCompensation();
+            Assert.Equal(0.75f, checker.GetCompensation(18));
+            checker.ClosePort();
+        }
+
+        /// <summary>
+        /// The sensor flasher as MainForm starts it: the bundled MelviVik_V3.1.450.bin ends in the
+        /// sensor, and the progress passes 50, where the form refreshes the plugin code and data.
+        /// </summary>
+        [Theory]
+        [InlineData("build=350\nbootloader=1", false)]
+        [InlineData("build=420", true)]
+        public void SensorFlasherFromMainFormFlashesTheBundledFirmware(string state, bool advance)
+        {
+            StandIn.Set(state);
+            using (MainForm form = StandIn.NewMainForm())
+            {
+                form.FlashSensor(advance);
+
+                StandIn.WaitFor(() => StandIn.Get("build") == "450" && StandIn.Log(form).Contains("Data updated."));
+                Assert.Equal("3", StandIn.Get("major"));
+                Assert.Contains("Plugin code updated.", StandIn.Log(form));
+                Assert.DoesNotContain("Error", StandIn.Log(form));
+            }
+        }
+
+        [Theory]
+        [InlineData("build=420", false, "The sensor is already up-to-date.")]
+        [InlineData("build=420\nbootloader=1", true, "Error updating")]
+        [InlineData("build=350\neeprom=00000000000000000007", false, "The sensor needs to be calibrated before updating.")]
+        [InlineData("present=0\nbuild=420", false, "The sensor could not be identified.")]
+        public void SensorFlasherReportsWhyNothingWasFlashed(string state, bool advance, string message)
+        {
+            StandIn.Set(state);
+            string build = StandIn.Get("build");
+            using (MainForm form = StandIn.NewMainForm())
+            {
+                form.FlashSensor(advance);
+
+                StandIn.WaitFor(() => StandIn.Log(form).Contains(message));
+                Assert.Equal(build, StandIn.Get("build"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Checker stand-in: its port, and its state file (key=value lines; keys not written take
+    /// the stand-in's defaults).
+    /// </summary>
+    static class StandIn
+    {
+        public const string Port = "/dev/ttyUSB-checker";
+        const string State = "/tmp/melvivik-checker/state";
+
+        public static void Set(string state)
+        {
+            File.WriteAllText(State + ".new", state + "\n");
+            File.Replace(State + ".new", State, null);
+        }
+
+        public static string Get(string key)
+        {
+            return File.ReadAllLines(State).First(l => l.StartsWith(key + "=")).Substring(key.Length + 1);
+        }
+
+        public static CheckerCommunication Open()
+        {
+            CheckerCommunication checker = new CheckerCommunication();
+            Assert.Equal(0, checker.OpenPort(Port, 9600));
+            checker.Enable_Debug();
+            checker.Disable_EXT_EEPROM();
+            return checker;
+        }
+
+        public static MainForm NewMainForm()
+        {
+            Settings.Default.Input_CheckerCOMPort_DefaultValue = Port;
+            MainForm form = new MainForm("license.xml", SoftwareCode.DynamicUpdater, WS_Enums.WSOrbtainTokenAndOrIdType.DynamicUpdate);
+            form.Show();
+            return form;
+        }
+
+        public static string Log(MainForm form)
+        {
+            return form.Controls.OfType<RichTextBox>().Single().Text;
+        }
+
+        /// <summary>
+        /// Keeps the form's messages going while the flasher works on its thread.
+        /// </summary>
+        public static void WaitFor(Func<bool> done)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out");
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+}
