@@ -11,8 +11,10 @@ using Xunit;
 namespace MelviVik.Tests
 {
     /// <summary>
-    /// The Checker jobs against the serial stand-in (stubs/Checker).
+    /// The Checker jobs against the serial stand-in (stubs/Checker), one at a time on its port and
+    /// with no other test running.
     /// </summary>
+    [Collection("Checker")]
     public class CheckerTests
     {
         [Theory]
@@ -122,6 +124,11 @@ namespace MelviVik.Tests
                 Assert.Equal(build, StandIn.Get("build"));
             }
         }
+    }
+
+    [CollectionDefinition("Checker", DisableParallelization = true)]
+    public class CheckerCollection
+    {
     }
 
     /// <summary>

@@ -13,6 +13,7 @@ dotnet build MelviVik.slnx -nologo -v q || exit 1
 export MONO_IOMAP=all
 export PUBLIC="$(mktemp -d)"
 [ -x stubs/start.sh ] && { stubs/start.sh || exit 1; trap 'stubs/stop.sh' EXIT; }
+export LD_PRELOAD=/tmp/melvivik-checker/ptyserial.so   # Checker stand-in (stubs/Checker/up.sh): Mono opens its pty as a serial port
 LOG="$(mktemp)"
 xvfb-run -a dotnet test tests/Tests.csproj --no-build 2>&1 | tee "$LOG"
 passed=$(grep -oE 'Passed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
