@@ -15,6 +15,7 @@ exec 9>/tmp/melvivik-tests.lock; flock 9
 export MONO_IOMAP=all
 export PUBLIC="$(mktemp -d)"
 [ -x stubs/start.sh ] && { stubs/start.sh || exit 1; trap 'stubs/stop.sh' EXIT; }
+export LD_PRELOAD=/tmp/melvivik-checker/ptyserial.so   # Checker stand-in (stubs/Checker/up.sh): Mono opens its pty as a serial port
 LOG="$(mktemp)"
 xvfb-run -a dotnet test tests/Tests.csproj --no-build 2>&1 | tee "$LOG"
 passed=$(grep -oE 'Passed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
