@@ -793,6 +793,14 @@ namespace MelviVik
             }
         }
         /// <summary>
+        /// The flash as GARRALIAChecker.UpdateChecker starts it (its progress object is not used here).
+        /// </summary>
+        public bool Update(string filename, bool oldFirmware, GARRALIAChecker.UpdateChecker progress, UpdateChecker updateChecker)
+        {
+            return Update(filename, oldFirmware, 0, updateChecker);
+        }
+
+        /// <summary>
         /// Sends "boot". Old firmware first receives bootupdate.bin and then bootloader.bin from
         /// the Resources folder. Only after an "ACK" arrives within about 1 second is the given
         /// firmware file streamed. The method returns false when no "ACK" came, a block was not

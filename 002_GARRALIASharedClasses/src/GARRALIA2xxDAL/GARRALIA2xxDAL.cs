@@ -15,7 +15,7 @@ namespace GARRALIA2xxDAL
 
         public GARRALIA2xxDAL(string localDbFile)
         {
-            Type connectionType = Assembly.Load("Mono.Data.Sqlite").GetType("Mono.Data.Sqlite.SqliteConnection", true);
+            Type connectionType = Assembly.Load("Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756").GetType("Mono.Data.Sqlite.SqliteConnection", true);
             // The native library gets the path as it is, so Windows separators are turned into this
             // system's.
             m_Connection = (DbConnection)Activator.CreateInstance(connectionType,

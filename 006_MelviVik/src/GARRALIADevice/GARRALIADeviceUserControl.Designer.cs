@@ -68,6 +68,7 @@ namespace MelviVik.GARRALIADevice
             this.chk_ForceUpdate.Size = new System.Drawing.Size(150, 22);
             this.chk_ForceUpdate.TabIndex = 3;
             this.chk_ForceUpdate.Text = "Force update";
+            this.chk_ForceUpdate.CheckedChanged += new System.EventHandler(this.chk_ForceUpdate_CheckedChanged);
             // 
             // pnl_Update
             // 

@@ -70,7 +70,7 @@ namespace MelviVik.GARRALIADevice
         public GARRALIADeviceInfo deviceInfo2xx_340 { get; set; }
 
         public GARRALIA340Client p_GARRALIA340 { get; } = new GARRALIA340Client();
-        public GARRALIACheckerDetection p_Checker { get; set; }
+        public GARRALIAChecker.UpdateChecker p_Checker { get; set; }
         public UpdateFirmwareChecker p_updateFirmwareChecker { get; set; }
 
         /// <summary>
@@ -296,6 +296,11 @@ namespace MelviVik.GARRALIADevice
         private void rb_Custom_CheckedChanged(object sender, EventArgs e)
         {
             txt_IpAddress.Enabled = rb_Custom.Checked;
+        }
+
+        private void chk_ForceUpdate_CheckedChanged(object sender, EventArgs e)
+        {
+            Online.ChangeForceUpdate(chk_ForceUpdate.Checked);
         }
 
         private void OnUi(MethodInvoker action)

@@ -18,6 +18,8 @@ using WelreDor;
 using MelviVik.RAPSODY;
 using SingletonLogger.Logger;
 using System.IO;
+using WebserviceInterface;
+using MelviVik.Update;
 using General = MelviVik.Helpers.General;
 
 namespace MelviVik.TALLALIN
@@ -1987,7 +1989,7 @@ namespace MelviVik.TALLALIN
 
         public void UpdateCheckerDevice(object parameters)
         {
-            MelviVik.GARRALIAChecker.GARRALIACheckerDetection garraliaCheckerDetection = mainDeviceUser.p_Checker;
+            MelviVik.GARRALIAChecker.UpdateChecker garraliaCheckerDetection = mainDeviceUser.p_Checker;
 
             bool forceUpdate = (bool)parameters;
             m_ForceUpdate = forceUpdate;
@@ -2072,7 +2074,7 @@ namespace MelviVik.TALLALIN
                         if (mainDeviceUser.p_Checker.IsNoApp && mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware)
                         {
                             String portName = mainDeviceUser.p_Checker.p_checkerCommunication.PortName;
-                            mainDeviceUser.p_Checker.DetectChecker(portName, mainDeviceUser.p_softwareCode == GARRALIA.SharedClasses.Enums.SoftwareCode.GARRALIA12x, true);
+                            mainDeviceUser.p_Checker.CheckerFindPortCom(portName);
                             mainDeviceUser.p_Checker.IsNoApp = false;
                             if (mainDeviceUser.CurrentConnectedDeviceFamily == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Checker)
                             {
@@ -2139,7 +2141,7 @@ namespace MelviVik.TALLALIN
                 }
                 else
                 {
-                    mainDeviceUser.p_Checker.DetectChecker(mainDeviceUser.p_Checker.p_checkerCommunication.PortName, true, true);
+                    mainDeviceUser.p_Checker.CheckerFindPortCom(mainDeviceUser.p_Checker.p_checkerCommunication.PortName);
                 }
             }
         }
