@@ -24,6 +24,7 @@ namespace MelviVik
             this.menuSensor = new System.Windows.Forms.ToolStripMenuItem();
             this.menuUpdateSensor = new System.Windows.Forms.ToolStripMenuItem();
             this.menuUpdateSensorAdvanced = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnu_UploadKey = new System.Windows.Forms.ToolStripMenuItem();
             this.menuStrip.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -51,7 +52,8 @@ namespace MelviVik
             // menuStrip
             // 
             this.menuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.menuSensor});
+            this.menuSensor,
+            this.mnu_UploadKey});
             this.menuStrip.Name = "menuStrip";
             this.menuStrip.TabIndex = 3;
             // 
@@ -74,6 +76,12 @@ namespace MelviVik
             this.menuUpdateSensorAdvanced.Name = "menuUpdateSensorAdvanced";
             this.menuUpdateSensorAdvanced.Text = "Update sensor (advanced)";
             this.menuUpdateSensorAdvanced.Click += new System.EventHandler(this.menuUpdateSensorAdvanced_Click);
+            // 
+            // mnu_UploadKey
+            // 
+            this.mnu_UploadKey.Name = "mnu_UploadKey";
+            this.mnu_UploadKey.Text = "Upload key...";
+            this.mnu_UploadKey.Click += new System.EventHandler(this.mnu_UploadKey_Click);
             // 
             // MainForm
             // 
@@ -100,5 +108,6 @@ namespace MelviVik
         private System.Windows.Forms.ToolStripMenuItem menuSensor;
         private System.Windows.Forms.ToolStripMenuItem menuUpdateSensor;
         private System.Windows.Forms.ToolStripMenuItem menuUpdateSensorAdvanced;
+        private System.Windows.Forms.ToolStripMenuItem mnu_UploadKey;
     }
 }

@@ -5,11 +5,13 @@ using System.Windows.Forms;
 using GARRALIA.SharedClasses.Classes;
 using GARRALIA.SharedClasses.Enums;
 using MelviVik.GARRALIAChecker;
+using MelviVik.GARRALIADevice;
+using MelviVik.TALLALIN;
 
 namespace MelviVik
 {
     /// <summary>
-    /// Main window of the updater: a log box and a progress bar.
+    /// Main window of the updater: the device panel, a log box and a progress bar.
     /// </summary>
     public partial class MainForm : Form
     {
@@ -20,6 +22,7 @@ namespace MelviVik
         public static string licensePath;
 
         private WS_Enums.WSOrbtainTokenAndOrIdType m_tokenType;
+        private GARRALIADeviceUserControl devicePanel;
 
         public MainForm(string licenseFullFileName, SoftwareCode softwareCode, WS_Enums.WSOrbtainTokenAndOrIdType tokenType)
         {
@@ -27,6 +30,22 @@ namespace MelviVik
             licensePath = licenseFullFileName;
             SOFTWARECODE = softwareCode;
             m_tokenType = tokenType;
+            devicePanel = new GARRALIADeviceUserControl(softwareCode) { Dock = DockStyle.Top };
+            Controls.Add(devicePanel);
+            // Docked below the menu.
+            Controls.SetChildIndex(devicePanel, Controls.IndexOf(menuStrip));
+        }
+
+        /// <summary>
+        /// The one way to the key upload dialog; a 2xx instrument takes the GARRALIA27x key path.
+        /// </summary>
+        private void mnu_UploadKey_Click(object sender, EventArgs e)
+        {
+            DeviceFamilyType family = devicePanel.CurrentConnectedDeviceFamily;
+            using (frmKeyUpload form = new frmKeyUpload(family == DeviceFamilyType.TALLALIN ? DeviceFamilyType.GARRALIA27x : family))
+            {
+                form.ShowDialog(this);
+            }
         }
 
         /// <summary>
