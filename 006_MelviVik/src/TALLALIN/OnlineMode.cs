@@ -534,6 +534,7 @@ namespace MelviVik.TALLALIN
                 mainDeviceUser.ValidateIPAddress(true);
                 if (mainDeviceUser.IpAdress == "?")
                     return false;
+                ip_adress_device = mainDeviceUser.IpAdress;
             }
             else
             {
