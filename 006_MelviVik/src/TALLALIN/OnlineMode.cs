@@ -769,6 +769,7 @@ namespace MelviVik.TALLALIN
                                 if (UploadUpdateImages(updateImages, deviceIsDbOld))
                                 {
                                     m_DelegateUpdateProgressBar?.Invoke(m_Progress = 90);
+                                    _returnValue = true;
 
                                     var execGarralia270Image = updateImages.Where(updateImage => updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.FirmwareFpga || updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.Kernel || updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.ExecProgram || updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.Uboot);
 
@@ -852,6 +853,7 @@ namespace MelviVik.TALLALIN
             catch (Exception e)
             {
                 waitThreadUpdateFinish = false;
+                _returnValue = false;
                 LogMe(e.Message, "z_msgDeviceUpdateError", "z_capDeviceUpdateError", MessageBoxIcon.Hand);
                 m_Exception = e;
             }
@@ -1671,6 +1673,10 @@ namespace MelviVik.TALLALIN
                         case GARRALIA.SharedClasses.Enums.UpdateImageType.UpdateTool:
                             m_DelegateUpdateStatus?.Invoke("Installing " + updateImage.imageTypeDisplayName + " (v" + updateImage.version + ").");
                             m_update340Success = GARRALIA340DeviceUdpdate(updateImage);
+                            if (!m_update340Success)
+                            {
+                                throw new Exception("Error Installing " + updateImage.imageTypeDisplayName + ", aborting update process.");
+                            }
                             break;
                     }
                 }
@@ -2273,6 +2279,7 @@ namespace MelviVik.TALLALIN
                     }
                     else
                     {
+                        isOk = false;
                         Log.Instance.LogMsg(stdError, Log.Level.Error);
                     }
 
