@@ -1944,7 +1944,8 @@ namespace MelviVik.TALLALIN
             {
                 WebClient myWebClient = new WebClient();
                 var request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi", ipAddress));
-                var response = (HttpWebResponse)request.GetResponse();
+                // The response is closed, or the third request waits for a free connection.
+                using (var response = (HttpWebResponse)request.GetResponse())
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -1968,7 +1969,7 @@ namespace MelviVik.TALLALIN
 
             WebClient myWebClient = new WebClient();
             var request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi?action=getversion", ipAddress));
-            var httpResponse = (HttpWebResponse)request.GetResponse();
+            using (var httpResponse = (HttpWebResponse)request.GetResponse())
 
             if (httpResponse.StatusCode == HttpStatusCode.OK)
             {
