@@ -130,7 +130,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             m_tm = new DigitalMessages();
             m_ipAddress = ipAddress;
             // The device password is chosen from the address set for each device family; any other
-            // address leaves m_pwd null until the Pwd setter is used.
+            // (custom) address takes the password of the default family.
             if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA340))
             {
                 m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA340);
@@ -142,6 +142,10 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             else if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA300))
             {
                 m_pwd = m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA300);
+            }
+            else
+            {
+                m_pwd = Utils.GetDevicePwd(m_DeviceFamily);
             }
 
             m_filelist = new ArrayList();
