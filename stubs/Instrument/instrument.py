@@ -109,11 +109,14 @@ def write_info():
     pcb = int.from_bytes(EEPROM[2:6], "big")
     eq = int.from_bytes(EEPROM[6:10], "big")
     serial = int.from_bytes(rom_id(), "big") >> 8 & 0xFFFFFFFF
+    # A 2xx writes its versions as whole numbers (the program reads them with int.TryParse); the
+    # program takes a 340's firmware version from the dotted string.
+    versions = ("2714", "41498", "17", "201803") if FAMILY == "2xx" else ("3.4.2", "4.14.98", "1.7", "2018.03")
     info = ("<Device><Information><InfoVersion Value=\"2\"/><FirmwareVersion Value=\"%s\"/>"
-            "<KernelVersion Value=\"4.14.98\"/><FpgaVersion Value=\"1.7\"/><UBootVersion Value=\"2018.03\"/>"
+            "<KernelVersion Value=\"%s\"/><FpgaVersion Value=\"%s\"/><UBootVersion Value=\"%s\"/>"
             "<SerialNr Value=\"%d\"/><PcbIssue Value=\"%d\"/><PcbNr Value=\"%d\"/><EqNr Value=\"%d\"/>"
             "<BluetoothVersion Value=\"1.2\"/></Information>"
-            % ("2.7.14" if FAMILY == "2xx" else "3.4.2", serial, EEPROM[18], pcb, eq))
+            % (versions + (serial, EEPROM[18], pcb, eq)))
     if FAMILY == "2xx":
         path = "/var/lock/garralia270appInfo.xml"
         info += "</Device>\n"
