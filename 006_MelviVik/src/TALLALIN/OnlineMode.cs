@@ -1570,7 +1570,7 @@ namespace MelviVik.TALLALIN
                         if (retry == m_retries)
                         {
                             LogMe("Could not download the " + updateImage.imageDescription + " from the FTP server, aborting update process.",
-                                string.Empty, "z_msgDeviceUpdateError", MessageBoxIcon.Hand);
+                                "z_msgDeviceUpdateError", "z_capDeviceUpdateError", MessageBoxIcon.Hand);
                             _returnValue = false;
                         }
                     }
