@@ -14,6 +14,8 @@ dotnet build MelviVik.slnx -nologo -v q || exit 1
 exec 9>/tmp/melvivik-tests.lock; flock 9
 export MONO_IOMAP=all
 export PUBLIC="$(mktemp -d)"
+# Mono's file dialog opens on the desktop folder and stops at a message box when it is missing.
+export XDG_DESKTOP_DIR="$PUBLIC"
 [ -x stubs/start.sh ] && { stubs/start.sh || exit 1; trap 'stubs/stop.sh' EXIT; }
 export LD_PRELOAD=/tmp/melvivik-checker/ptyserial.so   # Checker stand-in (stubs/Checker/up.sh): Mono opens its pty as a serial port
 LOG="$(mktemp)"
