@@ -202,7 +202,7 @@ namespace MelviVik.GARRALIADevice
 
         public void EnableRadioBtnCustom(bool enable)
         {
-            OnUi(() => rb_Custom.Enabled = txt_IpAddress.Enabled = enable);
+            OnUi(() => txt_IpAddress.Enabled = (rb_Custom.Enabled = enable) && rb_Custom.Checked);
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace MelviVik.GARRALIADevice
         /// </summary>
         public void EnableControl(bool enable)
         {
-            OnUi(() => rb_Default.Enabled = rb_Custom.Enabled = txt_IpAddress.Enabled = enable);
+            OnUi(() => txt_IpAddress.Enabled = (rb_Default.Enabled = rb_Custom.Enabled = enable) && rb_Custom.Checked);
         }
 
         public void EnableForceUpdateCheckBox(bool enable)
