@@ -1577,6 +1577,8 @@ namespace MelviVik.TALLALIN
                 }
                 m_DelegateUpdateProgressBar?.Invoke(++m_Progress);
             }
+            // FtpConnection scaled the shared bar to the file size; the update goes on in percent.
+            m_DelegateSetupProgressBar?.Invoke(0, 100, m_Progress);
 
             return _returnValue;
         }
