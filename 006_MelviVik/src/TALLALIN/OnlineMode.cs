@@ -10,7 +10,6 @@ using FSM.DotNetSSH;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Reflection;
-using MelviVik.PortCOMDLL;
 using System.Linq;
 using GARRALIA.SharedClasses.Helpers;
 using GARRALIA.SharedClasses.Style;
@@ -19,6 +18,9 @@ using WelreDor;
 using MelviVik.RAPSODY;
 using SingletonLogger.Logger;
 using System.IO;
+using WebserviceInterface;
+using MelviVik.Update;
+using General = MelviVik.Helpers.General;
 
 namespace MelviVik.TALLALIN
 {
@@ -532,6 +534,7 @@ namespace MelviVik.TALLALIN
                 mainDeviceUser.ValidateIPAddress(true);
                 if (mainDeviceUser.IpAdress == "?")
                     return false;
+                ip_adress_device = mainDeviceUser.IpAdress;
             }
             else
             {
@@ -766,6 +769,7 @@ namespace MelviVik.TALLALIN
                                 if (UploadUpdateImages(updateImages, deviceIsDbOld))
                                 {
                                     m_DelegateUpdateProgressBar?.Invoke(m_Progress = 90);
+                                    _returnValue = true;
 
                                     var execGarralia270Image = updateImages.Where(updateImage => updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.FirmwareFpga || updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.Kernel || updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.ExecProgram || updateImage.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.Uboot);
 
@@ -849,6 +853,7 @@ namespace MelviVik.TALLALIN
             catch (Exception e)
             {
                 waitThreadUpdateFinish = false;
+                _returnValue = false;
                 LogMe(e.Message, "z_msgDeviceUpdateError", "z_capDeviceUpdateError", MessageBoxIcon.Hand);
                 m_Exception = e;
             }
@@ -1180,7 +1185,7 @@ namespace MelviVik.TALLALIN
 
             int wsVersion = 0;
 
-            if (ipAddress == "192.168.200.1")
+            if (ipAddress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx))
             {
                 try
                 {
@@ -1281,7 +1286,7 @@ namespace MelviVik.TALLALIN
                 deviceInfo.p_UbootVersionNo = tmpValue;
             }
 
-            if (ipAddress == "192.168.210.1")
+            if (ipAddress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
             {
                 deviceInfo.p_DeviceType = GARRALIA.SharedClasses.Enums.DeviceType.deviceGT340;
                 mainDeviceUser.p_GARRALIA340.p_device340Info = new WelreDor.GARRALIA340DeviceInfo();
@@ -1328,7 +1333,7 @@ namespace MelviVik.TALLALIN
         private string GetDeviceXmlPath(string IpAdress)
         {
             mainDeviceUser.ValidateIPAddress(true);
-            if (IpAdress == "192.168.210.1")
+            if (IpAdress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
             {
                 return "/var/garralia280info/sdtappInfo.xml";
             }
@@ -1565,13 +1570,15 @@ namespace MelviVik.TALLALIN
                         if (retry == m_retries)
                         {
                             LogMe("Could not download the " + updateImage.imageDescription + " from the FTP server, aborting update process.",
-                                string.Empty, "z_msgDeviceUpdateError", MessageBoxIcon.Hand);
+                                "z_msgDeviceUpdateError", "z_capDeviceUpdateError", MessageBoxIcon.Hand);
                             _returnValue = false;
                         }
                     }
                 }
                 m_DelegateUpdateProgressBar?.Invoke(++m_Progress);
             }
+            // FtpConnection scaled the shared bar to the file size; the update goes on in percent.
+            m_DelegateSetupProgressBar?.Invoke(0, 100, m_Progress);
 
             return _returnValue;
         }
@@ -1668,6 +1675,10 @@ namespace MelviVik.TALLALIN
                         case GARRALIA.SharedClasses.Enums.UpdateImageType.UpdateTool:
                             m_DelegateUpdateStatus?.Invoke("Installing " + updateImage.imageTypeDisplayName + " (v" + updateImage.version + ").");
                             m_update340Success = GARRALIA340DeviceUdpdate(updateImage);
+                            if (!m_update340Success)
+                            {
+                                throw new Exception("Error Installing " + updateImage.imageTypeDisplayName + ", aborting update process.");
+                            }
                             break;
                     }
                 }
@@ -1683,7 +1694,7 @@ namespace MelviVik.TALLALIN
         public bool TestFlash(int noOfTests)
         {
             if (tf == null)
-                tf = new TransferForm("192.168.200.1", !m_ShowMessageBoxes, mainDeviceUser.sshCp_OnTransferStart, mainDeviceUser.sshCp_OnTransferProgress, mainDeviceUser.sshCp_OnTransferEnd);
+                tf = new TransferForm(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx), !m_ShowMessageBoxes, mainDeviceUser.sshCp_OnTransferStart, mainDeviceUser.sshCp_OnTransferProgress, mainDeviceUser.sshCp_OnTransferEnd);
 
             bool result = true;
             String targetFilePath = BusinessLogic.p_UpdateFolder + "//firmware.tallalin";
@@ -1935,7 +1946,8 @@ namespace MelviVik.TALLALIN
             {
                 WebClient myWebClient = new WebClient();
                 var request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi", ipAddress));
-                var response = (HttpWebResponse)request.GetResponse();
+                // The response is closed, or the third request waits for a free connection.
+                using (var response = (HttpWebResponse)request.GetResponse())
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -1959,7 +1971,7 @@ namespace MelviVik.TALLALIN
 
             WebClient myWebClient = new WebClient();
             var request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}/cgi-bin/xmlservice.cgi?action=getversion", ipAddress));
-            var httpResponse = (HttpWebResponse)request.GetResponse();
+            using (var httpResponse = (HttpWebResponse)request.GetResponse())
 
             if (httpResponse.StatusCode == HttpStatusCode.OK)
             {
@@ -1987,7 +1999,7 @@ namespace MelviVik.TALLALIN
 
         public void UpdateCheckerDevice(object parameters)
         {
-            MelviVik.GARRALIAChecker.GARRALIACheckerDetection garraliaCheckerDetection = mainDeviceUser.p_Checker;
+            MelviVik.GARRALIAChecker.UpdateChecker garraliaCheckerDetection = mainDeviceUser.p_Checker;
 
             bool forceUpdate = (bool)parameters;
             m_ForceUpdate = forceUpdate;
@@ -2072,7 +2084,7 @@ namespace MelviVik.TALLALIN
                         if (mainDeviceUser.p_Checker.IsNoApp && mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware)
                         {
                             String portName = mainDeviceUser.p_Checker.p_checkerCommunication.PortName;
-                            mainDeviceUser.p_Checker.DetectChecker(portName, mainDeviceUser.p_softwareCode == GARRALIA.SharedClasses.Enums.SoftwareCode.GARRALIA12x, true);
+                            mainDeviceUser.p_Checker.CheckerFindPortCom(portName);
                             mainDeviceUser.p_Checker.IsNoApp = false;
                             if (mainDeviceUser.CurrentConnectedDeviceFamily == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Checker)
                             {
@@ -2139,7 +2151,7 @@ namespace MelviVik.TALLALIN
                 }
                 else
                 {
-                    mainDeviceUser.p_Checker.DetectChecker(mainDeviceUser.p_Checker.p_checkerCommunication.PortName, true, true);
+                    mainDeviceUser.p_Checker.CheckerFindPortCom(mainDeviceUser.p_Checker.p_checkerCommunication.PortName);
                 }
             }
         }
@@ -2200,7 +2212,7 @@ namespace MelviVik.TALLALIN
             {
                 MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo m_KeyBitInfo = new MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo();
 
-                MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer digMessTransfer = new MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer("192.168.200.1");
+                MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer digMessTransfer = new MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx));
                 digMessTransfer.ReadKeyBitInformation(m_KeyBitInfo);
                 MessageBox.Show(m_KeyBitInfo.p_KeyBit[20].ToString(), "Webservice key enabled");
             }
@@ -2229,7 +2241,7 @@ namespace MelviVik.TALLALIN
         {
             bool isOk = false;
 
-            SshExec sshCmd = new SshExec("192.168.210.1", GARRALIA.SharedClasses.Helpers.Utils.GetDeviceUser(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340), GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340));
+            SshExec sshCmd = new SshExec(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340), GARRALIA.SharedClasses.Helpers.Utils.GetDeviceUser(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340), GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340));
             try
             {
                 sshCmd.Connect();
@@ -2270,6 +2282,7 @@ namespace MelviVik.TALLALIN
                     }
                     else
                     {
+                        isOk = false;
                         Log.Instance.LogMsg(stdError, Log.Level.Error);
                     }
 
