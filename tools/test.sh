@@ -16,10 +16,10 @@ export MONO_IOMAP=all
 export PUBLIC="$(mktemp -d)"
 # Mono's file dialog opens on the desktop folder and stops at a message box when it is missing.
 export XDG_DESKTOP_DIR="$PUBLIC"
-[ -x stubs/start.sh ] && { stubs/start.sh || exit 1; trap 'stubs/stop.sh' EXIT; }
+[ -x stubs/start.sh ] && { stubs/start.sh 9>&- || exit 1; trap 'stubs/stop.sh' EXIT; }
 export LD_PRELOAD=/tmp/melvivik-checker/ptyserial.so   # Checker stand-in (stubs/Checker/up.sh): Mono opens its pty as a serial port
 LOG="$(mktemp)"
-xvfb-run -a dotnet test tests/Tests.csproj --no-build 2>&1 | tee "$LOG"
+timeout 3600 xvfb-run -a dotnet test tests/Tests.csproj --no-build --logger "console;verbosity=normal" 2>&1 | tee "$LOG"
 passed=$(grep -oE 'Passed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
 failed=$(grep -oE 'Failed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
 echo "${passed:-0} passed, ${failed:-0} failed"
