@@ -67,7 +67,10 @@ namespace MelviVik.Tests
         [Fact]
         public void UnknownDeviceAnswersNoDevice()
         {
-            UpdateRequestResponse update = new ExtranetProxyClient("", "", "").CreateDeviceUpdateRequest(new GARRALIADeviceInfo(), Environment.Production, true);
+            // a device type no catalogue lists
+            GARRALIADeviceInfo device = new GARRALIADeviceInfo { p_DeviceType = (DeviceType)200 };
+
+            UpdateRequestResponse update = new ExtranetProxyClient("", "", "").CreateDeviceUpdateRequest(device, Environment.Production, true);
 
             Assert.Equal("NODEVICE", update.statusCode);
             Assert.Empty(update.updateImages);
