@@ -20,7 +20,8 @@ export XDG_DESKTOP_DIR="$PUBLIC"
 export LD_PRELOAD=/tmp/melvivik-checker/ptyserial.so   # Checker stand-in (stubs/Checker/up.sh): Mono opens its pty as a serial port
 LOG="$(mktemp)"
 timeout 3600 xvfb-run -a dotnet test tests/Tests.csproj --no-build --logger "console;verbosity=normal" 2>&1 | tee "$LOG"
+rc=${PIPESTATUS[0]}
 passed=$(grep -oE 'Passed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
 failed=$(grep -oE 'Failed: +[0-9]+' "$LOG" | grep -oE '[0-9]+' | tail -1)
 echo "${passed:-0} passed, ${failed:-0} failed"
-[ -n "$passed" ] && [ "${failed:-1}" = 0 ]
+[ -n "$passed" ] && [ "${failed:-0}" = 0 ] && [ "$rc" = 0 ]
