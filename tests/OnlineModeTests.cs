@@ -9,6 +9,7 @@ using GARRALIA.SharedClasses.Enums;
 using GARRALIA.SharedClasses.Helpers;
 using MelviVik.Business;
 using MelviVik.GARRALIADevice;
+using MelviVik.RAPSODY;
 using MelviVik.TALLALIN;
 using WebserviceInterface;
 using Xunit;
@@ -36,6 +37,9 @@ namespace MelviVik.Tests
             m_form.Show();
             m_panel = m_form.Controls.OfType<GARRALIADeviceUserControl>().Single();
             m_online = m_panel.Online;
+            // Off the log box: Mono draws a text box's caret from whichever thread paints, here the
+            // update thread's dialogs too, and two threads drawing it at once crash the run.
+            m_form.ActiveControl = m_online.Controls["btn_UpdateDevice"];
             m_online.IgnoreInvalidLicense = true;
             // The options file other tests leave behind is read here once; the force-update box decides.
             m_online.ChangeForceUpdate(false);
@@ -52,16 +56,23 @@ namespace MelviVik.Tests
 
         string Status => m_panel.Controls.Find("lbl_UpdateStatus", true).Single().Text;
 
-        /// <summary>Presses the Update button of the device panel and returns the message boxes shown.</summary>
-        List<string> PressUpdate(bool force = false)
+        /// <summary>
+        /// Presses the Update button of the device panel and returns the message boxes shown, once
+        /// the update threads have ended (a RAPsodyBox update, on a thread of its own, gives the
+        /// force-update box back last).
+        /// </summary>
+        List<string> PressUpdate(bool force = false, bool ownThread = false)
         {
-            ((CheckBox)m_panel.Controls["chk_ForceUpdate"]).Checked = force;
+            CheckBox forceUpdate = (CheckBox)m_panel.Controls["chk_ForceUpdate"];
+            forceUpdate.Checked = force;
             using (DialogDriver driver = new DialogDriver(null))
             {
                 ((Button)m_online.Controls["btn_UpdateDevice"]).PerformClick();
                 // The update thread may still show its last box after the button is released.
                 while (m_online.ListThreadsForm.Any(t => t.IsAlive))
                     Application.DoEvents();
+                if (ownThread)
+                    StandIn.WaitFor(() => forceUpdate.Enabled);
                 return driver.Messages;
             }
         }
@@ -199,6 +210,58 @@ namespace MelviVik.Tests
             Assert.Equal(version, Sh(G340, "cut -d# -f2 /var/garralia280info/Log/updatePackageVersion.log"));
             Assert.Equal(success, m_online.p_updateSuccess);
             Sh(G340, "echo 'GARRALIA340UpdatePackage#3.4.2' > /var/garralia280info/Log/updatePackageVersion.log");
+        }
+
+        /// <summary>The RAPsodyBox stand-in starts at update package 1.0.0, PCB serial id 1A2B3C4D.</summary>
+        static string Box(string command)
+        {
+            GARRALIARapsodyCommunicationSSH box = new GARRALIARapsodyCommunicationSSH(false, false);
+            string answer = command == null ? box.GetVersion() : box.RunCommandSimple(command);
+            box.DisconnectionSSH();
+            return answer;
+        }
+
+        [Theory]
+        [InlineData(101, "RAPsodyBox update completed.")]
+        [InlineData(100, "Firmware of RAPsodyBox is up to date.")]
+        public void Update_of_the_RAPsodyBox_runs_a_newer_package_from_the_catalogue(int version, string status)
+        {
+            string package = Path.Combine(UpdateStandIn.Folder, "ftp", Catalogue, "RAPsodyBoxUpdatePackage-101.self");
+            Directory.CreateDirectory(Path.GetDirectoryName(package));
+            File.WriteAllText(package, "#!/bin/sh\necho 'RAPsodyBoxUpdatePackage #1.0.1' >> /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log\n");
+            UpdateStandIn.SetCatalogue(Catalogue, "pcb 1A2B3C4D", "UpdateTool RAPsody " + version + " online-mode RAPsodyBoxUpdatePackage-101.self");
+            m_panel.SetCurrentDeviceSelected(DeviceFamilyType.RAPsodyBox);
+            try
+            {
+                PressUpdate(ownThread: true);
+
+                Assert.Contains(status, m_status);
+                Assert.Equal(version.ToString(), Box(null));
+                Assert.Equal(version == 101, Box("ls /home/pi").Contains("RAPsodyBoxUpdatePackage-101.self"));
+            }
+            finally
+            {
+                Box("echo 'RAPsodyBoxUpdatePackage installed #1.0.0' > /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log; rm -f /home/pi/*.self");
+            }
+        }
+
+        /// <summary>A PCB the update server does not know is forced to the package built into the program.</summary>
+        [Fact]
+        public void Forced_update_of_an_unregistered_RAPsodyBox_installs_the_built_in_package()
+        {
+            m_panel.SetCurrentDeviceSelected(DeviceFamilyType.RAPsodyBox);
+            try
+            {
+                PressUpdate(force: true, ownThread: true);
+
+                Assert.Contains("Your device is not registered on the Extranet.", m_status);
+                Assert.Contains("RAPsodyBox update completed.", m_status);
+                Assert.Equal("101", Box(null));
+            }
+            finally
+            {
+                Box("echo 'RAPsodyBoxUpdatePackage installed #1.0.0' > /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log; rm -f /home/pi/*.self");
+            }
         }
 
         [Fact]

@@ -3,7 +3,7 @@
 # 127.0.0.4:22 inside its own mount namespace, where user pi (password raspberry, passwordless
 # sudo) has /home/pi/GARRALIA/serial, the update package log, i2cget/i2cset over a 256-byte
 # EEPROM file, SFTP and a dash login shell whose prompt holds ":~$". The select button: a file
-# /run/rapsodybox/box/switch, once created, makes the login shell print SWITCH.
+# /run/rapsodybox/box/switch, once created, prints SWITCH on pi's open terminals.
 # The machine's own /etc and /home are not changed. Stop with down.sh.
 set -e
 RUN=/run/rapsodybox
@@ -21,16 +21,20 @@ if [ "$1" = inside ]; then
   mkdir -p /home/pi/GARRALIA
   printf '123456789\n000004711\n0X1A2B3C4D\n' > /home/pi/GARRALIA/serial
   printf 'RAPsodyBoxUpdatePackage installed #1.0.0\n' > /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log
-  cat > /home/pi/.profile <<'EOP'
-PS1='pi@raspberrypi:~$ '
-# select button: prints SWITCH on the console when the switch file appears, while this shell lives
-( while kill -0 $$ 2>/dev/null; do
-    [ -e /run/rapsodybox/box/switch ] && rm -f /run/rapsodybox/box/switch && echo SWITCH
-    sleep 0.2
-  done ) &
-EOP
+  echo "PS1='pi@raspberrypi:~\$ '" > /home/pi/.profile
   chown -R pi:pi /home/pi
-  exec /usr/sbin/sshd -f $RUN/sshd_config
+  /usr/sbin/sshd -f $RUN/sshd_config
+  # The select button: once the switch file appears, SWITCH is printed on every terminal pi has
+  # open, until sshd is stopped.
+  ( set +e; sleep 1
+    while [ -s $RUN/sshd.pid ]; do
+      if [ -e $BOX/switch ]; then
+        rm -f $BOX/switch
+        for t in /dev/pts/[0-9]*; do [ "$(stat -c %u $t)" = 1000 ] && echo SWITCH > $t; done
+      fi
+      sleep 0.2
+    done ) </dev/null >/dev/null 2>&1 &
+  exit 0
 fi
 
 cd "$(dirname "$0")"

@@ -1018,15 +1018,15 @@ namespace MelviVik.TALLALIN
 
                 p_DelegateUpdateStatus?.Invoke("Transfer the update file to the device.");
                 p_DelegateUpdateProgressBar?.Invoke(50);
-                if (rapsodyCommunicationSSH.CopyFileWindowsToLinux(PATH_UPDATE_DIRECTORY, General.GetRAPsodyBoxUpdateFolder(mainDeviceUser.p_softwareCode) + "\\RAPsodyBoxUpdatePackage.self", "", ""))
+                if (rapsodyCommunicationSSH.CopyFileWindowsToLinux(PATH_UPDATE_DIRECTORY, General.GetRAPsodyBoxUpdateFolder(mainDeviceUser.p_softwareCode) + "\\" + _fileName, "", ""))
                 {
                     p_DelegateUpdateStatus?.Invoke("The file has been successfully transferred to the RAPsodyBox.");
                     p_DelegateUpdateProgressBar?.Invoke(60);
-                    rapsodyCommunicationSSH.RunCommandSimple("sudo chmod 777 " + PATH_UPDATE_DIRECTORY + "RAPsodyBoxUpdatePackage.self");
+                    rapsodyCommunicationSSH.RunCommandSimple("sudo chmod 777 " + PATH_UPDATE_DIRECTORY + _fileName);
                     p_DelegateUpdateStatus?.Invoke("The update will start.");
                     p_DelegateUpdateProgressBar?.Invoke(70);
                     /* -----------------------Update execution--------------------------------*/
-                    string resultCommand = rapsodyCommunicationSSH.RunCommandSimple("sudo " + PATH_UPDATE_DIRECTORY + "RAPsodyBoxUpdatePackage.self" + (m_ForceUpdate == true ? " 1" : String.Empty));
+                    string resultCommand = rapsodyCommunicationSSH.RunCommandSimple("sudo " + PATH_UPDATE_DIRECTORY + _fileName + (m_ForceUpdate == true ? " 1" : String.Empty));
 
                     p_DelegateUpdateStatus?.Invoke("the file has been transferred to the RAPsodyBox.");
                     /*---------------------------------------------------------------------*/
