@@ -50,6 +50,11 @@ namespace MelviVik.GARRALIADevice
             Online.enabledForceUpdateCheckBoxDelegate = EnableForceUpdateCheckBox;
             pnl_Update.Controls.Add(Online);
 
+            p_updateFirmwareChecker = new UpdateFirmwareChecker();
+            p_updateFirmwareChecker.delegateSetupProgressBar = SetupProgressBar;
+            p_updateFirmwareChecker.delegateUpdateProgressBarChecker = UpdateProgressBar;
+            p_updateFirmwareChecker.delegateUpdateStatus = UpdateStatus;
+
             DisplayPnlBottom(false);
         }
 
@@ -116,7 +121,11 @@ namespace MelviVik.GARRALIADevice
                     return;
                 }
             }
-            CheckerConnected(p_Checker != null && p_Checker.IsCheckerConnected());
+            if (p_Checker == null)
+            {
+                p_Checker = new GARRALIAChecker.UpdateChecker(this);
+            }
+            CheckerConnected(p_Checker.IsCheckerConnected());
         }
 
         private static bool AddressAnswers(string ipAddress)
