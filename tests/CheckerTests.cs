@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using GARRALIA.SharedClasses.Classes;
 using GARRALIA.SharedClasses.Enums;
+using MelviVik.GARRALIADevice;
 using MelviVik.Properties;
 using Xunit;
 
@@ -124,6 +126,88 @@ namespace MelviVik.Tests
                 Assert.Equal(build, StandIn.Get("build"));
             }
         }
+
+        [Theory]
+        [InlineData("", true, "3.2.500", 123456L)]
+        [InlineData("present=0", false, null, null)]
+        public void DevicePanelFindsTheCheckerOnItsPortAndReadsItsVersionAndEquipmentNumber(string state, bool found, string firmware, long? equipment)
+        {
+            StandIn.Set(state);
+            using (MainForm form = StandIn.NewMainForm())
+            {
+                GARRALIAChecker.UpdateChecker checker = StandIn.NewChecker(form);
+
+                Assert.Equal((found, firmware, equipment), (checker.IsCheckerConnected(), checker.p_firmware, checker.p_deviceInfo?.p_DeviceNr));
+            }
+        }
+
+        /// <summary>
+        /// An old firmware (build 350, identity in the old EEPROM layout) gets the web service's image
+        /// over FTP, and its identity is written back in the new layout.
+        /// </summary>
+        [Fact]
+        public void UpdateButtonFlashesTheWebServiceImageAndRewritesTheIdentityInTheNewLayout()
+        {
+            // Old layout: equipment number 654321 at 0x01 (4 bytes), PCB number 4242 at 0x05.
+            StandIn.Set("build=350\neeprom=00F1FB090092100000");
+            StandIn.ServeImage("3.2.530");
+            try
+            {
+                using (MainForm form = StandIn.NewMainForm())
+                {
+                    Assert.Empty(StandIn.PressUpdate(form));
+                    Assert.True(StandIn.Panel(form).Online.p_updateSuccess);
+                }
+            }
+            finally
+            {
+                UpdateStandIn.SetCatalogue("checker");
+            }
+            Assert.Equal("3.2.530", StandIn.Get("major") + "." + StandIn.Get("minor") + "." + StandIn.Get("build"));
+            // New layout: the equipment number at 0x01 (8 bytes), the PCB number at 0x10.
+            string eeprom = StandIn.Get("eeprom");
+            Assert.Equal(("F1FB090000000000", "92100000"), (eeprom.Substring(2, 16), eeprom.Substring(32, 8)));
+        }
+
+        /// <summary>
+        /// A Checker with only its bootloader gets the bundled image, whatever the web service says.
+        /// </summary>
+        [Fact]
+        public void UpdateButtonFlashesTheBundledImageIntoACheckerWithoutApplication()
+        {
+            StandIn.Set("app=0");
+            using (MainForm form = StandIn.NewMainForm())
+            {
+                Assert.Empty(StandIn.PressUpdate(form));
+                Assert.True(StandIn.Panel(form).Online.p_updateSuccess);
+            }
+            Assert.Equal(("1", "520"), (StandIn.Get("app"), StandIn.Get("build")));
+        }
+
+        /// <summary>
+        /// A flash the bootloader refuses, and a Checker gone from its port: the update fails.
+        /// </summary>
+        [Theory]
+        [InlineData("bootloader=1")]
+        [InlineData("present=0")]
+        public void UpdateButtonReportsAFailedUpdateAndLeavesTheFirmware(string state)
+        {
+            StandIn.Set(state);
+            StandIn.ServeImage("3.2.530");
+            try
+            {
+                using (MainForm form = StandIn.NewMainForm())
+                {
+                    Assert.Empty(StandIn.PressUpdate(form));
+                    Assert.False(StandIn.Panel(form).Online.p_updateSuccess);
+                }
+            }
+            finally
+            {
+                UpdateStandIn.SetCatalogue("checker");
+            }
+            Assert.Equal("500", StandIn.Get("build"));
+        }
     }
 
     [CollectionDefinition("Checker", DisableParallelization = true)]
@@ -140,8 +224,13 @@ namespace MelviVik.Tests
         public const string Port = "/dev/ttyUSB-checker";
         const string State = "/tmp/melvivik-checker/state";
 
+        static GARRALIAChecker.UpdateChecker s_checker;
+
         public static void Set(string state)
         {
+            // The poll thread of the last test's Checker closes its port once that form is gone.
+            if (s_checker != null)
+                WaitFor(() => s_checker.p_checkerCommunication.p_PortState != CheckerCommunication.PortState.Opened);
             File.WriteAllText(State + ".new", state + "\n");
             File.Replace(State + ".new", State, null);
         }
@@ -166,6 +255,52 @@ namespace MelviVik.Tests
             MainForm form = new MainForm("license.xml", SoftwareCode.DynamicUpdater, WS_Enums.WSOrbtainTokenAndOrIdType.DynamicUpdate);
             form.Show();
             return form;
+        }
+
+        public static GARRALIADeviceUserControl Panel(MainForm form)
+        {
+            return form.Controls.OfType<GARRALIADeviceUserControl>().Single();
+        }
+
+        /// <summary>
+        /// The panel's Checker, created as the panel does when no address answers: it scans the
+        /// ports and starts its poll thread.
+        /// </summary>
+        public static GARRALIAChecker.UpdateChecker NewChecker(MainForm form)
+        {
+            GARRALIADeviceUserControl panel = Panel(form);
+            return s_checker = panel.p_Checker = new GARRALIAChecker.UpdateChecker(panel);
+        }
+
+        /// <summary>
+        /// Selects the Checker in the device panel, as its scan does when no address answers (the
+        /// instrument stand-ins always do), presses Update and returns the message boxes shown.
+        /// </summary>
+        public static List<string> PressUpdate(MainForm form)
+        {
+            GARRALIADeviceUserControl panel = Panel(form);
+            NewChecker(form);
+            panel.SetCurrentDeviceSelected(DeviceFamilyType.Checker);
+            panel.Online.IgnoreInvalidLicense = true;
+            using (DialogDriver driver = new DialogDriver(null))
+            {
+                ((Button)panel.Online.Controls["btn_UpdateDevice"]).PerformClick();
+                while (panel.Online.ListThreadsForm.Any(t => t.IsAlive))
+                    Application.DoEvents();
+                return driver.Messages;
+            }
+        }
+
+        /// <summary>
+        /// The web service lists the Checker image x.y.z (for device type 0, which the Checker's
+        /// scan leaves), served over FTP; the catalogue "checker" is emptied after the test.
+        /// </summary>
+        public static void ServeImage(string version)
+        {
+            string folder = Path.Combine(UpdateStandIn.Folder, "ftp", "checker");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "checker-" + version + ".bin"), "FIRMWARE " + version + "\n");
+            UpdateStandIn.SetCatalogue("checker", "Firmware 0 " + version.Replace(".", "") + " checker checker-" + version + ".bin");
         }
 
         public static string Log(MainForm form)
