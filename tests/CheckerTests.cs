@@ -185,15 +185,17 @@ namespace MelviVik.Tests
         }
 
         /// <summary>
-        /// A flash the bootloader refuses, and a Checker gone from its port: the update fails.
+        /// A flash the bootloader refuses, a Checker gone from its port and an image the FTP server
+        /// lacks: the update fails.
         /// </summary>
         [Theory]
-        [InlineData("bootloader=1")]
-        [InlineData("present=0")]
-        public void UpdateButtonReportsAFailedUpdateAndLeavesTheFirmware(string state)
+        [InlineData("bootloader=1", true)]
+        [InlineData("present=0", true)]
+        [InlineData("", false)]
+        public void UpdateButtonReportsAFailedUpdateAndLeavesTheFirmware(string state, bool onFtp)
         {
             StandIn.Set(state);
-            StandIn.ServeImage("3.2.530");
+            StandIn.ServeImage(onFtp ? "3.2.530" : "3.2.540", onFtp);
             try
             {
                 using (MainForm form = StandIn.NewMainForm())
@@ -293,13 +295,16 @@ namespace MelviVik.Tests
 
         /// <summary>
         /// The web service lists the Checker image x.y.z (for device type 0, which the Checker's
-        /// scan leaves), served over FTP; the catalogue "checker" is emptied after the test.
+        /// scan leaves), served over FTP or not; the catalogue "checker" is emptied after the test.
         /// </summary>
-        public static void ServeImage(string version)
+        public static void ServeImage(string version, bool onFtp = true)
         {
-            string folder = Path.Combine(UpdateStandIn.Folder, "ftp", "checker");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "checker-" + version + ".bin"), "FIRMWARE " + version + "\n");
+            string file = Path.Combine(UpdateStandIn.Folder, "ftp", "checker", "checker-" + version + ".bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            if (onFtp)
+                File.WriteAllText(file, "FIRMWARE " + version + "\n");
+            else
+                File.Delete(file);
             UpdateStandIn.SetCatalogue("checker", "Firmware 0 " + version.Replace(".", "") + " checker checker-" + version + ".bin");
         }
 

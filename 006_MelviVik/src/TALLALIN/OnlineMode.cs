@@ -2073,6 +2073,10 @@ namespace MelviVik.TALLALIN
                                         if (mainDeviceUser.IsHandleCreated)
                                             mainDeviceUser.RefreshAllPortComDevices();
                                 }
+                                else
+                                {
+                                    mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware = false;
+                                }
                             }
                             else
                             {
