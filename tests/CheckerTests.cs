@@ -256,6 +256,8 @@ namespace MelviVik.Tests
             Settings.Default.Input_CheckerCOMPort_DefaultValue = Port;
             MainForm form = new MainForm("license.xml", SoftwareCode.DynamicUpdater, WS_Enums.WSOrbtainTokenAndOrIdType.DynamicUpdate);
             form.Show();
+            // Off the log box, whose caret the update thread's message boxes would also draw (see OnlineModeTests).
+            form.ActiveControl = Panel(form).Online.Controls["btn_UpdateDevice"];
             return form;
         }
 
