@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -151,18 +150,8 @@ namespace MelviVik.Tests
             // Old layout: equipment number 654321 at 0x01 (4 bytes), PCB number 4242 at 0x05.
             StandIn.Set("build=350\neeprom=00F1FB090092100000");
             StandIn.ServeImage("3.2.530");
-            try
-            {
-                using (MainForm form = StandIn.NewMainForm())
-                {
-                    Assert.Empty(StandIn.PressUpdate(form));
-                    Assert.True(StandIn.Panel(form).Online.p_updateSuccess);
-                }
-            }
-            finally
-            {
-                UpdateStandIn.SetCatalogue("checker");
-            }
+
+            Assert.True(StandIn.PressUpdate());
             Assert.Equal("3.2.530", StandIn.Get("major") + "." + StandIn.Get("minor") + "." + StandIn.Get("build"));
             // New layout: the equipment number at 0x01 (8 bytes), the PCB number at 0x10.
             string eeprom = StandIn.Get("eeprom");
@@ -176,11 +165,8 @@ namespace MelviVik.Tests
         public void UpdateButtonFlashesTheBundledImageIntoACheckerWithoutApplication()
         {
             StandIn.Set("app=0");
-            using (MainForm form = StandIn.NewMainForm())
-            {
-                Assert.Empty(StandIn.PressUpdate(form));
-                Assert.True(StandIn.Panel(form).Online.p_updateSuccess);
-            }
+
+            Assert.True(StandIn.PressUpdate());
             Assert.Equal(("1", "520"), (StandIn.Get("app"), StandIn.Get("build")));
         }
 
@@ -196,18 +182,8 @@ namespace MelviVik.Tests
         {
             StandIn.Set(state);
             StandIn.ServeImage(onFtp ? "3.2.530" : "3.2.540", onFtp);
-            try
-            {
-                using (MainForm form = StandIn.NewMainForm())
-                {
-                    Assert.Empty(StandIn.PressUpdate(form));
-                    Assert.False(StandIn.Panel(form).Online.p_updateSuccess);
-                }
-            }
-            finally
-            {
-                UpdateStandIn.SetCatalogue("checker");
-            }
+
+            Assert.False(StandIn.PressUpdate());
             Assert.Equal("500", StandIn.Get("build"));
         }
     }
@@ -277,27 +253,37 @@ namespace MelviVik.Tests
         }
 
         /// <summary>
-        /// Selects the Checker in the device panel, as its scan does when no address answers (the
-        /// instrument stand-ins always do), presses Update and returns the message boxes shown.
+        /// In a new MainForm, selects the Checker in the device panel, as its scan does when no
+        /// address answers (the instrument stand-ins always do), presses Update and returns whether
+        /// the update succeeded; it shows no message box. The catalogue "checker" is emptied after.
         /// </summary>
-        public static List<string> PressUpdate(MainForm form)
+        public static bool PressUpdate()
         {
-            GARRALIADeviceUserControl panel = Panel(form);
-            NewChecker(form);
-            panel.SetCurrentDeviceSelected(DeviceFamilyType.Checker);
-            panel.Online.IgnoreInvalidLicense = true;
-            using (DialogDriver driver = new DialogDriver(null))
+            try
             {
-                ((Button)panel.Online.Controls["btn_UpdateDevice"]).PerformClick();
-                while (panel.Online.ListThreadsForm.Any(t => t.IsAlive))
-                    Application.DoEvents();
-                return driver.Messages;
+                using (MainForm form = NewMainForm())
+                using (DialogDriver driver = new DialogDriver(null))
+                {
+                    GARRALIADeviceUserControl panel = Panel(form);
+                    NewChecker(form);
+                    panel.SetCurrentDeviceSelected(DeviceFamilyType.Checker);
+                    panel.Online.IgnoreInvalidLicense = true;
+                    ((Button)panel.Online.Controls["btn_UpdateDevice"]).PerformClick();
+                    while (panel.Online.ListThreadsForm.Any(t => t.IsAlive))
+                        Application.DoEvents();
+                    Assert.Empty(driver.Messages);
+                    return panel.Online.p_updateSuccess;
+                }
+            }
+            finally
+            {
+                UpdateStandIn.SetCatalogue("checker");
             }
         }
 
         /// <summary>
         /// The web service lists the Checker image x.y.z (for device type 0, which the Checker's
-        /// scan leaves), served over FTP or not; the catalogue "checker" is emptied after the test.
+        /// scan leaves), served over FTP or not (PressUpdate empties the catalogue "checker").
         /// </summary>
         public static void ServeImage(string version, bool onFtp = true)
         {
