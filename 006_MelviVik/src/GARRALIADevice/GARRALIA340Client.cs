@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -7,6 +6,7 @@ using System.Xml;
 using FSM.DotNetSSH;
 using GARRALIA.SharedClasses.Enums;
 using GARRALIA.SharedClasses.Helpers;
+using GARRALIA2xxDriverInstallation;
 using WelreDor;
 
 namespace MelviVik.GARRALIADevice
@@ -69,18 +69,12 @@ namespace MelviVik.GARRALIADevice
             {
                 while (!tscTimer.Task.IsCompleted)
                 {
-                    try
+                    if (DeviceDetection.IsDeviceConnected(DeviceFamilyType.GARRALIA340))
                     {
-                        using (TcpClient client = new TcpClient(Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA340), 22))
-                        {
-                            tsc.TrySetResult(true);
-                            return;
-                        }
+                        tsc.TrySetResult(true);
+                        return;
                     }
-                    catch (SocketException)
-                    {
-                        Thread.Sleep(500);
-                    }
+                    Thread.Sleep(500);
                 }
                 tsc.TrySetResult(false);
             });

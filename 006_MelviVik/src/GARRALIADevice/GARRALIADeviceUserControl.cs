@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using GARRALIA.SharedClasses;
 using GARRALIA.SharedClasses.Enums;
 using GARRALIA.SharedClasses.Helpers;
+using GARRALIA2xxDriverInstallation;
 using MelviVik.GARRALIAChecker;
 using MelviVik.TALLALIN;
 
@@ -26,7 +27,6 @@ namespace MelviVik.GARRALIADevice
         /// The families found by their address, in the order they are tried.
         /// </summary>
         private static readonly DeviceFamilyType[] ADDRESS_FAMILIES = { DeviceFamilyType.TALLALIN, DeviceFamilyType.GARRALIA340, DeviceFamilyType.RAPsodyBox };
-        private const int SSH_PORT = 22;
 
         private readonly SoftwareCode m_SoftwareCode;
         private readonly bool m_Hidden;
@@ -114,7 +114,7 @@ namespace MelviVik.GARRALIADevice
         {
             foreach (DeviceFamilyType family in ADDRESS_FAMILIES)
             {
-                if (AddressAnswers(Utils.GetDeviceIPAdresse(family)))
+                if (DeviceDetection.IsDeviceConnected(family))
                 {
                     m_DeviceConnect = DeviceTypeDetected.GARRALIA;
                     SetCurrentDeviceSelected(family);
@@ -126,21 +126,6 @@ namespace MelviVik.GARRALIADevice
                 p_Checker = new GARRALIAChecker.UpdateChecker(this);
             }
             CheckerConnected(p_Checker.IsCheckerConnected());
-        }
-
-        private static bool AddressAnswers(string ipAddress)
-        {
-            try
-            {
-                using (TcpClient client = new TcpClient())
-                {
-                    return client.ConnectAsync(ipAddress, SSH_PORT).Wait(500) && client.Connected;
-                }
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
 
         public void ManageScanPortCom(bool scan)
