@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using GARRALIA.SharedClasses.Classes;
 using GARRALIA.SharedClasses.Enums;
 using MelviVik.GARRALIADevice;
 using MelviVik.Properties;
@@ -230,11 +229,7 @@ namespace MelviVik.Tests
         public static MainForm NewMainForm()
         {
             Settings.Default.Input_CheckerCOMPort_DefaultValue = Port;
-            MainForm form = new MainForm("license.xml", SoftwareCode.DynamicUpdater, WS_Enums.WSOrbtainTokenAndOrIdType.DynamicUpdate);
-            form.Show();
-            // Off the log box, whose caret the update thread's message boxes would also draw (see OnlineModeTests).
-            form.ActiveControl = Panel(form).Online.Controls["btn_UpdateDevice"];
-            return form;
+            return OnlineModeTests.ShowMainForm();
         }
 
         public static GARRALIADeviceUserControl Panel(MainForm form)

@@ -33,17 +33,26 @@ namespace MelviVik.Tests
 
         public OnlineModeTests()
         {
-            m_form = new MainForm("license.xml", SoftwareCode.DynamicUpdater, WS_Enums.WSOrbtainTokenAndOrIdType.DynamicUpdate);
-            m_form.Show();
-            m_panel = m_form.Controls.OfType<GARRALIADeviceUserControl>().Single();
+            m_form = ShowMainForm();
+            m_panel = StandIn.Panel(m_form);
             m_online = m_panel.Online;
-            // Off the log box: Mono draws a text box's caret from whichever thread paints, here the
-            // update thread's dialogs too, and two threads drawing it at once crash the run.
-            m_form.ActiveControl = m_online.Controls["btn_UpdateDevice"];
             m_online.IgnoreInvalidLicense = true;
             // The options file other tests leave behind is read here once; the force-update box decides.
             m_online.ChangeForceUpdate(false);
             m_online.p_DelegateUpdateStatus += s => m_status.Add(s as string);
+        }
+
+        /// <summary>
+        /// MainForm shown with the focus off its log box: Mono draws a text box's caret from whichever
+        /// thread paints, here the update thread's dialogs too, and two threads drawing it at once
+        /// crash the run.
+        /// </summary>
+        internal static MainForm ShowMainForm()
+        {
+            MainForm form = new MainForm("license.xml", SoftwareCode.DynamicUpdater, WS_Enums.WSOrbtainTokenAndOrIdType.DynamicUpdate);
+            form.Show();
+            form.ActiveControl = StandIn.Panel(form).Online.Controls["btn_UpdateDevice"];
+            return form;
         }
 
         public void Dispose()
@@ -198,9 +207,7 @@ namespace MelviVik.Tests
         [InlineData(false, "3.4.2")]
         public void Update_of_the_340_runs_the_update_package(bool success, string version)
         {
-            string package = Path.Combine(UpdateStandIn.Folder, "ftp", Catalogue, "garralia340-343.run");
-            Directory.CreateDirectory(Path.GetDirectoryName(package));
-            File.WriteAllText(package, success ? "#!/bin/sh\necho 'GARRALIA340UpdatePackage#3.4.3' > /var/garralia280info/Log/updatePackageVersion.log\n" : "#!/bin/sh\nexit 1\n");
+            string package = UpdateStandIn.AddFile(Catalogue, "garralia340-343.run", success ? "#!/bin/sh\necho 'GARRALIA340UpdatePackage#3.4.3' > /var/garralia280info/Log/updatePackageVersion.log\n" : "#!/bin/sh\nexit 1\n");
             UpdateStandIn.SetCatalogue(Catalogue, "UpdateTool deviceGT340 343 online-mode garralia340-343.run /home/ garralia340-343.run");
             m_panel.SetCurrentDeviceSelected(G340);
 
@@ -221,14 +228,17 @@ namespace MelviVik.Tests
             return answer;
         }
 
+        static void ResetBox()
+        {
+            Box("echo 'RAPsodyBoxUpdatePackage installed #1.0.0' > /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log; rm -f /home/pi/*.self");
+        }
+
         [Theory]
         [InlineData(101, "RAPsodyBox update completed.")]
         [InlineData(100, "Firmware of RAPsodyBox is up to date.")]
         public void Update_of_the_RAPsodyBox_runs_a_newer_package_from_the_catalogue(int version, string status)
         {
-            string package = Path.Combine(UpdateStandIn.Folder, "ftp", Catalogue, "RAPsodyBoxUpdatePackage-101.self");
-            Directory.CreateDirectory(Path.GetDirectoryName(package));
-            File.WriteAllText(package, "#!/bin/sh\necho 'RAPsodyBoxUpdatePackage #1.0.1' >> /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log\n");
+            UpdateStandIn.AddFile(Catalogue, "RAPsodyBoxUpdatePackage-101.self", "#!/bin/sh\necho 'RAPsodyBoxUpdatePackage #1.0.1' >> /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log\n");
             UpdateStandIn.SetCatalogue(Catalogue, "pcb 1A2B3C4D", "UpdateTool RAPsody " + version + " online-mode RAPsodyBoxUpdatePackage-101.self");
             m_panel.SetCurrentDeviceSelected(DeviceFamilyType.RAPsodyBox);
             try
@@ -241,7 +251,7 @@ namespace MelviVik.Tests
             }
             finally
             {
-                Box("echo 'RAPsodyBoxUpdatePackage installed #1.0.0' > /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log; rm -f /home/pi/*.self");
+                ResetBox();
             }
         }
 
@@ -260,7 +270,7 @@ namespace MelviVik.Tests
             }
             finally
             {
-                Box("echo 'RAPsodyBoxUpdatePackage installed #1.0.0' > /home/pi/GARRALIA/RAPsodyBoxUpdatePackage.log; rm -f /home/pi/*.self");
+                ResetBox();
             }
         }
 

@@ -20,6 +20,14 @@ namespace MelviVik.Tests
             return content;
         }
 
+        public static string AddFile(string filePath, string fileName, string text)
+        {
+            string path = Path.Combine(Folder, "ftp", filePath, fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
         public static void SetCatalogue(string name, params string[] lines)
         {
             Directory.CreateDirectory(Path.Combine(Folder, "catalogue"));
