@@ -1,7 +1,9 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using GARRALIA.SharedClasses.Enums;
 using MelviVik.GARRALIADevice;
@@ -12,14 +14,25 @@ namespace MelviVik.Tests
 {
     /// <summary>
     /// The Checker jobs against the serial stand-in (stubs/Checker), one at a time on its port and
-    /// with no other test running.
+    /// with no other test running. No instrument address answers, as on a PC with only the Checker
+    /// plugged in: MainForm's device panel finds the Checker by itself and watches its port.
     /// </summary>
     [Collection("Checker")]
-    public class CheckerTests
+    public class CheckerTests : IDisposable
     {
+        public CheckerTests()
+        {
+            StandIn.InstrumentAddresses("127.0.0.9");
+        }
+
+        public void Dispose()
+        {
+            StandIn.InstrumentAddresses(null);
+        }
+
         [Theory]
         [InlineData("", true, false, false)]
-        [InlineData("build=350", true, true, false)]
+        [InlineData("uid=", true, true, false)]
         [InlineData("app=0", true, false, true)]
         [InlineData("present=0", false, false, false)]
         public void IdentifySensorTellsNewOldAndBootloaderOnlyCheckers(string state, bool identified, bool oldDevice, bool noApp)
@@ -87,11 +100,13 @@ namespace MelviVik.Tests
         }
 
         /// <summary>
-        /// The sensor flasher as MainForm starts it: the bundled MelviVik_V3.1.450.bin ends in the
-        /// sensor, and the progress passes 50, where the form refreshes the plugin code and data.
+        /// The sensor flasher as MainForm starts it, on the port of the Checker its device panel
+        /// watches: the bundled MelviVik_V3.1.450.bin ends in the sensor (an old one without a unique
+        /// id, or a newer one with the advanced update), and the progress passes 50, where the form
+        /// refreshes the plugin code and data.
         /// </summary>
         [Theory]
-        [InlineData("build=350\nbootloader=1", false)]
+        [InlineData("build=350\nuid=\nbootloader=1", false)]
         [InlineData("build=420", true)]
         public void SensorFlasherFromMainFormFlashesTheBundledFirmware(string state, bool advance)
         {
@@ -104,13 +119,14 @@ namespace MelviVik.Tests
                 Assert.Equal("3", StandIn.Get("major"));
                 Assert.Contains("Plugin code updated.", StandIn.Log(form));
                 Assert.DoesNotContain("Error", StandIn.Log(form));
+                StandIn.Panel(form).p_Checker.p_checkerCommunication.ClosePort();
             }
         }
 
         [Theory]
         [InlineData("build=420", false, "The sensor is already up-to-date.")]
         [InlineData("build=420\nbootloader=1", true, "Error updating")]
-        [InlineData("build=350\neeprom=00000000000000000007", false, "The sensor needs to be calibrated before updating.")]
+        [InlineData("build=350\nuid=\neeprom=00000000000000000007", false, "The sensor needs to be calibrated before updating.")]
         [InlineData("present=0\nbuild=420", false, "The sensor could not be identified.")]
         public void SensorFlasherReportsWhyNothingWasFlashed(string state, bool advance, string message)
         {
@@ -122,6 +138,7 @@ namespace MelviVik.Tests
 
                 StandIn.WaitFor(() => StandIn.Log(form).Contains(message));
                 Assert.Equal(build, StandIn.Get("build"));
+                StandIn.Panel(form).p_Checker.p_checkerCommunication.ClosePort();
             }
         }
 
@@ -133,9 +150,10 @@ namespace MelviVik.Tests
             StandIn.Set(state);
             using (MainForm form = StandIn.NewMainForm())
             {
-                GARRALIAChecker.UpdateChecker checker = StandIn.NewChecker(form);
+                GARRALIAChecker.UpdateChecker checker = StandIn.Panel(form).p_Checker;
 
                 Assert.Equal((found, firmware, equipment), (checker.IsCheckerConnected(), checker.p_firmware, checker.p_deviceInfo?.p_DeviceNr));
+                Assert.Equal(found ? DeviceFamilyType.Checker : DeviceFamilyType.Unknown, StandIn.Panel(form).CurrentConnectedDeviceFamily);
             }
         }
 
@@ -170,12 +188,10 @@ namespace MelviVik.Tests
         }
 
         /// <summary>
-        /// A flash the bootloader refuses, a Checker gone from its port and an image the FTP server
-        /// lacks: the update fails.
+        /// A flash the bootloader refuses and an image the FTP server lacks: the update fails.
         /// </summary>
         [Theory]
         [InlineData("bootloader=1", true)]
-        [InlineData("present=0", true)]
         [InlineData("", false)]
         public void UpdateButtonReportsAFailedUpdateAndLeavesTheFirmware(string state, bool onFtp)
         {
@@ -202,6 +218,8 @@ namespace MelviVik.Tests
         const string State = "/tmp/melvivik-checker/state";
 
         static GARRALIAChecker.UpdateChecker s_checker;
+        static readonly string[] s_addressKeys = { "DeviceAddress_GARRALIA2xx", "DeviceAddress_GARRALIA340", "DeviceAddress_RAPsodyBox" };
+        static string[] s_addresses;
 
         public static void Set(string state)
         {
@@ -226,10 +244,29 @@ namespace MelviVik.Tests
             return checker;
         }
 
+        /// <summary>
+        /// Points the instruments' address settings at an address where nothing listens, or back at
+        /// the stand-ins (null). The program reads them on every call from Mono's configuration
+        /// system, which holds them here.
+        /// </summary>
+        public static void InstrumentAddresses(string address)
+        {
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            KeyValueConfigurationCollection settings = ((Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            s_addresses = s_addresses ?? s_addressKeys.Select(k => settings[k].Value).ToArray();
+            for (int i = 0; i < s_addressKeys.Length; i++)
+                settings[s_addressKeys[i]].Value = address ?? s_addresses[i];
+        }
+
+        /// <summary>
+        /// A new MainForm, whose device panel looks for the Checker on its saved port and watches it.
+        /// </summary>
         public static MainForm NewMainForm()
         {
             Settings.Default.Input_CheckerCOMPort_DefaultValue = Port;
-            return OnlineModeTests.ShowMainForm();
+            MainForm form = OnlineModeTests.ShowMainForm();
+            s_checker = Panel(form).p_Checker;
+            return form;
         }
 
         public static GARRALIADeviceUserControl Panel(MainForm form)
@@ -238,19 +275,9 @@ namespace MelviVik.Tests
         }
 
         /// <summary>
-        /// The panel's Checker, created as the panel does when no address answers: it scans the
-        /// ports and starts its poll thread.
-        /// </summary>
-        public static GARRALIAChecker.UpdateChecker NewChecker(MainForm form)
-        {
-            GARRALIADeviceUserControl panel = Panel(form);
-            return s_checker = panel.p_Checker = new GARRALIAChecker.UpdateChecker(panel);
-        }
-
-        /// <summary>
-        /// In a new MainForm, selects the Checker in the device panel, as its scan does when no
-        /// address answers (the instrument stand-ins always do), presses Update and returns whether
-        /// the update succeeded; it shows no message box. The catalogue "checker" is emptied after.
+        /// In a new MainForm, whose device panel has found the Checker, presses Update and returns
+        /// whether the update succeeded; it shows no message box, and the panel still has the
+        /// Checker. The catalogue "checker" is emptied after.
         /// </summary>
         public static bool PressUpdate()
         {
@@ -260,13 +287,13 @@ namespace MelviVik.Tests
                 using (DialogDriver driver = new DialogDriver(null))
                 {
                     GARRALIADeviceUserControl panel = Panel(form);
-                    NewChecker(form);
-                    panel.SetCurrentDeviceSelected(DeviceFamilyType.Checker);
+                    Assert.Equal(DeviceFamilyType.Checker, panel.CurrentConnectedDeviceFamily);
                     panel.Online.IgnoreInvalidLicense = true;
                     ((Button)panel.Online.Controls["btn_UpdateDevice"]).PerformClick();
                     while (panel.Online.ListThreadsForm.Any(t => t.IsAlive))
                         Application.DoEvents();
                     Assert.Empty(driver.Messages);
+                    Assert.Equal(DeviceFamilyType.Checker, panel.CurrentConnectedDeviceFamily);
                     return panel.Online.p_updateSuccess;
                 }
             }

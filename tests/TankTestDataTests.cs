@@ -31,11 +31,13 @@ namespace MelviVik.Tests
             Assert.Equal(name == File340 ? 1 : 0, tank.TankTestDetails.Count);
         }
 
-        [Fact]
-        public void LastMeasurementIsTheNewestOfAllTablesAndSaveAddsANewerOne()
+        [Theory]
+        [InlineData("tanktest.db", 4)]
+        [InlineData(File340, 3)] // no summary table: the newest dynamic row
+        public void LastMeasurementIsTheNewestOfAllTablesAndSaveAddsANewerOne(string name, int lastHour)
         {
-            string file = DeviceFile.Create("tanktest.db");
-            Assert.Equal(DeviceFile.T0.AddHours(4), MeasurementController.GetLastMeasurement(file).RecordedOn);
+            string file = DeviceFile.Create(name);
+            Assert.Equal(DeviceFile.T0.AddHours(lastHour), MeasurementController.GetLastMeasurement(file).RecordedOn);
 
             MeasurementController.Save(file, DeviceFile.M<ReferenceMeasurement>(DeviceFile.RefNode, "0x0214", 5, 9));
 

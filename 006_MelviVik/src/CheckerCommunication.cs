@@ -821,10 +821,10 @@ namespace MelviVik
                 if (oldFirmware)
                 {
                     string direct = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Resources\\GARRALIAChecker\\");
-                    fs = File.OpenRead(direct + "bootupdate.bin");
-                    this.LoadFile(fs, valueProgressbar, false);
-                    fs = File.OpenRead(direct + "bootloader.bin");
-                    this.LoadFile(fs, valueProgressbar, false);
+                    using (fs = File.OpenRead(direct + "bootupdate.bin"))
+                        this.LoadFile(fs, valueProgressbar, false);
+                    using (fs = File.OpenRead(direct + "bootloader.bin"))
+                        this.LoadFile(fs, valueProgressbar, false);
                 }
 
                 // Polls 10 times at 100 ms and accumulates the text, so an "ACK" split across two
@@ -840,10 +840,12 @@ namespace MelviVik
 
                 if (line.Contains("ACK"))
                 {
-                    fs = File.OpenRead(filename);
-                    if (!LoadFile(fs, valueProgressbar, true))
+                    using (fs = File.OpenRead(filename))
                     {
-                        return false;
+                        if (!LoadFile(fs, valueProgressbar, true))
+                        {
+                            return false;
+                        }
                     }
                 }
             }

@@ -25,6 +25,12 @@ namespace MelviVik
                 port = SharedMethods.GetPortsName_Sort().FirstOrDefault();
             if (VersionNumber == null)
                 VersionNumber = Path.GetFileNameWithoutExtension(Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "GARRALIAChecker"), "MelviVik_V*.bin").Max()).Substring("MelviVik_V".Length);
+            // The device panel's Checker holds the port: its watch stops and the flasher talks through it.
+            if (devicePanel.p_Checker != null)
+            {
+                devicePanel.p_Checker.KillThreadCheckConnectionChecker();
+                m_sensor = devicePanel.p_Checker.p_checkerCommunication;
+            }
             m_sensor.OpenPort(port, 9600);
             UpdateChecker flasher = new UpdateChecker(this, m_sensor);
             if (advance)

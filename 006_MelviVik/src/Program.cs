@@ -74,6 +74,8 @@ namespace MelviVik
                     LicenceForm lform = new LicenceForm();
                     lform.ShowLanguageList = true;
                     DialogResult res = lform.ShowDialog();
+                    // Disposed with the message boxes it owns before any exit, so none is finalized later.
+                    lform.Dispose();
                     // Cancel means the user gave no licence, so the logger is terminated before
                     // exiting to flush its observers.
                     if (res == DialogResult.Cancel)

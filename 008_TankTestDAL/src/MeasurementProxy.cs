@@ -186,9 +186,9 @@ namespace TankTest.DAL
         }
 
         /// <summary>
-        /// Takes the newest record of each of the three measurement tables, then the newest of
-        /// those. Several rows sharing a table's maximum time are all loaded before MaxBy picks
-        /// one.
+        /// Takes the newest record of each of the three measurement tables (a GARRALIA340 file has
+        /// no summary table), then the newest of those. Several rows sharing a table's maximum
+        /// time are all loaded before MaxBy picks one.
         /// </summary>
         public static IMeasurementBase GetLastMeasurement(string dbFile)
         {
@@ -212,9 +212,11 @@ namespace TankTest.DAL
                     .WithSubquery.WhereProperty(m => m.RecordedOn).Eq(referenceMaxSubquery)
                         .List<IMeasurementBase>() as List<IMeasurementBase>);
 
-                maxList.AddRange(session.QueryOver<TestMeasurementSummary>()
-                    .WithSubquery.WhereProperty(m => m.RecordedOn).Eq(summaryMaxSubquery)
-                        .List<IMeasurementBase>() as List<IMeasurementBase>);
+                // The GARRALIA340 mappings hold no summaries (see GetSummaries).
+                if (Path.GetFileName(dbFile) != Settings.GARRALIA340DeviceDatabaseName)
+                    maxList.AddRange(session.QueryOver<TestMeasurementSummary>()
+                        .WithSubquery.WhereProperty(m => m.RecordedOn).Eq(summaryMaxSubquery)
+                            .List<IMeasurementBase>() as List<IMeasurementBase>);
 
                 maxList.AddRange(session.QueryOver<DynamicMeasurement>()
                     .WithSubquery.WhereProperty(m => m.RecordedOn).Eq(dynamicMaxSubquery)

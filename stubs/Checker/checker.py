@@ -5,10 +5,11 @@
 # it needs (missing keys take the defaults below) and reads the file back after a job.
 #   present  0: answers nothing (no Checker on the port)
 #   app      0: only the bootloader runs ("1" answers BOOTLOADER, binary frames get no answer)
-#   major minor build  firmware version (0xBE, 0xBF, 0x02); a build below 400 is an old
-#            firmware: it does not know the unique-id command 0x01 and answers "1" with SUCCESS
+#   major minor build  firmware version (0xBE, 0xBF, 0x02)
 #   bootloader  an old bootloader (1) refuses a firmware image until bootloader.bin came (2)
-#   uid      16 bytes, hex; eeprom / ext_eeprom  256 bytes each, hex (0x12 selects which one)
+#   uid      16 bytes, hex, answered to 0x01; empty: an old sensor, which does not know the
+#            unique-id command and answers "1" with SUCCESS
+#   eeprom / ext_eeprom  256 bytes each, hex (0x12 selects which one)
 #   rms period comp0..comp15  measurement values; comp = compensation per gain index (RAM),
 #            saved0..saved15 what 0xBC stored and 0xBD loads back
 # A flash: "boot" -> ACK, then files in blocks (2-byte little-endian length, ACK, data, ACK;
@@ -107,13 +108,9 @@ def eeprom_key():
     return 'ext_eeprom' if ext else 'eeprom'
 
 
-def old():
-    return int(st['build']) < 400
-
-
 def command(cmd, p):
     global ext
-    if cmd == 0x01 and not old():
+    if cmd == 0x01 and st['uid']:
         frame(cmd, bytes.fromhex(st['uid']))
     elif cmd == 0x02:
         frame(cmd, struct.pack('>i', int(st['build'])))

@@ -54,6 +54,8 @@ namespace MelviVik.GARRALIAChecker
         private List<string> listPortCom;
         private bool m_waitUpdateFinish;
         private bool m_waitScan;
+        // Held by each round of the poll, so the update waits for the round in progress.
+        private readonly object m_pollLock = new object();
         /// <summary>
         /// Extranet Environment, Test or Production.
         /// </summary>
@@ -103,6 +105,7 @@ namespace MelviVik.GARRALIAChecker
         public bool WaitUpdateFinish
         {
             get { return m_waitUpdateFinish; }
+            set { lock (m_pollLock) { m_waitUpdateFinish = value; } }
         }
 
         /// <summary>
@@ -129,15 +132,13 @@ namespace MelviVik.GARRALIAChecker
 
         /// <summary>
         /// Flashes the file on a thread; p_checkerCommunication.UpdateFinish and
-        /// SuccessUpdateFirmware tell when it ended and how.
+        /// SuccessUpdateFirmware tell when it ended and how. The caller holds WaitUpdateFinish.
         /// </summary>
         public void UpdateFirmware(string file)
         {
-            m_waitUpdateFinish = true;
             new Thread(() =>
             {
                 m_checkerCommunication.SuccessUpdateFirmware = m_checkerCommunication.Update(file, m_oldFirmware, this, null);
-                m_waitUpdateFinish = false;
                 m_checkerCommunication.UpdateFinish = true;
             }) { IsBackground = true }.Start();
         }
@@ -198,6 +199,7 @@ namespace MelviVik.GARRALIAChecker
                     {
                         // Polling pauses during an update or a scan so it does not compete with
                         // them for the serial port.
+                        lock (m_pollLock)
                         if (m_waitUpdateFinish == false && m_waitScan == false)
                         {
                             try

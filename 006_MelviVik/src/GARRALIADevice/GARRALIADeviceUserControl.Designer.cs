@@ -83,7 +83,7 @@ namespace MelviVik.GARRALIADevice
             this.pnl_Bottom.Controls.Add(this.lbl_UpdateStatus);
             this.pnl_Bottom.Location = new System.Drawing.Point(3, 126);
             this.pnl_Bottom.Name = "pnl_Bottom";
-            this.pnl_Bottom.Size = new System.Drawing.Size(454, 60);
+            this.pnl_Bottom.Size = new System.Drawing.Size(454, 84);
             this.pnl_Bottom.TabIndex = 5;
             // 
             // progressBar
@@ -96,7 +96,7 @@ namespace MelviVik.GARRALIADevice
             // 
             this.lbl_UpdateStatus.Location = new System.Drawing.Point(0, 24);
             this.lbl_UpdateStatus.Name = "lbl_UpdateStatus";
-            this.lbl_UpdateStatus.Size = new System.Drawing.Size(454, 36);
+            this.lbl_UpdateStatus.Size = new System.Drawing.Size(454, 60);
             // 
             // GARRALIADeviceUserControl
             // 
@@ -108,7 +108,7 @@ namespace MelviVik.GARRALIADevice
             this.Controls.Add(this.pnl_Update);
             this.Controls.Add(this.pnl_Bottom);
             this.Name = "GARRALIADeviceUserControl";
-            this.Size = new System.Drawing.Size(460, 190);
+            this.Size = new System.Drawing.Size(460, 214);
             this.pnl_Bottom.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();

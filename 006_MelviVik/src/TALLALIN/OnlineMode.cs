@@ -2005,7 +2005,7 @@ namespace MelviVik.TALLALIN
             m_ForceUpdate = forceUpdate;
             m_DelegateSetupProgressBar(0, 100, 0);
             p_waitUpdateDevice = true;
-            mainDeviceUser.p_updateFirmwareChecker.p_waitUpdateFinish = true;
+            mainDeviceUser.p_Checker.WaitUpdateFinish = true;
             mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware = false;
             bool updateAvailable = false;
 
@@ -2142,7 +2142,6 @@ namespace MelviVik.TALLALIN
                 mainDeviceUser.p_Checker.CloseCheckerPort();
                 enabledForceUpdateCheckBoxDelegate?.Invoke(true);
                 EnableControls(true);
-                mainDeviceUser.p_updateFirmwareChecker.p_waitUpdateFinish = false;
                 mainDeviceUser.EnableControl(false);
                 delegateEnabledUpdateSoftware?.Invoke(true);
 
@@ -2157,6 +2156,8 @@ namespace MelviVik.TALLALIN
                 {
                     mainDeviceUser.p_Checker.CheckerFindPortCom(mainDeviceUser.p_Checker.p_checkerCommunication.PortName);
                 }
+                // The Checker's watch goes on once the update has read the Checker again.
+                mainDeviceUser.p_Checker.WaitUpdateFinish = false;
             }
         }
 
