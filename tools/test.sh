@@ -13,6 +13,9 @@ dotnet build MelviVik.slnx -nologo -v q || exit 1
 # one run at a time on this machine: the stand-ins take fixed loopback addresses
 exec 9>/tmp/melvivik-tests.lock; flock 9
 export MONO_IOMAP=all
+# No X input method: Mono's XIM filters, used by the UI threads of the program and of the tests at
+# once in one process, crashed the test host in XFilterEvent.
+export MONO_WINFORMS_XIM_STYLE=disabled
 export PUBLIC="$(mktemp -d)"
 # Mono's file dialog opens on the desktop folder and stops at a message box when it is missing.
 export XDG_DESKTOP_DIR="$PUBLIC"

@@ -1431,8 +1431,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         }
 
         /// <summary>
-        /// Returns true if the process is already running or if pidof finds it right after launch;
-        /// there is no wait between launch and check, so a slow start can report false.
+        /// Returns true if the process is already running or if pidof finds it half a second after
+        /// launch.
         /// </summary>
         private bool StartProcess(string processName, bool runInBackground, bool suppressLoggingOutput)
         {
@@ -1485,6 +1485,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
                 shell.WriteLine(processName + suppressLoggingOutputText + runInBackgroundText);
                 shell.WriteLine("\n"); //execute a blank line avoid command in the buffer of the shell
+                System.Threading.Thread.Sleep(500);
 
                 stdOut = string.Empty;
                 stdErr = string.Empty;
