@@ -18,7 +18,10 @@ namespace MelviVik.Tests
             string file = TestFiles.NewDbFile(name);
             File.WriteAllText(file, "a stale file that is no database");
             TankTestDomain.CleanSessionFactory(file).Dispose();
-            PCInformationController.Add(file, new PCInformation { SoftwareID = 7, SerialNumber = 4711, DevDate = new DateTime(2020, 1, 2) });
+            PCInformation pc = new PCInformation { SoftwareID = 7, SerialNumber = 4710, DevDate = new DateTime(2020, 1, 2) };
+            PCInformationController.Add(file, pc);
+            pc.SerialNumber = 4711; // edited and saved again
+            PCInformationController.Add(file, pc);
             DeviceInformationController.Add(file, new DeviceInformation { EquipmentNr = 99 });
 
             Assert.Equal(4711, PCInformationController.GetData(file).SerialNumber);

@@ -22,6 +22,7 @@ namespace MelviVik.Tests
             Assert.Equal(6, tank.GetSelectedMeasurement(MeasurementCategory.MTTTest, SensorChannel.Black).Rms);
             tank.Selected = true;
             Assert.True(tree.VerifySelection());
+            Assert.Null(new TreeNode { Name = "Tank 2", Key = 1 }.GetSelectedMeasurement(MeasurementCategory.MTTTest, SensorChannel.Black)); // a new node
         }
 
         [Theory]

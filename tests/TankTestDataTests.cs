@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TankTest.BAL;
 using TankTest.Common;
 using TankTest.Common.Enums;
+using TankTest.Common.Helpers;
 using TankTest.DAL;
 using Xunit;
 
@@ -29,6 +31,13 @@ namespace MelviVik.Tests
             // the dynamic row of an unknown sensor (and on the 340 a row of another mode) is left out
             Assert.Equal(name == File340 ? 3 : 4, test.Measurements.Count);
             Assert.Equal(name == File340 ? 1 : 0, tank.TankTestDetails.Count);
+        }
+
+        [Fact]
+        public void RecursiveJoinGivesEachNodeItsIndexAmongItsSiblings()
+        {
+            var nodes = new[] { new TreeNode { Id = 1 }, new TreeNode { Id = 2, ParentId = 1 }, new TreeNode { Id = 3, ParentId = 1 } };
+            Assert.Equal("1:0(2:0(),3:1())", nodes.RecursiveJoin(n => n.Id, n => n.ParentId, (TreeNode n, int index, IEnumerable<string> children) => n.Id + ":" + index + "(" + string.Join(",", children) + ")").Single());
         }
 
         [Theory]

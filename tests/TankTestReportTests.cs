@@ -111,6 +111,11 @@ namespace MelviVik.Tests
                 Assert.Equal("30", black[1].Descendants<C.NumericPoint>().Last().InnerText);
                 Assert.Equal("32", black[2].Descendants<C.NumericPoint>().First().InnerText);
             }
+
+            // without red records the calibration date is the black one's
+            document.SummaryRecordRed = document.ReferenceRed = null;
+            using (WordprocessingDocument word = WordprocessingDocument.Open(new MemoryStream(new ReportGenerator(document, isGARRALIA340).GenerateDocument()), false))
+                Assert.Equal("2019-12-01", word.MainDocumentPart.Document.Body.Descendants<SdtElement>().Single(e => e.SdtProperties.GetFirstChild<Tag>().Val.Value == "txtDeviceCalibDate").InnerText);
         }
 
         [Fact]
@@ -135,10 +140,12 @@ namespace MelviVik.Tests
             {
                 TankTest.DAL.Entities.Operator ann = new TankTest.DAL.Entities.Operator { Name = "Ann", CertificateNum = "C-7", Active = 1 };
                 manager.Save(ann);
+                Assert.Single(manager.GetAll<TankTest.DAL.Entities.Operator>(SessionAction.Continue));
 
                 Assert.Equal("C-7", ((TankTest.DAL.Entities.Operator)manager.GetById<TankTest.DAL.Entities.Operator>(ann.Id)).CertificateNum);
                 Assert.Single(manager.GetEquals<TankTest.DAL.Entities.Operator>("Name", "Ann"));
                 manager.Delete(ann);
+                manager.GetAll<TankTest.DAL.Entities.Operator>(SessionAction.End);
                 Assert.Empty(manager.GetAll<TankTest.DAL.Entities.Operator>(SessionAction.BeginAndEnd));
             }
         }

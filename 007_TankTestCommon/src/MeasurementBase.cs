@@ -59,11 +59,11 @@ namespace TankTest.Common
         {
             get 
             { 
-                // Shows only the minute and second components. 125 s gives "2m 5s", 45 s gives
-                // "45s", and 3725 s also gives "2m 5s" because hours are dropped.
+                // Shows whole minutes and the remaining seconds. 125 s gives "2m 5s", 45 s gives
+                // "45s", and 3725 s gives "62m 5s".
                 var result = ""; 
                 var t = GetDurationAsTimeSpan();
-                if (t.Minutes > 0) result += t.Minutes + "m ";
+                if (t.TotalMinutes >= 1) result += (int)t.TotalMinutes + "m ";
                 result += t.Seconds + "s";
                 return result; 
             }

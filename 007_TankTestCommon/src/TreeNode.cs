@@ -37,6 +37,7 @@ namespace TankTest.Common
         {
             Measurements = new List<IMeasurementBase>();
             TankTestDetails = new List<ITankTestDetail>();
+            Children = new TreeNodeList();
         }
 
         /// <summary>

@@ -17,7 +17,8 @@ namespace TankTest.DAL
         {
             Common.Interfaces.IDeviceInformation DeviceInformation = new Common.DeviceInformation();
 
-            using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISession session = factory.OpenSession())
             using (session.BeginTransaction())
             {
                 DeviceInformation = session.CreateCriteria(typeof(Common.Interfaces.IDeviceInformation))
@@ -30,12 +31,12 @@ namespace TankTest.DAL
 
         public static void Save(string dbFile, IDeviceInformation DeviceInformation)
         {
-            using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISession session = factory.OpenSession())
             using (ITransaction transaction = session.BeginTransaction())
             {
-                // Save always inserts, so calling it twice for one device file leaves two rows,
-                // which makes GetData throw.
-                session.Save(DeviceInformation);
+                // SaveOrUpdate inserts a new object and updates one that is already stored.
+                session.SaveOrUpdate(DeviceInformation);
                 transaction.Commit();
             }
         }

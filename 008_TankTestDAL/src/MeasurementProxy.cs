@@ -25,7 +25,8 @@ namespace TankTest.DAL
             var result = new List<MeasurementBase>();
             try
             {
-                using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
                     result = session.CreateCriteria(typeof(IMeasurementBase))
@@ -51,7 +52,8 @@ namespace TankTest.DAL
             {
 
 
-                using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
 
@@ -110,7 +112,8 @@ namespace TankTest.DAL
             var result = new List<TankTestDetail>();
             try
             {
-                using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
                     string filename = Path.GetFileName(dbFile);
@@ -137,7 +140,8 @@ namespace TankTest.DAL
             IList<ITankTestDetail> result = new List<ITankTestDetail>();
             try
             {
-                using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
 
@@ -168,7 +172,8 @@ namespace TankTest.DAL
             IList<IMeasurementBase> result = new List<IMeasurementBase>();
             try
             {
-                using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
                     result = session.QueryOver<IMeasurementBase>()
@@ -193,7 +198,8 @@ namespace TankTest.DAL
         public static IMeasurementBase GetLastMeasurement(string dbFile)
         {
             IMeasurementBase result = null;
-            using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (var factory = TankTestDomain.sessionFactory(dbFile))
+            using (var session = factory.OpenSession())
             using (session.BeginTransaction())
             {
                 QueryOver<ReferenceMeasurement> referenceMaxSubquery = QueryOver.Of<ReferenceMeasurement>()
@@ -239,7 +245,8 @@ namespace TankTest.DAL
         /// </summary>
         public static void Save(string dbFile, IMeasurementBase measurement)
         {
-            using (var session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (var factory = TankTestDomain.sessionFactory(dbFile))
+            using (var session = factory.OpenSession())
             using (var tran = session.BeginTransaction())
             {
                 session.SaveOrUpdate(measurement);

@@ -17,7 +17,8 @@ namespace TankTest.DAL
         {
             Common.Interfaces.IPCInformation PCInformation = new Common.PCInformation();
 
-            using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISession session = factory.OpenSession())
             using (session.BeginTransaction())
             {
                 PCInformation = session.CreateCriteria(typeof(Common.Interfaces.IPCInformation))
@@ -30,12 +31,12 @@ namespace TankTest.DAL
 
         public static void Save(string dbFile, IPCInformation PCInformation)
         {
-            using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISession session = factory.OpenSession())
             using (ITransaction transaction = session.BeginTransaction())
             {
-                // Save always inserts, so saving an object that is already stored adds a second
-                // row, and later reads through UniqueResult then throw.
-                session.Save(PCInformation);
+                // SaveOrUpdate inserts a new object and updates one that is already stored.
+                session.SaveOrUpdate(PCInformation);
                 transaction.Commit();
             }
         }

@@ -63,14 +63,19 @@ namespace TankTest.DAL
         }
 
         /// <summary>
-        /// Begin opens a session that stays in the field for later calls; End closes it. A call
-        /// with End only or with no action needs an earlier Begin, and a second Begin replaces the
-        /// stored session without closing it.
+        /// Begin opens a session that stays in the field for later calls; End closes it. Continue
+        /// opens one only when none is open, a call with End only needs an earlier Begin, and a
+        /// second Begin closes the stored session before it opens a new one.
         /// </summary>
         public IList<T> GetAll<T>(SessionAction sessionAction)
         {
-            if (sessionAction == SessionAction.Begin || sessionAction == SessionAction.BeginAndEnd)
+            if (sessionAction == SessionAction.Begin || sessionAction == SessionAction.BeginAndEnd
+                || (sessionAction == SessionAction.Continue && (m_Session == null || !m_Session.IsOpen)))
             {
+                if (m_Session != null && m_Session.IsOpen)
+                {
+                    m_Session.Dispose();
+                }
                 m_Session = m_SessionFactory.OpenSession();
             }
 

@@ -23,7 +23,8 @@ namespace TankTest.DAL
            TreeNodeList treeNodeList = new TreeNodeList();
             try
             {
-                using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+                using (ISession session = factory.OpenSession())
                 using (session.BeginTransaction())
                 { 
                     treeNodeList.Set(session.CreateCriteria(typeof(Common.Interfaces.ITreeNode))
@@ -49,7 +50,8 @@ namespace TankTest.DAL
             bool invalidStructureLine2 = false;
             try
             {
-                using (ISession session = TankTestDomain.sessionFactory(dbFile).OpenSession())
+                using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+                using (ISession session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
                     // Despite its name, this flag is set when a matching 'Test' or 'Ref' node does

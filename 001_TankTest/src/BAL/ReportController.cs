@@ -109,8 +109,9 @@ namespace TankTest.BAL
 
 		/// <summary>
 		/// Requires a ReportController to have been constructed first; otherwise m_UserConfig is
-		/// null. A NextReportNum of 0 or more overrides the stored count. For example, with a pad
-		/// length of 5 and a last increment of 41, the result is serial + separator + "00042".
+		/// null. When userConfigCanOverride is set, a NextReportNum of 0 or more overrides the stored
+		/// count. For example, with a pad length of 5 and a last increment of 41, the result is
+		/// serial + separator + "00042".
 		/// </summary>
 		public static string GetNextReportNum(bool includePrefix, string licenseSerialNum, bool userConfigCanOverride)
 		{
@@ -119,7 +120,7 @@ namespace TankTest.BAL
 
 			bool useLicensePrefix = true;
 
-			if (m_UserConfig.NextReportNum > -1)
+			if (userConfigCanOverride && m_UserConfig.NextReportNum > -1)
 			{
 				reportNumIncrement = m_UserConfig.NextReportNum;
 			}

@@ -630,7 +630,7 @@ namespace TankTest.Document
                             {
                                 innerTagValue = reportDocument.ReferenceRed.EquipmentCalibrationDate.ToString("yyyy-MM-dd");
                             }
-                            else
+                            else if (innerTagValue == string.Empty)
                             {
                                 innerTagValue = "/";
                             }

@@ -141,9 +141,9 @@ namespace TankTest.Common.Helpers
         /// <returns>A collection elements that are the results of recursively joining on the specified source</returns>
         public static IEnumerable<TResult> RecursiveJoin<TSource, TKey, TResult>(this IEnumerable<TSource> source, Func<TSource, TKey> parentKeySelector, Func<TSource, TKey> childKeySelector, Func<TSource, int, IEnumerable<TResult>, TResult> resultSelector)
         {
-            // Adapts to the five-parameter core overload with the default comparer; the two ints
-            // are passed on by position.
-            return RecursiveJoin<TSource, TKey, TResult>(source, parentKeySelector, childKeySelector, (element, depth, index, children) => resultSelector(element, index, children));
+            // Adapts to the five-parameter core overload with the default comparer; the index is
+            // passed on and the depth dropped.
+            return RecursiveJoin<TSource, TKey, TResult>(source, parentKeySelector, childKeySelector, (element, index, depth, children) => resultSelector(element, index, children));
         }
         /// <summary>
         /// Returns a recursive hierarchical join on a self joining one-to-many table
@@ -176,7 +176,7 @@ namespace TankTest.Common.Helpers
         /// <returns>A collection elements that are the results of recursively joining on the specified source</returns>
         public static IEnumerable<TResult> RecursiveJoin<TSource, TKey, TResult>(this IEnumerable<TSource> source, Func<TSource, TKey> parentKeySelector, Func<TSource, TKey> childKeySelector, Func<TSource, int, IEnumerable<TResult>, TResult> resultSelector, IComparer<TKey> comparer)
         {
-            return RecursiveJoin<TSource, TKey, TResult>(source, parentKeySelector, childKeySelector, (element, depth, index, children) => resultSelector(element, index, children), comparer);
+            return RecursiveJoin<TSource, TKey, TResult>(source, parentKeySelector, childKeySelector, (element, index, depth, children) => resultSelector(element, index, children), comparer);
         }
         /// <summary>
         /// Returns a recursive hierarchical join on a self joining table
@@ -187,7 +187,7 @@ namespace TankTest.Common.Helpers
         /// <param name="source">The sequence to be joined to itself recursively</param>
         /// <param name="parentKeySelector">Function for selecting the prejoined value on the "Parent" relation. The parent element's identifier.</param>
         /// <param name="childKeySelector">Function for selecting the prejoined value on the "Child" relation. The child element's relation to its parent.</param>
-        /// <param name="resultSelector">Function for creating a result element from the source element and its zero-based depth in the hierarchy and its index, and a recursively formed collection of child elements</param>
+        /// <param name="resultSelector">Function for creating a result element from the source element and its index and its zero-based depth in the hierarchy, and a recursively formed collection of child elements</param>
         /// <returns>A collection elements that are the results of recursively joining on the specified source</returns>
         public static IEnumerable<TResult> RecursiveJoin<TSource, TKey, TResult>(this IEnumerable<TSource> source, Func<TSource, TKey> parentKeySelector, Func<TSource, TKey> childKeySelector, Func<TSource, int, int, IEnumerable<TResult>, TResult> resultSelector)
         {
@@ -203,7 +203,7 @@ namespace TankTest.Common.Helpers
         /// <param name="source">The sequence to be joined to itself recursively</param>
         /// <param name="parentKeySelector">Function for selecting the prejoined value on the "Parent" relation. The parent element's identifier.</param>
         /// <param name="childKeySelector">Function for selecting the prejoined value on the "Child" relation. The child element's relation to its parent.</param>
-        /// <param name="resultSelector">Function for creating a result element from the source element and its zero-based depth in the hierarchy and its index, and a recursively formed collection of child elements</param>
+        /// <param name="resultSelector">Function for creating a result element from the source element and its index and its zero-based depth in the hierarchy, and a recursively formed collection of child elements</param>
         /// <param name="comparer">Comparer for hashable items of type T</param>
         /// <returns>A collection elements that are the results of recursively joining on the specified source</returns>
         public static IEnumerable<TResult> RecursiveJoin<TSource, TKey, TResult>(this IEnumerable<TSource> source, Func<TSource, TKey> parentKeySelector, Func<TSource, TKey> childKeySelector, Func<TSource, int, int, IEnumerable<TResult>, TResult> resultSelector, IComparer<TKey> comparer)
