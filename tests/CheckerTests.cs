@@ -143,16 +143,16 @@ namespace MelviVik.Tests
         }
 
         [Theory]
-        [InlineData("", true, "3.2.500", 123456L)]
-        [InlineData("present=0", false, null, null)]
-        public void DevicePanelFindsTheCheckerOnItsPortAndReadsItsVersionAndEquipmentNumber(string state, bool found, string firmware, long? equipment)
+        [InlineData("", true, "3.2.500", 123456L, DeviceType.GARRALIA2xxPH)]
+        [InlineData("present=0", false, null, null, null)]
+        public void DevicePanelFindsTheCheckerOnItsPortAndReadsItsVersionEquipmentNumberAndType(string state, bool found, string firmware, long? equipment, DeviceType? type)
         {
             StandIn.Set(state);
             using (MainForm form = StandIn.NewMainForm())
             {
                 GARRALIAChecker.UpdateChecker checker = StandIn.Panel(form).p_Checker;
 
-                Assert.Equal((found, firmware, equipment), (checker.IsCheckerConnected(), checker.p_firmware, checker.p_deviceInfo?.p_DeviceNr));
+                Assert.Equal((found, firmware, equipment, type), (checker.IsCheckerConnected(), checker.p_firmware, checker.p_deviceInfo?.p_DeviceNr, checker.p_deviceInfo?.p_DeviceType));
                 Assert.Equal(found ? DeviceFamilyType.Checker : DeviceFamilyType.Unknown, StandIn.Panel(form).CurrentConnectedDeviceFamily);
             }
         }
@@ -164,8 +164,9 @@ namespace MelviVik.Tests
         [Fact]
         public void UpdateButtonFlashesTheWebServiceImageAndRewritesTheIdentityInTheNewLayout()
         {
-            // Old layout: equipment number 654321 at 0x01 (4 bytes), PCB number 4242 at 0x05.
-            StandIn.Set("build=350\neeprom=00F1FB090092100000");
+            // Old layout: equipment number 654321 at 0x01 (4 bytes), PCB number 4242 at 0x05,
+            // device type GARRALIA2xxPH at 0x10.
+            StandIn.Set("build=350\neeprom=00F1FB0900921000000000000000000001");
             StandIn.ServeImage("3.2.530");
 
             Assert.True(StandIn.PressUpdate());
@@ -173,6 +174,22 @@ namespace MelviVik.Tests
             // New layout: the equipment number at 0x01 (8 bytes), the PCB number at 0x10.
             string eeprom = StandIn.Get("eeprom");
             Assert.Equal(("F1FB090000000000", "92100000"), (eeprom.Substring(2, 16), eeprom.Substring(32, 8)));
+        }
+
+        /// <summary>
+        /// The web service's image is flashed only when it is newer, its version compared part by
+        /// part: 4.0.700 over 3.10.600, and not 3.10.600 over 4.0.700.
+        /// </summary>
+        [Theory]
+        [InlineData("major=3\nminor=10\nbuild=600", "4.0.700")]
+        [InlineData("major=4\nminor=0\nbuild=700", "3.10.600")]
+        public void UpdateButtonFlashesOnlyANewerImage(string state, string image)
+        {
+            StandIn.Set(state);
+            StandIn.ServeImage(image);
+
+            Assert.True(StandIn.PressUpdate());
+            Assert.Equal("4.0.700", StandIn.Get("major") + "." + StandIn.Get("minor") + "." + StandIn.Get("build"));
         }
 
         /// <summary>
@@ -304,8 +321,9 @@ namespace MelviVik.Tests
         }
 
         /// <summary>
-        /// The web service lists the Checker image x.y.z (for device type 0, which the Checker's
-        /// scan leaves), served over FTP or not (PressUpdate empties the catalogue "checker").
+        /// The web service lists the Checker image x.y.z (for the device type GARRALIA2xxPH, which
+        /// the stand-in's EEPROM holds), served over FTP or not (PressUpdate empties the catalogue
+        /// "checker").
         /// </summary>
         public static void ServeImage(string version, bool onFtp = true)
         {
@@ -315,7 +333,7 @@ namespace MelviVik.Tests
                 File.WriteAllText(file, "FIRMWARE " + version + "\n");
             else
                 File.Delete(file);
-            UpdateStandIn.SetCatalogue("checker", "Firmware 0 " + version.Replace(".", "") + " checker checker-" + version + ".bin");
+            UpdateStandIn.SetCatalogue("checker", "Firmware GARRALIA2xxPH " + version.Replace(".", "") + " checker checker-" + version + ".bin");
         }
 
         public static string Log(MainForm form)

@@ -144,6 +144,7 @@ namespace MelviVik
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }

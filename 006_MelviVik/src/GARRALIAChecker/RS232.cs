@@ -115,6 +115,7 @@ namespace MelviVik.GARRALIAChecker
             }
             catch (Exception)
             {
+                error = 2;
             }
             return error;
         }
@@ -140,30 +141,36 @@ namespace MelviVik.GARRALIAChecker
             return text;
         }
 
-        public void readData(ref byte[] data)
+        /// <returns>the count of bytes read, 0 when the port is closed</returns>
+        public int readData(ref byte[] data)
         {
+            int count = 0;
             if (_serial.IsOpen)
             {
                 // The data array must hold at least 3 bytes. Read may return fewer than 3 and
                 // throws after 1000 ms with no data.
-                _serial.Read(data, 0, 3);
+                count = _serial.Read(data, 0, 3);
             }
+            return count;
         }
 
-        public void readByte(ref byte[] data)
+        /// <returns>the count of bytes read, 0 when the port is closed or the read failed</returns>
+        public int readByte(ref byte[] data)
         {
+            int count = 0;
             try
             {
                 if (_serial.IsOpen)
                 {
                     // The data array must hold at least 256 bytes. Fewer bytes may be filled.
-                    _serial.Read(data, 0, 256);
+                    count = _serial.Read(data, 0, 256);
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("Error : " + e.Message);
             }
+            return count;
         }
 
         public void Close_()

@@ -164,8 +164,13 @@ namespace MelviVik.GARRALIAChecker
         /// </summary> 
         public Int64 EquipementNumber
         {
-            get { return m_deviceInfo.p_DeviceNr; }
-            set { m_deviceInfo = new GARRALIADeviceInfo(); }
+            get { return m_deviceInfo == null ? 0 : m_deviceInfo.p_DeviceNr; }
+            set
+            {
+                if (m_deviceInfo == null)
+                    m_deviceInfo = new GARRALIADeviceInfo();
+                m_deviceInfo.p_DeviceNr = value;
+            }
         }
 
         /// <summary>
@@ -521,7 +526,12 @@ namespace MelviVik.GARRALIAChecker
                                     updateImageLocalPath = Path.Combine(updateImageLocalPath, updateImageFileName);
                                     success = UpdateFirmwareFileFromExtranet(updateImageLocalPath, success, m_forceUpdate);
                                 }
+                                else
+                                {
+                                    success = false;
+                                }
                             }
+                            su.Dispose();
                         }
                         else
                         {
@@ -532,8 +542,8 @@ namespace MelviVik.GARRALIAChecker
             }
             catch (Exception ex)
             {
-                // Exceptions are logged only, so success can stay true after a failure.
                 Console.WriteLine("Error : " + ex.Message);
+                success = false;
             }
             finally
             {
@@ -568,11 +578,11 @@ namespace MelviVik.GARRALIAChecker
                         int nIndexLastision = 0;
                         Match match;
 
-                        // The last path whose length is at least the previous one's is picked as
-                        // the newest, e.g. "checker-1.2.10.bin" over "checker-1.2.9.bin".
+                        // The path with the highest x.y.z version in its name is picked as the
+                        // newest, e.g. "checker-1.2.10.bin" over "checker-1.2.9.bin".
                         for (int i = 1; i < imageFilesNamesPaths.Length; i++)
                         {
-                            if (imageFilesNamesPaths[i].Length >= imageFilesNamesPaths[i - 1].Length)
+                            if (new Version(Regex.Match(Path.GetFileName(imageFilesNamesPaths[i]), @"\d+\.\d+\.\d+").Value) > new Version(Regex.Match(Path.GetFileName(imageFilesNamesPaths[nIndex]), @"\d+\.\d+\.\d+").Value))
                                 nIndex = i;
                         }
                         nIndexLastision = imageFilesNamesPaths[nIndex].LastIndexOf("\\" + patternToMatch);
@@ -633,14 +643,15 @@ namespace MelviVik.GARRALIAChecker
                 {
                     try
                     {
-                        // Dots are stripped and the digits compared as integers, e.g. "3.1.450"
-                        // gives 31450. Parts of different lengths can misorder, since "3.10.0"
-                        // gives 3100.
-                        int checkerVersion = System.Convert.ToInt32(strVersion.Replace(".", ""));
-                        int deviceVersion = System.Convert.ToInt32(currVersion.Replace(".", ""));
+                        // The versions are compared part by part, e.g. "3.2.0" is newer than
+                        // "3.1.450"; a device version that is no dotted version, such as "0", is
+                        // older than any image.
+                        Version checkerVersion = new Version(strVersion);
+                        Version deviceVersion;
+                        Version.TryParse(currVersion, out deviceVersion);
                         // forceUpdate flashes even an equal or older image, but only if a version
                         // string was found.
-                        updateAvailable = (forceUpdate == true || checkerVersion > deviceVersion) ? true : false;
+                        updateAvailable = (forceUpdate == true || checkerVersion.CompareTo(deviceVersion) > 0) ? true : false;
                     }
                     catch (System.OverflowException)
                     {
@@ -714,6 +725,7 @@ namespace MelviVik.GARRALIAChecker
             }
             catch (Exception msg)
             {
+                success = false;
             }
             return success;
         }
@@ -820,6 +832,7 @@ namespace MelviVik.GARRALIAChecker
                 m_deviceInfo.p_PcbNr = s_PcbNumber;
                 m_deviceInfo.p_BatchNr = s_year;
                 m_deviceInfo.p_BatchMonth = s_month;
+                m_deviceInfo.p_DeviceType = (Enums.DeviceType)deviceFirmwareMajor;
             }
         }
 
@@ -864,9 +877,10 @@ namespace MelviVik.GARRALIAChecker
                                 _pcbSerialId = serialID;
                                 m_serialID = serialID;
                                 Int64 equipNumber = m_checkerCommunication.ReadEquipementNumber(m_oldFirmware);
-                                m_checkerCommunication.ReadDeviceType(m_oldFirmware);
+                                byte deviceType = m_checkerCommunication.ReadDeviceType(m_oldFirmware);
                                 m_deviceInfo = new GARRALIADeviceInfo();
                                 m_deviceInfo.p_DeviceNr = equipNumber;
+                                m_deviceInfo.p_DeviceType = (Enums.DeviceType)deviceType;
                             }
                             else
                             {

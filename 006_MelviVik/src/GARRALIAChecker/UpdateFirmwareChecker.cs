@@ -81,12 +81,11 @@ namespace MelviVik.GARRALIAChecker
                 {
                     int j = 0;
                     int i2 = 0;
-                    // Keeps the index of the last file whose path is at least as long as the one
-                    // before it. File names are not parsed here, so the version is not compared;
-                    // "checker-1.10.0.bin" outranks "checker-1.9.0.bin" only by its length.
+                    // Keeps the index of the file with the highest x.y.z version in its name, so
+                    // "checker-1.10.0.bin" outranks "checker-1.9.0.bin".
                     for (int i = 1; i < fileLocal.Length; i++)
                     {
-                        if (fileLocal[i].Length >= fileLocal[i - 1].Length)
+                        if (new Version(Regex.Match(Path.GetFileName(fileLocal[i]), @"\d+\.\d+\.\d+").Value) > new Version(Regex.Match(Path.GetFileName(fileLocal[j]), @"\d+\.\d+\.\d+").Value))
                         {
                             j = i;
                         }
@@ -132,9 +131,9 @@ namespace MelviVik.GARRALIAChecker
         }
 
         /// <summary>
-        /// Joins the dotted digits into one integer, so "1.2.10" becomes 1210 and "1.3.0" becomes
-        /// 130. Versions whose parts differ in digit count can therefore compare the wrong way
-        /// round.
+        /// Compares the dotted versions part by part, so "1.2.10" is newer than "1.2.9" and older
+        /// than "1.3.0". A device version that is no dotted version, such as "0", is older than any
+        /// image.
         /// </summary>
         private bool CheckVersion(string strVersion, string currVersion, bool forceUpdate)
         {
@@ -144,14 +143,15 @@ namespace MelviVik.GARRALIAChecker
             {
                 try
                 {
-                    // A version longer than about ten digits overflows Int32, which is handled
+                    // A part longer than about ten digits overflows Int32, which is handled
                     // below as "no update".
-                    int newVersion = Convert.ToInt32(strVersion.Replace(".", ""));
-                    int oldVersion = Convert.ToInt32(currVersion.Replace(".", ""));
+                    Version newVersion = new Version(strVersion);
+                    Version oldVersion;
+                    Version.TryParse(currVersion, out oldVersion);
 
-                    // True when the image number is greater than the device's, or always when
+                    // True when the image version is greater than the device's, or always when
                     // forceUpdate is set.
-                    boolNewVersion = (!forceUpdate && newVersion <= oldVersion) ? false : true;
+                    boolNewVersion = (!forceUpdate && newVersion.CompareTo(oldVersion) <= 0) ? false : true;
                 }
                 catch (OverflowException e)
                 {
@@ -169,7 +169,8 @@ namespace MelviVik.GARRALIAChecker
 
         /// <summary>
         /// Flashes fileName only when updateAvailable is true. Returns false on port or flash
-        /// failure, true after settings are restored, and the incoming success otherwise.
+        /// failure or an exception, true after settings are restored, and the incoming success
+        /// otherwise.
         /// </summary>
         private bool UpdateFirmwareInDevice(bool updateAvailable, bool success, string fileName, ref UpdateChecker checker)
         {
@@ -246,7 +247,7 @@ namespace MelviVik.GARRALIAChecker
             }
             catch (Exception e)
             {
-                // do nothing
+                success = false;
             }
             return success;
         }
