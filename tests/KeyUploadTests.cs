@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -147,6 +148,24 @@ namespace MelviVik.Tests
             else
             {
                 Assert.Empty(messages);
+            }
+        }
+
+        [Fact]
+        public void Key_dialog_uploads_a_key_file_on_a_read_only_medium()
+        {
+            string key = NewKey(150);
+            string file = KeyFile(key);
+            // immutable, so not even root may open it for writing
+            Process.Start("chattr", "+i " + file).WaitForExit();
+            try
+            {
+                Assert.Empty(UploadWithDialog(DeviceFamilyType.GARRALIA27x, null, file));
+                Assert.Equal(key, Instrument.Sh(DeviceFamilyType.GARRALIA2xx, "cat /home/garralia270app.key"));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i " + file).WaitForExit();
             }
         }
 

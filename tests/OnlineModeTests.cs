@@ -176,6 +176,19 @@ namespace MelviVik.Tests
         }
 
         [Fact]
+        public void Update_of_a_malformed_custom_address_gives_the_panel_back()
+        {
+            ((RadioButton)m_panel.Controls["rb_Custom"]).Checked = true;
+            m_panel.Controls["txt_IpAddress"].Text = "127.0.0";
+
+            List<string> messages = PressUpdate();
+
+            Assert.Equal("No correct IP address: 127.0.0", Assert.Single(messages));
+            Assert.False(m_online.p_waitUpdateDevice);
+            Assert.True(m_online.Controls["btn_UpdateDevice"].Enabled && m_panel.Controls["txt_IpAddress"].Enabled && m_panel.Controls["chk_ForceUpdate"].Enabled);
+        }
+
+        [Fact]
         public void Update_stops_when_an_image_cannot_be_downloaded()
         {
             UpdateStandIn.SetCatalogue(Catalogue, "Firmware 0 2715 online-mode no-such-image.bin /home/ garralia270app.img garralia270app.tmp");
@@ -248,6 +261,24 @@ namespace MelviVik.Tests
                 Assert.Contains(status, m_status);
                 Assert.Equal(version.ToString(), Box(null));
                 Assert.Equal(version == 101, Box("ls /home/pi").Contains("RAPsodyBoxUpdatePackage-101.self"));
+            }
+            finally
+            {
+                ResetBox();
+            }
+        }
+
+        [Fact]
+        public void Update_of_the_RAPsodyBox_fails_when_the_package_cannot_be_downloaded()
+        {
+            UpdateStandIn.SetCatalogue(Catalogue, "pcb 1A2B3C4D", "UpdateTool RAPsody 101 online-mode no-such-package.self");
+            m_panel.SetCurrentDeviceSelected(DeviceFamilyType.RAPsodyBox);
+            try
+            {
+                PressUpdate(ownThread: true);
+
+                Assert.False(m_online.p_updateSuccess);
+                Assert.Equal("100", Box(null));
             }
             finally
             {

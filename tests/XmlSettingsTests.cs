@@ -25,6 +25,23 @@ namespace MelviVik.Tests
             Assert.Equal("127.0.0.2", ip);
         }
 
+        [Fact]
+        public void NewConfigurationFileTakesOneElementAfterAnother()
+        {
+            string file = TestFiles.NewDbFile("config.xml");
+            MelviVik.XML.XML xml = new MelviVik.XML.XML(file);
+            MethodInfo writeElement = typeof(MelviVik.XML.XML).GetMethod("WriteElement", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            xml.OpenDocument();
+            writeElement.Invoke(xml, new object[] { "Language", "de" });
+            writeElement.Invoke(xml, new object[] { "Environment", "Test" });
+
+            XmlDocument saved = new XmlDocument();
+            saved.Load(file);
+            Assert.Equal("GARRALIAUpdaterConfiguration", saved.DocumentElement.Name);
+            Assert.Equal("de Test", saved.DocumentElement["Language"].InnerText + " " + saved.DocumentElement["Environment"].InnerText);
+        }
+
         [Theory]
         [InlineData("<Device><Information><FirmwareVersion Value=\"905\"/><EqNr Value=\"4711\"/></Information>"
             + "<Apps><App name=\"garralia280\" process_id=\"321\"/></Apps></Device>")]

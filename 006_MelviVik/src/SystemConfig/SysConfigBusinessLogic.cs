@@ -53,10 +53,15 @@ namespace MelviVik.SystemConfig
                         XmlSerializer serializer = new XmlSerializer(typeof(ProxySetting));
                         fs = new FileStream(BusinessLogic.p_ProxySettingFileName, FileMode.Open, FileAccess.Read);
 
-                        // Call the Deserialize method to restore the object's state.
-                        _proxySetting = (ProxySetting)serializer.Deserialize(fs);
-
-                        fs.Close();
+                        try
+                        {
+                            // Call the Deserialize method to restore the object's state.
+                            _proxySetting = (ProxySetting)serializer.Deserialize(fs);
+                        }
+                        finally
+                        {
+                            fs.Close();
+                        }
 
                     }
                 }
@@ -105,10 +110,15 @@ namespace MelviVik.SystemConfig
                         XmlSerializer serializer = new XmlSerializer(typeof(OptionsSetting));
                         fs = new FileStream(BusinessLogic.p_OptionsSettingFileName, FileMode.Open, FileAccess.Read);
 
-                        // Call the Deserialize method to restore the object's state.
-                        _optionsSetting = (OptionsSetting)serializer.Deserialize(fs);
-
-                        fs.Close();
+                        try
+                        {
+                            // Call the Deserialize method to restore the object's state.
+                            _optionsSetting = (OptionsSetting)serializer.Deserialize(fs);
+                        }
+                        finally
+                        {
+                            fs.Close();
+                        }
                     }
                 }
 

@@ -533,7 +533,15 @@ namespace MelviVik.TALLALIN
             {
                 mainDeviceUser.ValidateIPAddress(true);
                 if (mainDeviceUser.IpAdress == "?")
+                {
+                    // The Update button and the address are given back, so a corrected address can be updated.
+                    p_waitUpdateDevice = false;
+                    EnableControls(true);
+                    mainDeviceUser.EnableRadioBtnCustom(true);
+                    enabledForceUpdateCheckBoxDelegate?.Invoke(true);
+                    delegateEnabledUpdateSoftware?.Invoke(true);
                     return false;
+                }
                 ip_adress_device = mainDeviceUser.IpAdress;
             }
             else
@@ -1044,6 +1052,14 @@ namespace MelviVik.TALLALIN
 
                     p_DelegateUpdateProgressBar?.Invoke(100);
                 }
+                else
+                {
+                    p_updateSuccess = false;
+                }
+            }
+            else
+            {
+                p_updateSuccess = false;
             }
             m_DelegateDeviceRestarted?.Invoke(isUpgraded);
         }
@@ -2120,6 +2136,7 @@ namespace MelviVik.TALLALIN
             catch (Exception e)
             {
                 Console.WriteLine("Error : " + e.Message);
+                mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware = false;
 
                 mainDeviceUser.p_Checker.CloseCheckerPort();
             }
@@ -2297,6 +2314,7 @@ namespace MelviVik.TALLALIN
             catch (Exception ex)
             {
                 Log.Instance.LogMsg(ex.Message, Log.Level.Error);
+                sshCmd.Close();
             }
 
             return isOk;

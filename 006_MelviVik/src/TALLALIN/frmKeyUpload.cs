@@ -67,7 +67,7 @@ namespace MelviVik.TALLALIN
       if (fileDlg.ShowDialog() == DialogResult.OK)
       {
         var data = new byte[0];
-        using (BinaryReader sr = new BinaryReader(File.Open(fileDlg.FileName, FileMode.Open)))
+        using (BinaryReader sr = new BinaryReader(File.Open(fileDlg.FileName, FileMode.Open, FileAccess.Read)))
         {
           int length = (int)sr.BaseStream.Length;
           data = sr.ReadBytes(length);
@@ -88,6 +88,7 @@ namespace MelviVik.TALLALIN
             // For this path the key file content is passed on as UTF-8 text.
             Upgrade340Key(System.Text.Encoding.UTF8.GetString(data));
           }
+          tf.Dispose();
 
           // Reached after either path returns; Upgrade340Key reports its own failures in message
           // boxes and does not throw, so the dialog closes then too.
@@ -121,7 +122,7 @@ namespace MelviVik.TALLALIN
           int b = 1;
           foreach (string s in len)
           {
-            if (Convert.ToByte(s) >= 255)
+            if (Convert.ToByte(s) > 255)
               throw new Exception($"IP address field {b} may not exceed 255.");
 
             b++;
@@ -177,6 +178,7 @@ namespace MelviVik.TALLALIN
       {
         Log.Instance.LogMsg("Error closing process, aborting update process.", Log.Level.ERROR);
         fm.ClearFiles();
+        fm.Dispose();
         MessageBox.Show("Error while closing process, aborting update process.", "Device update", MessageBoxButtons.OK, MessageBoxIcon.Error);
         return;
       }
@@ -196,7 +198,7 @@ namespace MelviVik.TALLALIN
       }
       else
       {
-        Log.Instance.LogMsg("Key Upgraded successfully.", Log.Level.ERROR);
+        Log.Instance.LogMsg("Key Upgraded successfully.", Log.Level.INFO);
         MessageBox.Show("Key '" + currentKeyName + "' upgraded successfully", "Upgrade key", MessageBoxButtons.OK, MessageBoxIcon.Information);
       }
 
@@ -217,6 +219,7 @@ namespace MelviVik.TALLALIN
       }
 
       fm.ClearFiles();
+      fm.Dispose();
 
       lbl_progress.Text = string.Empty;
       lbl_progress.Refresh();

@@ -332,13 +332,12 @@ namespace MelviVik.XML
             try
             {
                 XmlElement rootNode = m_xmlDoc.DocumentElement;
-                // node here is the root element itself, so the whole content of the root is
-                // replaced by value.
-                XmlNode node = m_xmlDoc.SelectSingleNode(m_rootElement);
+                XmlNode node = rootNode.SelectSingleNode(elementName);
                 if (node == null)
                 {
                     XmlElement element = m_xmlDoc.CreateElement(elementName);
                     rootNode.InsertAfter(element, rootNode.LastChild);
+                    node = element;
                 }
 
                 node.InnerXml = (value);
@@ -374,6 +373,7 @@ namespace MelviVik.XML
                 m_xmlDoc.AppendChild(xmldecl);
 
                 XmlElement element = m_xmlDoc.CreateElement(m_rootElement);
+                m_xmlDoc.AppendChild(element);
 
                 if (m_configFileName != null)
                 {
@@ -550,8 +550,7 @@ namespace MelviVik.XML
         // Override create new xml with data storage
         protected override void CreateNewXML()
         {
-            // Unlike the base version, the root element with Time and Note children is appended to
-            // the document, so later writes have a root to add the DeviceConnections section to.
+            // Unlike the base version, the root element gets Time and Note children.
             XmlElement element;
             string tempText = "new XML header: ";
             try
