@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.NetworkInformation;
 using GARRALIA.SharedClasses;
 using MelviVik.TALLALIN.Synchronisation;
 using MelviVik.TALLALIN.Synchronisation.Messages;
@@ -21,6 +23,9 @@ namespace MelviVik.Tests
             Device(tallalin ? Instrument.Tallalin : Instrument.Garralia340).ReadKeyBitInformation(keys);
 
             Assert.Equal(tallalin, keys.p_KeyBit[20]);
+            // and no connection to the control service is left open
+            IPEndPoint control = new IPEndPoint(IPAddress.Parse(tallalin ? Instrument.Tallalin : Instrument.Garralia340), 3491);
+            Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Equals(control) && c.State == TcpState.Established);
         }
 
         [Fact]
@@ -115,6 +120,15 @@ namespace MelviVik.Tests
             StatisticsInfo read = new StatisticsInfo();
             dmt.ReadStatisticsInformation(ref read);
             Assert.Equal(12345, read.p_bootup);
+        }
+
+        [Fact]
+        public void Parameter_queue_fails_without_an_instrument()
+        {
+            DigitalMessageTransfer dmt = Device("127.0.0.9"); // no instrument answers here
+            dmt.AddReadParameterRequest(32, 16);
+
+            Assert.Throws<Exception>(() => dmt.ReadParameterQueue());
         }
     }
 }

@@ -100,6 +100,7 @@ namespace MelviVik.Tests
             Directory.CreateDirectory(local);
             File.WriteAllText(Path.Combine(local, "beep.wav"), "RIFF wav");
             File.WriteAllText(Path.Combine(local, "beep.jpg"), "jpg bytes");
+            File.WriteAllText(Path.Combine(local, "beep.png"), "png bytes");
             string resources = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
             GARRALIARapsodyCommunicationSSH box = new GARRALIARapsodyCommunicationSSH(false, false);
             try
@@ -108,10 +109,12 @@ namespace MelviVik.Tests
 
                 Assert.True(box.CopyFileWindowsToLinux("/home/pi/wav/", Path.Combine(local, "beep.wav"), local + "\\pub", "sounds"));
                 Assert.True(box.CopyFileWindowsToLinux("/home/pi/wav/", Path.Combine(local, "beep.jpg")));
+                Assert.True(box.CopyFileWindowsToLinux("/home/pi/wav", Path.Combine(local, "beep.png"), local + "\\pub", "sounds"));
                 box.GetImageInRapsodyBox("/home/pi/wav/beep.wav");
 
                 Assert.Equal("RIFF wav", box.RunCommandSimple("cat /home/pi/wav/beep.wav"));
                 Assert.Equal("RIFF wav", File.ReadAllText(Path.Combine(local, "pub", "sounds", "beep.wav")));
+                Assert.Equal("png bytes", File.ReadAllText(Path.Combine(local, "pub", "sounds", "beep.png")));
                 Assert.Equal("jpg bytes", File.ReadAllText(Path.Combine(resources, "wav", "beep.jpg")));
             }
             finally
@@ -120,6 +123,20 @@ namespace MelviVik.Tests
                 box.DisconnectionSSH();
                 Directory.Delete(local, true);
                 Directory.Delete(Path.Combine(resources, "wav"), true);
+            }
+        }
+
+        [Fact]
+        public void ShellCommandAnsweringLateIsReadWhole()
+        {
+            GARRALIARapsodyCommunicationSSH box = new GARRALIARapsodyCommunicationSSH(false, false);
+            try
+            {
+                Assert.Equal("late", box.RunCommand("sleep 0.5; echo late").Trim());
+            }
+            finally
+            {
+                box.DisconnectionSSH();
             }
         }
 

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Threading;
 using FSM.DotNetSSH;
 using System.IO;
+using System.Text.RegularExpressions;
 using GARRALIA.SharedClasses;
 using GARRALIA.SharedClasses.Helpers;
 using GARRALIA.SharedClasses.Enums;
@@ -73,7 +74,7 @@ namespace MelviVik.RAPSODY
         /// <returns></returns>
         public bool Connection(int timeout = 1000, bool getInfo = true)
         {
-            bool isConnected = false;
+            isConnected = false;
             try
             {
                 //check if the device is connected
@@ -160,9 +161,9 @@ namespace MelviVik.RAPSODY
                         }
                     }
                     
-                    // Throwing here only sets the flag path below; the outer catch rethrows a new
-                    // exception with the same message, while exceptions from the SSH call itself
-                    // are logged and swallowed, leaving stdOut unchanged.
+                    // The outer catch rethrows a new exception with the same message; exceptions
+                    // from the SSH call itself are logged and rethrown too, leaving stdOut
+                    // unchanged.
                     throw new Exception(catchMessage);
                 }
 
@@ -179,10 +180,7 @@ namespace MelviVik.RAPSODY
             {
                 Console.WriteLine("Exception : " + e.Message);
 
-                if (catch_)
-                {
-                    throw new Exception(catchMessage);
-                }
+                throw new Exception(catch_ ? catchMessage : e.Message);
             }
 
             return stdOut;
@@ -254,10 +252,12 @@ namespace MelviVik.RAPSODY
         {
             try
             {
-                // The shell answers asynchronously; this pause gives the box time to echo the
-                // command and start printing before DataAvailable is polled. Output that arrives
-                // after the pause and after the stream drains is not captured here.
+                // The shell answers asynchronously, late or in chunks; this pause gives the box time
+                // to echo the command and start printing, then the answer is read up to the prompt
+                // after the echoed command, waiting at most the connection timeout.
                 System.Threading.Thread.Sleep(200);
+                if (shellStream != null)
+                    this.stdOut += shellStream.Expect(new Regex(Regex.Escape(command_) + "[\\s\\S]*?:~\\$"), sshClient.ConnectionInfo.Timeout);
                 // Read the result 
                 while (shellStream != null && shellStream.DataAvailable)
                 {
@@ -1031,9 +1031,8 @@ namespace MelviVik.RAPSODY
                     catch (Exception e) { }
                 }
 
-                // OpenWrite does not truncate: overwriting a longer existing file leaves its old
-                // tail bytes after the new content.
-                using (Stream file1 = File.OpenWrite(pathWindows))
+                // An existing file is overwritten from the start and cut to the new length.
+                using (Stream file1 = File.Create(pathWindows))
                 {
                     client.DownloadFile(pathLinux, file1);
                 }
@@ -1075,9 +1074,9 @@ namespace MelviVik.RAPSODY
                 {
                     Console.WriteLine("Time : " + (DateTime.Now - dateActuelle).TotalMilliseconds);
 
-                    // The file stream is opened only after the SFTP connection exists; if
-                    // UploadFile throws, fs is never closed.
-                    FileStream fs = new FileStream(pathLocalFile, FileMode.Open);
+                    // The file stream is opened only after the SFTP connection exists, and closed
+                    // also when UploadFile throws.
+                    using FileStream fs = new FileStream(pathLocalFile, FileMode.Open);
                     if (fs != null)
                     {
                         // send the file
@@ -1101,7 +1100,7 @@ namespace MelviVik.RAPSODY
             {
                 // Get path file in .../wav/... to destination
                 // Get Directory destination
-                string pathResult = pathLinux.Substring(pathLinux.IndexOf("/wav")).Replace("/", @"\") + fileInfo.Name;
+                string pathResult = pathLinux.Substring(pathLinux.IndexOf("/wav")).TrimEnd('/').Replace("/", @"\") + @"\" + fileInfo.Name;
 
                 if (wavNameDirectory != string.Empty)
                     pathResult = pathResult.Replace(@"\wav\", @"\" + wavNameDirectory + @"\");

@@ -111,12 +111,9 @@ namespace MelviVik.TALLALIN.Synchronisation
             if (ki == null)
                 ki = new KeyBitInfo();
 
-            // Get the data of flags from the Instrument
-            OpenConnection(m_ipAddress);
-
+            // Get the data of flags from the Instrument, on the connection ReadKeyBitInformation
+            // opened
             ReadParameters(ref paramInfo);
-
-            CloseConnection();
 
             // create array of 128 entries to hold bits
             ki.p_KeyBit = new bool[128];
@@ -133,8 +130,8 @@ namespace MelviVik.TALLALIN.Synchronisation
 
         /// <summary>
         /// Each queued request runs on its own connection, in the order it was added. The first
-        /// failure stops the loop and leaves the remaining entries unsent. The list is never
-        /// cleared.
+        /// failure stops the loop, leaves the remaining entries unsent and reaches the caller. The
+        /// list is never cleared.
         /// </summary>
         public void ReadParameterQueue()
         {
@@ -168,6 +165,7 @@ namespace MelviVik.TALLALIN.Synchronisation
             catch (Exception ex)
             {
                 ReportProcessInfo(ex.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
@@ -210,6 +208,9 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             try
             {
+                // No connection was opened yet.
+                if (client == null)
+                    return;
                 // Disconnect is only valid on a connected socket. Close is still called so the
                 // handle is released either way.
                 if (client.Connected)

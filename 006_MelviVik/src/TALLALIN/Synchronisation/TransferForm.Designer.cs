@@ -215,7 +215,8 @@ namespace MelviVik.TALLALIN.Synchronisation
             }
             catch (SshTransferException ex)
             {
-                throw new SshTransferException(ex.Message);
+                // nothing above this worker thread would catch a rethrow
+                SingletonLogger.Logger.Log.Instance.LogMsg(ex.ToString(), SingletonLogger.Logger.Log.Level.Error);
             }
             catch (InvalidOperationException)
             {

@@ -1038,8 +1038,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         }
 
         /// <summary>
-        /// Builds the write frame: header, 16-bit address, 16-bit length, the parameter bytes, a 0
-        /// byte, then ETX. The caller's buffer must hold at least 11 + parameters.Length bytes.
+        /// Builds the write frame: header, 16-bit address, 16-bit length, the parameter bytes, two 0
+        /// bytes, then ETX. The caller's buffer must hold at least 11 + parameters.Length bytes.
         /// </summary>
         public void CreateEepromWriteDataMessage(int a_address, int a_length, byte[] parameters, ref byte[] message, out int length)
 
@@ -1062,6 +1062,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
             // After the loop, i equals parameters.Length, so the trailer is placed relative to the
             // end of the data.
+            message[8 + i] = 0x00;
             message[9 + i] = 0x00;
             message[10 + i] = 0x03;
         }

@@ -309,15 +309,17 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                                         m_form.p_result = ExecuteSystemCommand(nfo.p_localPath, nfo.p_runInBackground);
                                         break;
                                 }
-                                // A stop request only produces a progress message here; the queue
-                                // keeps running after it.
+                                // A stop request fails the run, so the queue stops after this
+                                // task.
                                 if (m_EventStop.WaitOne(0, true))
                                 {
                                     ReportProcessInfo("User request to cancel transfer.");
+                                    m_form.p_result = false;
                                 }
                                 // A false result from KillProcess, GARRALIA270Stop, StartProcess
-                                // or ExecuteSystemCommand ends this task immediately with no
-                                // retry, because only exceptions lead to another attempt.
+                                // or ExecuteSystemCommand, or a stop request, ends this task
+                                // immediately with no retry, because only exceptions lead to
+                                // another attempt.
                                 if (!m_form.p_result)
                                     break;
 
@@ -1182,7 +1184,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
                 stdOut = string.Empty;
                 stdErr = string.Empty;
-                command = "[ -f " + ShellQuote(fileName) + " ] && return 0 || return 1";
+                command = "[ -f " + ShellQuote(fileName) + " ] && exit 0 || exit 1";
                 int exitStatus = exe.RunCommand(command, ref stdOut, ref stdErr);
                 stdOut = stdOut.Replace("\n", "");
                 if (exitStatus == 0)
