@@ -6,8 +6,10 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using GARRALIA.SharedClasses.Enums;
+using MelviVik.Business;
 using MelviVik.GARRALIADevice;
 using MelviVik.Properties;
+using MelviVik.SystemConfig;
 using Xunit;
 
 namespace MelviVik.Tests
@@ -217,6 +219,25 @@ namespace MelviVik.Tests
 
             Assert.False(StandIn.PressUpdate());
             Assert.Equal("500", StandIn.Get("build"));
+        }
+
+        /// <summary>A proxy settings file that cannot be read stops the image download: the update fails.</summary>
+        [Fact]
+        public void UpdateButtonReportsAFailedUpdateWhenTheDownloadThrows()
+        {
+            StandIn.Set("");
+            StandIn.ServeImage("3.2.530");
+            File.WriteAllText(BusinessLogic.p_ProxySettingFileName, "<ProxySetting>");
+            typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            try
+            {
+                Assert.False(StandIn.PressUpdate());
+                Assert.Equal("500", StandIn.Get("build"));
+            }
+            finally
+            {
+                File.Delete(BusinessLogic.p_ProxySettingFileName);
+            }
         }
     }
 

@@ -68,10 +68,21 @@ namespace MelviVik.Tests
             typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(SysConfigBusinessLogic).GetField("_optionsSetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
-            config = new SysConfigBusinessLogic();
-            Assert.True(config.ProxySetting.ProxySettingsEnabled);
-            Assert.Equal("proxy.local:3128", config.ProxySetting.Address + ":" + config.ProxySetting.Port);
-            Assert.True(config.OptionsSetting.ForceUpdate);
+            try
+            {
+                config = new SysConfigBusinessLogic();
+                Assert.True(config.ProxySetting.ProxySettingsEnabled);
+                Assert.Equal("proxy.local:3128", config.ProxySetting.Address + ":" + config.ProxySetting.Port);
+                Assert.True(config.OptionsSetting.ForceUpdate);
+            }
+            finally
+            {
+                // The proxy and the forced update would reach the update tests that follow.
+                File.Delete(BusinessLogic.p_ProxySettingFileName);
+                File.Delete(BusinessLogic.p_OptionsSettingFileName);
+                typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                typeof(SysConfigBusinessLogic).GetField("_optionsSetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
         }
 
         [Fact]
