@@ -9,7 +9,6 @@ using GARRALIA.SharedClasses.Enums;
 using MelviVik.Business;
 using MelviVik.GARRALIADevice;
 using MelviVik.Properties;
-using MelviVik.SystemConfig;
 using Xunit;
 
 namespace MelviVik.Tests
@@ -227,8 +226,9 @@ namespace MelviVik.Tests
         {
             StandIn.Set("");
             StandIn.ServeImage("3.2.530");
+            Directory.CreateDirectory(BusinessLogic.p_DynamicUpdateFolder);
             File.WriteAllText(BusinessLogic.p_ProxySettingFileName, "<ProxySetting>");
-            typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            XmlSettingsTests.ForgetCachedSettings();
             try
             {
                 Assert.False(StandIn.PressUpdate());

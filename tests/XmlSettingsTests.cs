@@ -65,8 +65,7 @@ namespace MelviVik.Tests
             config.SaveProxySetting(new ProxySetting { ProxySettingsEnabled = true, Address = "proxy.local", Port = "3128" });
             config.SaveOptionsSetting(new OptionsSetting { ForceUpdate = true });
             // Forget the cached values, so the getters read the files.
-            typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            typeof(SysConfigBusinessLogic).GetField("_optionsSetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ForgetCachedSettings();
 
             try
             {
@@ -80,9 +79,15 @@ namespace MelviVik.Tests
                 // The proxy and the forced update would reach the update tests that follow.
                 File.Delete(BusinessLogic.p_ProxySettingFileName);
                 File.Delete(BusinessLogic.p_OptionsSettingFileName);
-                typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                typeof(SysConfigBusinessLogic).GetField("_optionsSetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                ForgetCachedSettings();
             }
+        }
+
+        /// <summary>Forgets the proxy and options settings cached by SysConfigBusinessLogic, so they are read from their files again.</summary>
+        internal static void ForgetCachedSettings()
+        {
+            typeof(SysConfigBusinessLogic).GetField("_proxySetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(SysConfigBusinessLogic).GetField("_optionsSetting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         [Fact]
