@@ -18,7 +18,7 @@ namespace GARRALIA.SharedClasses.Helpers
 
         public static Thread StartParameterizedThread(ParameterizedThreadStart start, object parameter, ref List<Thread> threads)
         {
-            Thread thread = StartParameterizedThread(start, parameter, (string)null);
+            Thread thread = StartParameterizedThread(start, parameter, null);
             threads.Add(thread);
             return thread;
         }
