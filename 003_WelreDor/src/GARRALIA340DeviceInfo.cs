@@ -17,10 +17,10 @@ namespace WelreDor
         private string m_Mac_address;
         private bool m_Calibrated;
         private string m_BluetoothVersion;
-        private string m_Libsdt_version;
+        private string m_Libstd_version;
         private string m_Welredor_version;
         private string m_Garralia280BatteryMonitor_version;
-        private string m_Screenreamoteapp_version;
+        private string m_Screenremoteapp_version;
         private string m_Garralia280_db_version;
         private string m_Garralia280sensor_db_version;
         private string m_Garralia280config_db_version;
@@ -65,14 +65,10 @@ namespace WelreDor
             set { m_BluetoothVersion = value; }
         }
 
-        /// <summary>
-        /// The property name reads Libstd while its field reads Libsdt; both refer to the same
-        /// value, so renaming one does not rename the other.
-        /// </summary>
         public string p_Libstd_version
         {
-            get { return m_Libsdt_version; }
-            set { m_Libsdt_version = value; }
+            get { return m_Libstd_version; }
+            set { m_Libstd_version = value; }
         }
 
         public string p_Welredor_version
@@ -87,10 +83,10 @@ namespace WelreDor
             set { m_Garralia280BatteryMonitor_version = value; }
         }
 
-        public string p_Screenreamoteapp_version
+        public string p_Screenremoteapp_version
         {
-            get { return m_Screenreamoteapp_version; }
-            set { m_Screenreamoteapp_version = value; }
+            get { return m_Screenremoteapp_version; }
+            set { m_Screenremoteapp_version = value; }
         }
 
         public string p_Garralia280_db_version

@@ -1,5 +1,3 @@
-using GARRALIA.SharedClasses.Enums;
-
 namespace WelreDor
 {
     /// <summary>
