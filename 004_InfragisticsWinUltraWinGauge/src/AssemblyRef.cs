@@ -9,11 +9,11 @@ namespace Infragistics.Win.UltraWinGauge
 	// to new a new version since a single change in this file versions all the code 
 	internal class AssemblyRef
 	{
-		internal const string AssemblyPrefix = "Fensarix";					//used to prefix a versioned resource, for example InfragisticsWinControls2.Framework
+		internal const string AssemblyPrefix = "Infragistics";					//used to prefix a versioned resource, for example InfragisticsWinControls2.Framework
 		private const string AssemblyVersionString = "Version=23.1.20231.111, Culture=neutral, PublicKeyToken=7dd5c3163f2cd0cb"; //the version and the sharedkey across all of versioned code
-		internal const string AssemblyProductString = "Fensarix.Win.UltraWinGauge.v23.1";	//All the code is in a single assembly for compiling and licensing
+		internal const string AssemblyProductString = "Infragistics.Win.UltraWinGauge.v23.1";	//All the code is in a single assembly for compiling and licensing
 
-		public const string GaugeDesignDll = "Fensarix.Win.UltraGauge.v23.1.Design" + ", " + AssemblyVersionString;
+		public const string GaugeDesignDll = "Infragistics.Win.UltraGauge.v23.1.Design" + ", " + AssemblyVersionString;
 
         /// <summary>
         /// The gauge strings resource name.
