@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stand-in for the Checker (the sensor device on a serial port, 9600 8N1) that the program
-# detects, reads, measures and flashes (gaps/H3 §3-D). It sits on the device end of socat's pty
+# detects, reads, measures and flashes. It sits on the device end of socat's pty
 # pair and answers from its own state, kept in STATE as key=value lines: a test writes the keys
 # it needs (missing keys take the defaults below) and reads the file back after a job.
 #   present  0: answers nothing (no Checker on the port)
