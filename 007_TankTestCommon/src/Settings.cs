@@ -26,8 +26,7 @@ namespace TankTest.Common
             appVer.Append(assyVer.Minor.ToString().PadLeft(2, '0'));
             appVer.Append(assyVer.Build.ToString().PadLeft(4, '0'));
             appVer.Append(assyVer.Revision.ToString().PadLeft(2, '0'));
-            var ret = Convert.ToInt32(appVer.ToString());
-            return ret;
+            return Convert.ToInt32(appVer.ToString());
         }
 
         /// <summary>

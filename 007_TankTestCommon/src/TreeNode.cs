@@ -127,12 +127,12 @@ namespace TankTest.Common
             return AllMeasurements.Where(m => m.MeasurementCategory == measurementCategory && m.SensorChannel == sensorChannel && m.Selected).LastOrDefault();
         }
 
-        public virtual IMeasurementBase GetLastMeasurement(MeasurementCategory measurementCategory, SensorChannel sensorChannel, bool _recursive)
+        public virtual IMeasurementBase GetLastMeasurement(MeasurementCategory measurementCategory, SensorChannel sensorChannel, bool recursive)
         {
 
             IList<IMeasurementBase> measurements;
 
-            if (_recursive)
+            if (recursive)
             {
                 measurements = AllMeasurements;
             }
@@ -145,10 +145,10 @@ namespace TankTest.Common
             return measurements.Where(m => m.MeasurementCategory == measurementCategory && m.SensorChannel == sensorChannel).MaxBy(m => m.RecordedOn);
         }
 
-        public virtual IMeasurementBase SelectLastMeasurement(MeasurementCategory measurementCategory, SensorChannel sensorChannel, bool _recursive)
+        public virtual IMeasurementBase SelectLastMeasurement(MeasurementCategory measurementCategory, SensorChannel sensorChannel, bool recursive)
         {
             // Marks the newest match as selected; when none is found it just returns null.
-            IMeasurementBase measurement = GetLastMeasurement(measurementCategory, sensorChannel, _recursive);
+            IMeasurementBase measurement = GetLastMeasurement(measurementCategory, sensorChannel, recursive);
             if (measurement != null)
             {
                 measurement.Selected = true;
@@ -157,13 +157,13 @@ namespace TankTest.Common
             return measurement;
         }
 
-        public virtual bool DeselectAllMeasurements(bool _recursive)
+        public virtual bool DeselectAllMeasurements(bool recursive)
         {
             bool retVal = false;
 
             IList<IMeasurementBase> measurements = null;
 
-            if (_recursive)
+            if (recursive)
             {
                 measurements = AllMeasurements;
             }
