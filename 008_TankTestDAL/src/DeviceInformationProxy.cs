@@ -15,28 +15,28 @@ namespace TankTest.DAL
         /// </summary>
         public static Common.Interfaces.IDeviceInformation GetData(string dbFile)
         {
-            Common.Interfaces.IDeviceInformation DeviceInformation = new Common.DeviceInformation();
+            Common.Interfaces.IDeviceInformation deviceInformation = new Common.DeviceInformation();
 
-            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISessionFactory factory = TankTestDomain.SessionFactory(dbFile))
             using (ISession session = factory.OpenSession())
             using (session.BeginTransaction())
             {
-                DeviceInformation = session.CreateCriteria(typeof(Common.Interfaces.IDeviceInformation))
+                deviceInformation = session.CreateCriteria(typeof(Common.Interfaces.IDeviceInformation))
                                                                         .UniqueResult<Common.Interfaces.IDeviceInformation>();
             }
 
 
-            return DeviceInformation;
+            return deviceInformation;
         }
 
-        public static void Save(string dbFile, IDeviceInformation DeviceInformation)
+        public static void Save(string dbFile, IDeviceInformation deviceInformation)
         {
-            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISessionFactory factory = TankTestDomain.SessionFactory(dbFile))
             using (ISession session = factory.OpenSession())
             using (ITransaction transaction = session.BeginTransaction())
             {
                 // SaveOrUpdate inserts a new object and updates one that is already stored.
-                session.SaveOrUpdate(DeviceInformation);
+                session.SaveOrUpdate(deviceInformation);
                 transaction.Commit();
             }
         }

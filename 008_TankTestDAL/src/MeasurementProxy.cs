@@ -25,7 +25,7 @@ namespace TankTest.DAL
             var result = new List<MeasurementBase>();
             try
             {
-                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var factory = TankTestDomain.SessionFactory(dbFile))
                 using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
@@ -52,7 +52,7 @@ namespace TankTest.DAL
             {
 
 
-                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var factory = TankTestDomain.SessionFactory(dbFile))
                 using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
@@ -112,7 +112,7 @@ namespace TankTest.DAL
             var result = new List<TankTestDetail>();
             try
             {
-                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var factory = TankTestDomain.SessionFactory(dbFile))
                 using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
@@ -140,7 +140,7 @@ namespace TankTest.DAL
             IList<ITankTestDetail> result = new List<ITankTestDetail>();
             try
             {
-                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var factory = TankTestDomain.SessionFactory(dbFile))
                 using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
@@ -172,7 +172,7 @@ namespace TankTest.DAL
             IList<IMeasurementBase> result = new List<IMeasurementBase>();
             try
             {
-                using (var factory = TankTestDomain.sessionFactory(dbFile))
+                using (var factory = TankTestDomain.SessionFactory(dbFile))
                 using (var session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
@@ -198,7 +198,7 @@ namespace TankTest.DAL
         public static IMeasurementBase GetLastMeasurement(string dbFile)
         {
             IMeasurementBase result = null;
-            using (var factory = TankTestDomain.sessionFactory(dbFile))
+            using (var factory = TankTestDomain.SessionFactory(dbFile))
             using (var session = factory.OpenSession())
             using (session.BeginTransaction())
             {
@@ -245,7 +245,7 @@ namespace TankTest.DAL
         /// </summary>
         public static void Save(string dbFile, IMeasurementBase measurement)
         {
-            using (var factory = TankTestDomain.sessionFactory(dbFile))
+            using (var factory = TankTestDomain.SessionFactory(dbFile))
             using (var session = factory.OpenSession())
             using (var tran = session.BeginTransaction())
             {

@@ -15,28 +15,28 @@ namespace TankTest.DAL
         /// </summary>
         public static Common.Interfaces.IPCInformation GetData(string dbFile)
         {
-            Common.Interfaces.IPCInformation PCInformation = new Common.PCInformation();
+            Common.Interfaces.IPCInformation pcInformation = new Common.PCInformation();
 
-            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISessionFactory factory = TankTestDomain.SessionFactory(dbFile))
             using (ISession session = factory.OpenSession())
             using (session.BeginTransaction())
             {
-                PCInformation = session.CreateCriteria(typeof(Common.Interfaces.IPCInformation))
+                pcInformation = session.CreateCriteria(typeof(Common.Interfaces.IPCInformation))
                                                                         .UniqueResult<Common.Interfaces.IPCInformation>();
             }
 
 
-            return PCInformation;
+            return pcInformation;
         }
 
-        public static void Save(string dbFile, IPCInformation PCInformation)
+        public static void Save(string dbFile, IPCInformation pcInformation)
         {
-            using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+            using (ISessionFactory factory = TankTestDomain.SessionFactory(dbFile))
             using (ISession session = factory.OpenSession())
             using (ITransaction transaction = session.BeginTransaction())
             {
                 // SaveOrUpdate inserts a new object and updates one that is already stored.
-                session.SaveOrUpdate(PCInformation);
+                session.SaveOrUpdate(pcInformation);
                 transaction.Commit();
             }
         }

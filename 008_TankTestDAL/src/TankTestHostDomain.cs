@@ -76,7 +76,7 @@ namespace TankTest.DAL
     {
          static string DbFile;
 
-        public static ISessionFactory sessionFactory(string dataFile)
+        public static ISessionFactory SessionFactory(string dataFile)
         {
             return CreateSessionFactory(dataFile, false);
         }
@@ -90,14 +90,14 @@ namespace TankTest.DAL
         /// The file name picks between the GARRALIA340 mapping set and the default one; the clean
         /// variant also runs BuildSchema to wipe and recreate the file.
         /// </summary>
-        private static ISessionFactory CreateSessionFactory(string dataFile, bool CreateCleanDataFile)
+        private static ISessionFactory CreateSessionFactory(string dataFile, bool createCleanDataFile)
         {
             DbFile = dataFile;
             // The comparison is exact and case-sensitive on the file name alone; any other name
             // gets the default mappings.
             if (Path.GetFileName(dataFile) == Common.Settings.GARRALIA340DeviceDatabaseName)
             {
-                if (CreateCleanDataFile)
+                if (createCleanDataFile)
                 {
                     return Fluently.Configure()
                       .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()
@@ -129,7 +129,7 @@ namespace TankTest.DAL
             }
             else
             {
-                if (CreateCleanDataFile)
+                if (createCleanDataFile)
                 {
                     return Fluently.Configure()
                       .Database(SQLiteConfiguration.Standard.Driver<MonoSqliteDriver>()

@@ -23,7 +23,7 @@ namespace TankTest.DAL
            TreeNodeList treeNodeList = new TreeNodeList();
             try
             {
-                using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+                using (ISessionFactory factory = TankTestDomain.SessionFactory(dbFile))
                 using (ISession session = factory.OpenSession())
                 using (session.BeginTransaction())
                 { 
@@ -45,20 +45,20 @@ namespace TankTest.DAL
         public static bool HasValidTreeNodeStructure(string dbFile)
         {
            
-            bool noTestOrRefNode = false;
-            bool invalidStructureLine1 = false;
-            bool invalidStructureLine2 = false;
+            bool testOrRefNodeFound = false;
+            bool testChildMissing = false;
+            bool refChildMissing = false;
             try
             {
-                using (ISessionFactory factory = TankTestDomain.sessionFactory(dbFile))
+                using (ISessionFactory factory = TankTestDomain.SessionFactory(dbFile))
                 using (ISession session = factory.OpenSession())
                 using (session.BeginTransaction())
                 {
-                    // Despite its name, this flag is set when a matching 'Test' or 'Ref' node does
-                    // exist, and that makes the result false.
-                    noTestOrRefNode = session.QueryOver<Common.Interfaces.ITreeNode>().Where(n => (n.Key == 5 && n.Name == "Test") || (n.Key == 6 && n.Name == "Ref")).RowCount() > 0;
+                    // Set when a matching 'Test' or 'Ref' node exists, and that makes the result
+                    // false.
+                    testOrRefNodeFound = session.QueryOver<Common.Interfaces.ITreeNode>().Where(n => (n.Key == 5 && n.Name == "Test") || (n.Key == 6 && n.Name == "Ref")).RowCount() > 0;
                     //if the previous query did not find at least one 'Test' or one 'Ref' node, check more structures:
-                    if (!noTestOrRefNode)
+                    if (!testOrRefNodeFound)
                     {
                         Common.TreeNode parentAlias = null;
                         Common.TreeNode childAlias = null;
@@ -71,13 +71,13 @@ namespace TankTest.DAL
                         var refDetailSubquery = QueryOver.Of<Common.TreeNode>(() => childAlias).Select(x => childAlias.ParentId).Where(() => childAlias.Key == 6);
                         // Any Key 1 node whose id is not a parent of a Key 5 node makes the
                         // structure invalid.
-                        invalidStructureLine1 = session.QueryOver<Common.TreeNode>(() => parentAlias).And(Restrictions.Eq("parentAlias.Key", 1)).WithSubquery.WhereProperty(() => parentAlias.Id).NotIn(testDetailsSubquery).List().Count > 0;
+                        testChildMissing = session.QueryOver<Common.TreeNode>(() => parentAlias).And(Restrictions.Eq("parentAlias.Key", 1)).WithSubquery.WhereProperty(() => parentAlias.Id).NotIn(testDetailsSubquery).List().Count > 0;
 
                         // The 'Ref' check runs only when the 'Test' check found nothing, saving a
                         // query once the result is already false.
-                        if (!invalidStructureLine1)
+                        if (!testChildMissing)
                         {
-                            invalidStructureLine2 = session.QueryOver<Common.TreeNode>(() => parentAlias).And(Restrictions.Eq("parentAlias.Key", 1)).WithSubquery.WhereProperty(() => parentAlias.Id).NotIn(refDetailSubquery).List().Count > 0;
+                            refChildMissing = session.QueryOver<Common.TreeNode>(() => parentAlias).And(Restrictions.Eq("parentAlias.Key", 1)).WithSubquery.WhereProperty(() => parentAlias.Id).NotIn(refDetailSubquery).List().Count > 0;
                         }
 
                     }
@@ -88,7 +88,7 @@ namespace TankTest.DAL
                 // Rethrowing the caught variable resets the exception's stack trace to this line.
                 throw ex;
             }
-            return !(noTestOrRefNode || invalidStructureLine1 || invalidStructureLine2);
+            return !(testOrRefNodeFound || testChildMissing || refChildMissing);
         }
     }
 }

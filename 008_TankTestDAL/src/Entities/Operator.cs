@@ -23,31 +23,31 @@ namespace TankTest.DAL.Entities
         }
 
         /// <summary>
-        /// Operators live in the host database (OperatorMap is a host mapping); Filename is not read.
+        /// Operators live in the host database (OperatorMap is a host mapping); fileName is not read.
         /// </summary>
-        public static System.Collections.Generic.IList<IOperator> GetData(string Filename)
+        public static System.Collections.Generic.IList<IOperator> GetData(string fileName)
         {
-            List<IOperator> doc = new List<IOperator>();
+            List<IOperator> operators = new List<IOperator>();
             try
             {
                 using (NHibernate.ISession session = TankTestHostDomain.sessionFactory.OpenSession())
                 {
                     using (NHibernate.ITransaction tx = session.BeginTransaction())
-                        doc = (List<IOperator>)session.CreateCriteria(typeof(IOperator)).List<IOperator>();
+                        operators = (List<IOperator>)session.CreateCriteria(typeof(IOperator)).List<IOperator>();
                 }
             }
             catch (Exception)
             {
                 throw;
             }
-            return doc;
+            return operators;
         }
 
         /// <summary>
         /// Save an Operator.
         /// </summary>
-        /// <param name="Operator">The Operator to be saved.</param>
-        public static void Save(string dbFile, IOperator Operator)
+        /// <param name="operatorToSave">The Operator to be saved.</param>
+        public static void Save(string dbFile, IOperator operatorToSave)
         {
             using (NHibernate.ISession session = TankTestHostDomain.sessionFactory.OpenSession())
             {
@@ -55,7 +55,7 @@ namespace TankTest.DAL.Entities
                 {
                     // The wrapper copy is saved, not the caller's object, so the generated key is
                     // set only on the copy.
-                    Operator entity = new Operator(Operator);
+                    Operator entity = new Operator(operatorToSave);
                     session.Save(entity);
                     tx.Commit(); //commit
                 }
