@@ -32,9 +32,9 @@ namespace TankTest.BAL
 
 		#region Save
 		
-		public static void Save(IDownload d)
+		public static void Save(IDownload download)
 		{
-			DownloadProxy.Save(d);
+			DownloadProxy.Save(download);
 		}
 		#endregion
 	}

@@ -31,11 +31,11 @@ namespace TankTest.BAL
 
         #region Save
 
-        public static void Add(string dbFile, IPCInformation PCInformation)
+        public static void Add(string dbFile, IPCInformation pcInformation)
         {
             try
             {
-                PCInformationProxy.Save(dbFile, PCInformation);
+                PCInformationProxy.Save(dbFile, pcInformation);
             }
             catch (Exception exc)
             {

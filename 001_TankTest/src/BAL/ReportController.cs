@@ -34,16 +34,16 @@ namespace TankTest.BAL
 
 		public static IList<IReport> GetData()
 		{
-			IList<IReport> report = new List<IReport>();
+			IList<IReport> result = new List<IReport>();
 
 			IEnumerable<IReport> reports = ReportProxy.GetData();
 
 			foreach (IReport r in reports)
 			{
-				report.Add(r);
+				result.Add(r);
 			}
 
-			return report;
+			return result;
 		}
 
 		public static IList<IMeasurementBase> GetMeasurementDetails(string dbFile, IMeasurementBase summaryRecord)
@@ -56,10 +56,9 @@ namespace TankTest.BAL
 		/// </summary>
 		public static ITankTestDetail GetTankTestDetail(IList<ITankTestDetail> tankTestDetails, int treeNodeId)
 		{
-			int details = tankTestDetails.Count;
-			ITankTestDetail retVal = null;
+			int detailCount = tankTestDetails.Count;
 
-			for (int i = 0; i < details; i++)
+			for (int i = 0; i < detailCount; i++)
 			{
 				if (tankTestDetails[i].TankNodeId == treeNodeId)
 				{
@@ -67,7 +66,7 @@ namespace TankTest.BAL
 				}
 			}
 
-			return retVal;
+			return null;
 		}
 
         public static IList<IMeasurementBase> GetGARRALIA340MeasurementDetails(IMeasurementBase summaryRecord)
@@ -75,15 +74,15 @@ namespace TankTest.BAL
             // The measurement summary record for GARRALIA 340 measurements contains all measurement values i.e. RMS. Create the individual records and return them.
             // This behavior is required for the measurement details report
             List<string> rms = summaryRecord.RMSValues.Split(';').ToList<string>();
-            int rmCount = rms.Count;
+            int rmsCount = rms.Count;
 
             List<MeasurementBase> measurements = new List<MeasurementBase>();
 
-            for (int idx = 0; idx < rmCount; idx++)
+            for (int idx = 0; idx < rmsCount; idx++)
             {
-                MeasurementBase singleMm = new MeasurementBase();
-                singleMm.Rms = float.Parse(rms[idx]);
-                measurements.Add(singleMm);
+                MeasurementBase measurement = new MeasurementBase();
+                measurement.Rms = float.Parse(rms[idx]);
+                measurements.Add(measurement);
             }
 
             return measurements.Select(x => (IMeasurementBase)x).ToList();

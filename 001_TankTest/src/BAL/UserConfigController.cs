@@ -36,9 +36,9 @@ namespace TankTest.BAL
             return userConfig;
         }
 
-        public static void Save(IUserConfig c)
+        public static void Save(IUserConfig userConfig)
         {
-            UserConfigProxy.Save(c);
+            UserConfigProxy.Save(userConfig);
         }
 
         public static IUserConfig GetDefault()

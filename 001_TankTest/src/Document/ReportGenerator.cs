@@ -141,10 +141,10 @@ namespace TankTest.Document
             // simply grows.
             LineChartData chartData = new LineChartData();
 
-            List<string> time_s = new List<string>();
-            List<string> values1 = new List<string>();
-            List<string> values2 = new List<string>();
-            List<string> values3 = new List<string>();
+            List<string> timeLabels = new List<string>();
+            List<string> measuredValues = new List<string>();
+            List<string> referenceValues = new List<string>();
+            List<string> safetyLimitValues = new List<string>();
 
             double x = 0;
 
@@ -164,21 +164,21 @@ namespace TankTest.Document
                 {
                     // x.ToString() uses the current culture, so 0.5 can appear as "0,5" on a
                     // machine that uses a comma as the decimal separator.
-                    time_s.Add(x.ToString());
-                    values1.Add("");
+                    timeLabels.Add(x.ToString());
+                    measuredValues.Add("");
                     // A null reference, or one holding the sentinel, blanks both the reference and
                     // safety-limit series, so the limit is never computed from the sentinel.
                     if (reference != null && reference.Rms > invalidNumber)
                     {
-                        values2.Add(reference.Rms.ToString());
+                        referenceValues.Add(reference.Rms.ToString());
                         // Example: a reference Rms of 30 with a SafetyTolerance of 8 puts the
                         // limit line at 38 on every row.
-                        values3.Add((reference.Rms + Settings.SafetyTolerance).ToString());
+                        safetyLimitValues.Add((reference.Rms + Settings.SafetyTolerance).ToString());
                     }
                     else
                     {
-                        values2.Add("");
-                        values3.Add("");
+                        referenceValues.Add("");
+                        safetyLimitValues.Add("");
                     }
                     x = x + step;
                 }
@@ -189,26 +189,26 @@ namespace TankTest.Document
                 // InvalidCastException for any other IMeasurementBase.
                 foreach (MeasurementBase item in measurements)
                 {
-                    time_s.Add(x.ToString());
+                    timeLabels.Add(x.ToString());
                     if (item.Rms > invalidNumber)
                     {
-                        values1.Add(item.Rms.ToString());
+                        measuredValues.Add(item.Rms.ToString());
                     }
                     else
                     {
-                        values1.Add("");
+                        measuredValues.Add("");
                     }
 
 
                     if (reference != null && reference.Rms > invalidNumber)
                     {
-                        values2.Add(reference.Rms.ToString());
-                        values3.Add((reference.Rms + Settings.SafetyTolerance).ToString());
+                        referenceValues.Add(reference.Rms.ToString());
+                        safetyLimitValues.Add((reference.Rms + Settings.SafetyTolerance).ToString());
                     }
                     else
                     {
-                        values2.Add("");
-                        values3.Add("");
+                        referenceValues.Add("");
+                        safetyLimitValues.Add("");
                     }
 
                     x = x + step;
@@ -218,17 +218,17 @@ namespace TankTest.Document
                 // does nothing if the measurements already reached that far.
                 while (x < 61)
                 {
-                    time_s.Add(x.ToString());
-                    values1.Add("");
+                    timeLabels.Add(x.ToString());
+                    measuredValues.Add("");
                     if (reference != null && reference.Rms > invalidNumber)
                     {
-                        values2.Add(reference.Rms.ToString());
-                        values3.Add((reference.Rms + Settings.SafetyTolerance).ToString());
+                        referenceValues.Add(reference.Rms.ToString());
+                        safetyLimitValues.Add((reference.Rms + Settings.SafetyTolerance).ToString());
                     }
                     else
                     {
-                        values2.Add("");
-                        values3.Add("");
+                        referenceValues.Add("");
+                        safetyLimitValues.Add("");
                     }
                     x = x + step;
                 }
@@ -238,10 +238,10 @@ namespace TankTest.Document
 
             // Dictionary.Add throws on a duplicate key, so the three translated captions and
             // "Safety limit" must all differ.
-            chartData.columnNameToSeries.Add(Labels.Report_Chart_Series_Time, time_s);
-            chartData.columnNameToSeries.Add(Labels.GridCaption_Measurements, values1);
-            chartData.columnNameToSeries.Add(Labels.GridCaption_References, values2);
-            chartData.columnNameToSeries.Add("Safety limit", values3);
+            chartData.columnNameToSeries.Add(Labels.Report_Chart_Series_Time, timeLabels);
+            chartData.columnNameToSeries.Add(Labels.GridCaption_Measurements, measuredValues);
+            chartData.columnNameToSeries.Add(Labels.GridCaption_References, referenceValues);
+            chartData.columnNameToSeries.Add("Safety limit", safetyLimitValues);
 
             return chartData;
         }
@@ -316,7 +316,7 @@ namespace TankTest.Document
             // The data context must be a ReportDocument. The as-cast yields null otherwise, and
             // the cases below then dereference reportDocument.
             ReportDocument reportDocument = openXmlElementDataContext.DataContext as ReportDocument;
-            DocumentFormat.OpenXml.Wordprocessing.SdtElement garraliaElement = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement;
+            DocumentFormat.OpenXml.Wordprocessing.SdtElement contentControl = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement;
             switch (placeholderTag)
             {
                 case TagChkConclusionAllReadingsOK:
@@ -326,7 +326,7 @@ namespace TankTest.Document
                     // template's state.
                     if (reportDocument.DetermineIfTight() == true)
                     {
-                        base.ToggleCheckboxContentControl((OpenXmlCompositeElement)(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement), true);
+                        base.ToggleCheckboxContentControl(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement, true);
                         // Returning here skips the GARRALIA340 lock, so a ticked conclusion box is
                         // never locked by this method.
                         return;
@@ -335,7 +335,7 @@ namespace TankTest.Document
                     if (m_isGARRALIA340)
                     {
                         Lock item = new Lock() { Val = LockingValues.SdtContentLocked };
-                        garraliaElement.SdtProperties.Append(new OpenXmlElement[] { item });
+                        contentControl.SdtProperties.Append(new OpenXmlElement[] { item });
 
                         break;
                     }
@@ -346,12 +346,12 @@ namespace TankTest.Document
                       // for null details or any other value.
                       if (reportDocument.TankTestDetails != null && reportDocument.TankTestDetails.LeakSimulatorUsed == true)
                     {
-                        base.ToggleCheckboxContentControl((OpenXmlCompositeElement)garraliaElement, true);
+                        base.ToggleCheckboxContentControl(contentControl, true);
                         return;
                     }
                     else
                     {
-                        base.ToggleCheckboxContentControl((OpenXmlCompositeElement)garraliaElement, false);
+                        base.ToggleCheckboxContentControl(contentControl, false);
                         return;
                     }
             }    
@@ -651,18 +651,18 @@ namespace TankTest.Document
                 base.SetTagValue(openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement, base.GetFullTagValue(innerTag, innerTagReportDescription));
             }
 
-            SdtElement garraliaElement = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement;
+            SdtElement contentControl = openXmlElementDataContext.Element as DocumentFormat.OpenXml.Wordprocessing.SdtElement;
 
             // Add lock to fields just for garralia340 reports. If the control is not added as locked - isChecked option doesn't work (for lock contentControlProtection = "4")
             if (m_isGARRALIA340)    
             {
                 Lock item = new Lock() { Val = LockingValues.SdtContentLocked };
-                garraliaElement.SdtProperties.Append(new OpenXmlElement[] { item });
+                contentControl.SdtProperties.Append(new OpenXmlElement[] { item });
             }
 
             // A tag not matched above still reaches this call with innerTagValue empty, so its
             // control is given an empty string.
-            this.SetContentOfContentControl(garraliaElement, innerTagValue);
+            this.SetContentOfContentControl(contentControl, innerTagValue);
         }
 
         protected override void RecursivePlaceholderFound(string placeholderTag, OpenXmlElementDataContext openXmlElementDataContext)
