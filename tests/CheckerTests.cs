@@ -60,7 +60,7 @@ namespace MelviVik.Tests
             Assert.Equal(3, checker.readMajorFirmwareVersion());
             Assert.Equal(2, checker.readMinorFirmwareVersion());
             Assert.Equal(500, checker.readFirmwareVersion());
-            Assert.Equal(123456, checker.ReadEquipementNumber(false));
+            Assert.Equal(123456, checker.ReadEquipmentNumber(false));
             checker.ClosePort();
         }
 

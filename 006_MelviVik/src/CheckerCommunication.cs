@@ -15,7 +15,7 @@ namespace MelviVik
         private LockState m_LockState;
         private PortState m_PortState;
         private UpdateChecker checkerUpdate;
-        private bool authorizedAccessPort = false;
+        private bool unauthorizedAccessPort = false;
         // list of COM port
         public string[] ListPortName
         {
@@ -29,7 +29,7 @@ namespace MelviVik
         {
             get
             {
-                return this.authorizedAccessPort;
+                return this.unauthorizedAccessPort;
             }
         }
         public bool OldDevice
@@ -74,7 +74,7 @@ namespace MelviVik
                 this.m_PortState = PortState.Opened;
                 return res;
             }
-            this.authorizedAccessPort = m_rs232.unAuthorizedAccess;
+            this.unauthorizedAccessPort = m_rs232.unauthorizedAccess;
             return res;
         }
         /// <summary>
@@ -92,7 +92,7 @@ namespace MelviVik
         /// </summary>
         public void ClosePort_()
         {
-            m_rs232.Close_();
+            m_rs232.Close();
         }
         private void delay_ms(int ms)
         {
@@ -109,11 +109,11 @@ namespace MelviVik
             {
                 byte type = 0x01;
                 byte[] buf = new byte[GARRALIA_SERIAL_DATA_SIZE];
-                byte[] CashData = new byte[16];
+                byte[] serialBytes = new byte[16];
                 buf[0] = 0;
                 // Reading first clears any pending text from the port, so the reply read below is
                 // not mixed with earlier output. The same pre-read appears before every command.
-                string readSerialNr = this.m_rs232.readText();
+                this.m_rs232.readText();
                 send_data(0x01, buf, type);
                 // Waits a full second before reading, so the whole reply has arrived by then.
                 this.delay_ms(1000);
@@ -130,16 +130,16 @@ namespace MelviVik
                 {
                     return false;
                 }
-                // Reverses buf[5..20] into CashData. BigInteger reads its array least significant
+                // Reverses buf[5..20] into serialBytes. BigInteger reads its array least significant
                 // byte first, so buf[20] ends up as the lowest byte and buf[5] as the highest.
                 for (int i = 15; i >= 0; i--)
                 {
-                    CashData[i] = (buf[20 - (i)]);
+                    serialBytes[i] = (buf[20 - (i)]);
                 }
 
                 // BigInteger treats the array as signed two's complement, so the top bit of buf[5]
                 // acts as a sign bit.
-                BigInteger temp = new BigInteger(CashData);
+                BigInteger temp = new BigInteger(serialBytes);
                 _pcbSerialId = temp.ToString("X16").PadLeft(32,'0');                
             }
             catch (Exception)
@@ -443,7 +443,6 @@ namespace MelviVik
         {
             try
             {
-                string timedebug = amp.ToString();
                 byte[] buf = new byte[GARRALIA_SERIAL_DATA_SIZE];
                 buf[0] = (byte)amp;
                 this.m_rs232.readText();
@@ -655,7 +654,7 @@ namespace MelviVik
         /// <summary>
         /// The equipment number alone, from the address ReadAllData uses.
         /// </summary>
-        public long ReadEquipementNumber(bool oldFirmware)
+        public long ReadEquipmentNumber(bool oldFirmware)
         {
             byte[] array = new byte[8];
             Disable_EXT_EEPROM();
@@ -865,13 +864,13 @@ namespace MelviVik
         /// Method used to update the message label for the Progress bar and the status of the progressbar.
         /// </summary>
         /// <param name="msg"></param>
-        private void UpdateProgressBar(string msg, int valueProsgress)
+        private void UpdateProgressBar(string msg, int valueProgress)
         {
             try
             {
                 if (this.checkerUpdate != null)
                 {
-                    this.checkerUpdate.ChangeProgressBar(msg, valueProsgress);
+                    this.checkerUpdate.ChangeProgressBar(msg, valueProgress);
                 }
             }
             catch (Exception)
@@ -1036,7 +1035,7 @@ namespace MelviVik
 
         public bool IsOpen()
         {
-            return this.m_rs232.ISOpen();
+            return this.m_rs232.IsOpen();
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace MelviVik.GARRALIAChecker
     public class RS232
     {
         SerialPort _serial;
-        public bool unAuthorizedAccess;
+        public bool unauthorizedAccess;
         public string PortName { get { return _serial.PortName; } set { _serial.PortName = value; } }
 
         public static string[] ListComPort { get { return SharedMethods.GetPortsName_Sort().ToArray(); } }
@@ -46,7 +46,7 @@ namespace MelviVik.GARRALIAChecker
             {
                 // The flag stays set after later successful opens. Callers see the busy port as an
                 // exception, not as code 1.
-                unAuthorizedAccess = true;
+                unauthorizedAccess = true;
                 throw new UnauthorizedAccessException("Serial Port " + portName + " is busy !!!");
             }
             catch (Exception)
@@ -173,12 +173,12 @@ namespace MelviVik.GARRALIAChecker
             return count;
         }
 
-        public void Close_()
+        public void Close()
         {
             _serial.Close();
         }
 
-        public Boolean ISOpen()
+        public Boolean IsOpen()
         {
             return _serial.IsOpen;
         }

@@ -876,7 +876,7 @@ namespace MelviVik.GARRALIAChecker
                                 InitOldfirmware();
                                 _pcbSerialId = serialID;
                                 m_serialID = serialID;
-                                Int64 equipNumber = m_checkerCommunication.ReadEquipementNumber(m_oldFirmware);
+                                Int64 equipNumber = m_checkerCommunication.ReadEquipmentNumber(m_oldFirmware);
                                 byte deviceType = m_checkerCommunication.ReadDeviceType(m_oldFirmware);
                                 m_deviceInfo = new GARRALIADeviceInfo();
                                 m_deviceInfo.p_DeviceNr = equipNumber;
