@@ -13,7 +13,7 @@ namespace MelviVik
     {
         System.Windows.Forms.Timer checkTimer;
         MainForm mainForm;
-        CheckerCommunication rs232s;
+        CheckerCommunication checkerCommunication;
         bool unauthorisedAccess;
         #region variable
 
@@ -27,7 +27,7 @@ namespace MelviVik
         public UpdateChecker(MainForm form, CheckerCommunication checker)
         {
             mainForm = form;
-            rs232s = checker;
+            checkerCommunication = checker;
         }
 
 
@@ -44,8 +44,8 @@ namespace MelviVik
             {
                 try
                 {
-                    resultIdentify = this.rs232s.IdentifySensor(ref serialNumber);
-                    unauthorisedAccess = rs232s.UnauthorizedAccessPortCom;
+                    resultIdentify = this.checkerCommunication.IdentifySensor(ref serialNumber);
+                    unauthorisedAccess = checkerCommunication.UnauthorizedAccessPortCom;
                     if (resultIdentify)
                     {
                         ManageData(resultIdentify);
@@ -81,8 +81,8 @@ namespace MelviVik
             {
                 try
                 {
-                    resultIdentify = this.rs232s.IdentifySensor(ref serialNumber);
-                    this.unauthorisedAccess = rs232s.UnauthorizedAccessPortCom;
+                    resultIdentify = this.checkerCommunication.IdentifySensor(ref serialNumber);
+                    this.unauthorisedAccess = checkerCommunication.UnauthorizedAccessPortCom;
                     if (resultIdentify)
                     {
                         ManageAdvanceData(resultIdentify);
@@ -109,26 +109,26 @@ namespace MelviVik
         /// <summary>
         /// Method used to change the state of progress bar.
         /// </summary>
-        /// <param name="anti_cancer"></param>
+        /// <param name="message"></param>
         /// <param name="val"></param>
-        public void ChangeProgressBar(string anti_cancer, int val)
+        public void ChangeProgressBar(string message, int val)
         {
             // The flash goes on from the value shown last.
             this.valueProgressbar = val;
             var changeProgressBarState = new ModifyProgressBar(UpdateBar);
-            Object[] maliciousAcivity = { anti_cancer, val };
+            Object[] arguments = { message, val };
             if (this.mainForm != null)
             {
-                this.mainForm.Invoke(changeProgressBarState, maliciousAcivity);
+                this.mainForm.Invoke(changeProgressBarState, arguments);
             }
         }
 
-        private void UpdateBar(string message, int valueProsgress)
+        private void UpdateBar(string message, int valueProgress)
         {
-            this.mainForm.UpdateProgressBar(message, valueProsgress);
+            this.mainForm.UpdateProgressBar(message, valueProgress);
             // Reaching exactly 50 also triggers the plugin code and data refreshes on the form.
             // Those run on the UI thread inside the same Invoke.
-            if (valueProsgress.Equals(50))
+            if (valueProgress.Equals(50))
             {
                 MethodCallUpdate miCall = new MethodCallUpdate(mainForm.UpdatePluginCode);
                 miCall(true);
@@ -151,14 +151,14 @@ namespace MelviVik
                     string path;
                     string preparePath;
                     this.mainForm.GetPortInformation();
-                    if (rs232s.OldDevice)
+                    if (checkerCommunication.OldDevice)
                     {
                         preparePath = "\\Resources\\GARRALIAChecker\\MelviVik_V";
                         // The firmware file name is built from the form's VersionNumber and must
                         // exist under Resources\GARRALIAChecker.
                         path = System.AppDomain.CurrentDomain.BaseDirectory + preparePath + this.mainForm.VersionNumber + ".bin";
                         uint issue;
-                        issue = rs232s.readIssue(mainForm.IsOldDevice);
+                        issue = checkerCommunication.readIssue(mainForm.IsOldDevice);
                         // The update is blocked when all bits of the mask 0b111 are set in the
                         // issue value.
                         if ((issue & 0b111) == 0b111)
@@ -170,13 +170,13 @@ namespace MelviVik
                             ChangeProgressBar("", 10);
                             // The bootloader must be confirmed before Update starts sending "boot"
                             // and the image. Otherwise the method stops and nothing is sent.
-                            if (!Checker.WaitForBootLoader(this.rs232s))
+                            if (!Checker.WaitForBootLoader(this.checkerCommunication))
                             {
                                 mainForm.LogMessageEvent("Error taking sensor in boot mode", true);
                                 return;
                             }
                             ChangeProgressBar("", 30);
-                            if (!this.rs232s.Update(path, mainForm.IsOldDevice, this.valueProgressbar, this))
+                            if (!this.checkerCommunication.Update(path, mainForm.IsOldDevice, this.valueProgressbar, this))
                             {
                                 mainForm.LogMessageEvent("Error updating", true);
                             }
@@ -214,12 +214,12 @@ namespace MelviVik
                     string path;
                     string preparePath;
                     this.mainForm.GetPortInformation();
-                    if (rs232s.OldDevice)
+                    if (checkerCommunication.OldDevice)
                     {
                         preparePath = "\\Resources\\GARRALIAChecker\\MelviVik_V";
                         path = System.AppDomain.CurrentDomain.BaseDirectory + preparePath + this.mainForm.VersionNumber + ".bin";
                         uint issue;
-                        issue = rs232s.readIssue(mainForm.IsOldDevice);
+                        issue = checkerCommunication.readIssue(mainForm.IsOldDevice);
                         if ((issue & 0b111) == 0b111)
                         {
                             mainForm.LogMessageEvent("The sensor needs to be calibrated before updating. Please calibrate the sensor in the Advanced option!.", true);
@@ -227,13 +227,13 @@ namespace MelviVik
                         else
                         {
                             ChangeProgressBar("", 10);
-                            if (!Checker.WaitForBootLoader(this.rs232s))
+                            if (!Checker.WaitForBootLoader(this.checkerCommunication))
                             {
                                 mainForm.LogMessageEvent("Error taking sensor in boot mode", true);
                                 return;
                             }
                             ChangeProgressBar("", 30);
-                            if (!this.rs232s.Update(path, mainForm.IsOldDevice, this.valueProgressbar, this))
+                            if (!this.checkerCommunication.Update(path, mainForm.IsOldDevice, this.valueProgressbar, this))
                             {
                                 mainForm.LogMessageEvent("Error updating", true);
                             }
@@ -248,7 +248,7 @@ namespace MelviVik
                         uint issue;
                         // The issue value is read from the address that matches the form's
                         // firmware flag, not from OldDevice.
-                        issue = rs232s.readIssue(mainForm.IsOldDevice);
+                        issue = checkerCommunication.readIssue(mainForm.IsOldDevice);
                         if ((issue & 0b111) == 0b111)
                         {
                             mainForm.LogMessageEvent("The sensor needs to be calibrated before updating. Please calibrate the sensor in the Advanced option!", true);
@@ -256,13 +256,13 @@ namespace MelviVik
                         else
                         {
                             ChangeProgressBar("", 10);
-                            if (!Checker.WaitForBootLoader(this.rs232s))
+                            if (!Checker.WaitForBootLoader(this.checkerCommunication))
                             {
                                 mainForm.LogMessageEvent("Error taking sensor in boot mode", true);
                                 return;
                             }
                             ChangeProgressBar("", 30);
-                            if (!this.rs232s.Update(path, mainForm.IsOldDevice, this.valueProgressbar, this))
+                            if (!this.checkerCommunication.Update(path, mainForm.IsOldDevice, this.valueProgressbar, this))
                             {
                                 mainForm.LogMessageEvent("Error updating", true);
                             }
