@@ -26,7 +26,7 @@ namespace MelviVik.GARRALIAChecker
         /// </summary>
         private const int CURRENT_CENTURY = 2000;
         /// <summary>
-        /// Firmware builds below this are old; see InitOldfirmware.
+        /// Firmware builds below this are old; see InitOldFirmware.
         /// </summary>
         public const int OLD_FIRMWARE_VERSION = 400;
         private const int OLD_UPDATE_FIRMWARE_VERSION = 480;
@@ -146,7 +146,7 @@ namespace MelviVik.GARRALIAChecker
         /// <summary>
         /// Get or set the user control.
         /// </summary>
-        public GARRALIADeviceUserControl UserContronl
+        public GARRALIADeviceUserControl UserControl
         {
             get { return uc; }
         }
@@ -160,9 +160,9 @@ namespace MelviVik.GARRALIAChecker
         }
 
         /// <summary>
-        /// Get or set the EquipementNumber.
+        /// Get or set the EquipmentNumber.
         /// </summary> 
-        public Int64 EquipementNumber
+        public Int64 EquipmentNumber
         {
             get { return m_deviceInfo == null ? 0 : m_deviceInfo.p_DeviceNr; }
             set
@@ -211,15 +211,15 @@ namespace MelviVik.GARRALIAChecker
                             {
                                 bool wasCheckerConnected = m_deviceChecker;
 
-                                bool SensorIsOpen = m_checkerCommunication.IsOpen();
+                                bool isPortOpen = m_checkerCommunication.IsOpen();
                                 // The port is reopened and the unique id read on every poll; both
                                 // must succeed for the checker to count as connected.
-                                bool getUqId = ReadUnqId();
-                                m_deviceChecker = SensorIsOpen && getUqId;
+                                bool gotUniqueId = ReadUniqueId();
+                                m_deviceChecker = isPortOpen && gotUniqueId;
 
                                 // A connected device with an equipment number of 0 is rescanned to
                                 // load its identity.
-                                if(m_deviceChecker && EquipementNumber == 0)
+                                if(m_deviceChecker && EquipmentNumber == 0)
                                 {
                                     Scan();
                                 }
@@ -403,12 +403,12 @@ namespace MelviVik.GARRALIAChecker
         /// Read the bynamic Unique id.
         /// </summary>
         /// <returns></returns>
-        private bool ReadUnqId()
+        private bool ReadUniqueId()
         {
             string portCom = Properties.Settings.Default.Input_CheckerCOMPort_DefaultValue;
             OpenCheckerPort(portCom);
-            string pcbofserialid = string.Empty;
-            bool isDone = m_checkerCommunication.readUniqueID(ref pcbofserialid);
+            string pcbSerialId = string.Empty;
+            bool isDone = m_checkerCommunication.readUniqueID(ref pcbSerialId);
             // The connected event fires only when the flag was false, so it is not raised on every
             // poll.
             if (isDone && m_deviceChecker == false)
@@ -467,14 +467,13 @@ namespace MelviVik.GARRALIAChecker
 
                     //create update request
                     HardwareUpdateRequest updateRequest = new HardwareUpdateRequest();
-                    // The integer form of the version found by InitOldfirmware, e.g. 3.1.450
+                    // The integer form of the version found by InitOldFirmware, e.g. 3.1.450
                     // becomes 31450.
                     m_deviceInfo.firmwareVersionNo = m_checkerFirmwareVersion;
 
                     updateRequest.deviceInfo = m_deviceInfo;
                     updateRequest.requestingSoftwareInfo.softwareCode = Enums.SoftwareCode.DynamicUpdate;
-                    int _version = Helpers.General.GetAppVersion();
-                    updateRequest.requestingSoftwareInfo.versionNo = _version;
+                    updateRequest.requestingSoftwareInfo.versionNo = Helpers.General.GetAppVersion();
                     updateRequest.updatingSoftwareInfo.softwareCode = Enums.SoftwareCode.DynamicUpdate;
                     // This fixed version number is sent as the updating software version.
                     updateRequest.updatingSoftwareInfo.versionNo = 5; //5 is checker soft update checkerbootloader
@@ -575,7 +574,7 @@ namespace MelviVik.GARRALIAChecker
                     if (imageFilesNamesPaths.Length != 0)
                     {
                         int nIndex = 0;
-                        int nIndexLastision = 0;
+                        int prefixIndex = 0;
                         Match match;
 
                         // The path with the highest x.y.z version in its name is picked as the
@@ -585,10 +584,10 @@ namespace MelviVik.GARRALIAChecker
                             if (new Version(Regex.Match(Path.GetFileName(imageFilesNamesPaths[i]), @"\d+\.\d+\.\d+").Value) > new Version(Regex.Match(Path.GetFileName(imageFilesNamesPaths[nIndex]), @"\d+\.\d+\.\d+").Value))
                                 nIndex = i;
                         }
-                        nIndexLastision = imageFilesNamesPaths[nIndex].LastIndexOf("\\" + patternToMatch);
+                        prefixIndex = imageFilesNamesPaths[nIndex].LastIndexOf("\\" + patternToMatch);
                         // Reads the first dotted triple after "\checker-"; with no match the value
                         // is empty and CheckVersion returns false.
-                        match = Regex.Match(imageFilesNamesPaths[nIndex].Substring(nIndexLastision), @"\d+\.\d+\.\d+");
+                        match = Regex.Match(imageFilesNamesPaths[nIndex].Substring(prefixIndex), @"\d+\.\d+\.\d+");
 
                         success = UpdateFirmwareInDevice(CheckVersion(match.Value, m_firmware, forceUpdate), success, imageFilesNamesPaths[nIndex]);
                     }
@@ -770,13 +769,13 @@ namespace MelviVik.GARRALIAChecker
         }
 
 
-        public void InitOldfirmware()
+        public void InitOldFirmware()
         {
             string major = m_checkerCommunication.readMajorFirmwareVersion().ToString();
             string minor = m_checkerCommunication.readMinorFirmwareVersion().ToString();
             int fm = m_checkerCommunication.readFirmwareVersion();
             m_firmwareRevision = fm;
-            string faixe = fm.ToString();
+            string revision = fm.ToString();
             // Below build 480, the major and minor reads are not used and 3.1 is assumed.
             if (fm < OLD_UPDATE_FIRMWARE_VERSION)
             {
@@ -785,9 +784,9 @@ namespace MelviVik.GARRALIAChecker
             }
             // The three parts are concatenated, e.g. 3, 1, 450 gives 31450. A failed parse resets
             // the version to 0.
-            if (int.TryParse((major + minor + faixe), out m_checkerFirmwareVersion))
+            if (int.TryParse((major + minor + revision), out m_checkerFirmwareVersion))
             {
-                m_firmware = major + "." + minor + "." + faixe;
+                m_firmware = major + "." + minor + "." + revision;
             }
             else
             {
@@ -814,15 +813,15 @@ namespace MelviVik.GARRALIAChecker
             {
                 Int64 s_EquipmentNumber = 0;
                 int s_PcbNumber = 0;
-                int s_year = 0;
-                int s_month = 0;
-                int s_deviceType = 0;
-                int firmware = 0;
-                int firmwareMinor = 0;
-                int firmwareMajor = 0;
-                byte deviceFirmwareMajor = 0;
+                int s_batchNumber = 0;
+                int s_batchMonth = 0;
+                int s_batchYear = 0;
+                int calibDay = 0;
+                int calibMonth = 0;
+                int calibYear = 0;
+                byte deviceType = 0;
 
-                m_checkerCommunication.ReadAllData(ref s_EquipmentNumber, ref s_PcbNumber, ref s_year, ref s_deviceType, ref s_month, ref deviceFirmwareMajor, ref firmwareMajor, ref firmwareMinor, ref firmware, m_oldFirmware);
+                m_checkerCommunication.ReadAllData(ref s_EquipmentNumber, ref s_PcbNumber, ref s_batchNumber, ref s_batchYear, ref s_batchMonth, ref deviceType, ref calibYear, ref calibMonth, ref calibDay, m_oldFirmware);
 
                 Thread.Sleep(100);
 
@@ -830,9 +829,9 @@ namespace MelviVik.GARRALIAChecker
                 m_deviceInfo.p_PcbSerialId = _pcbSerialId;
                 m_deviceInfo.p_DeviceNr = s_EquipmentNumber;
                 m_deviceInfo.p_PcbNr = s_PcbNumber;
-                m_deviceInfo.p_BatchNr = s_year;
-                m_deviceInfo.p_BatchMonth = s_month;
-                m_deviceInfo.p_DeviceType = (Enums.DeviceType)deviceFirmwareMajor;
+                m_deviceInfo.p_BatchNr = s_batchNumber;
+                m_deviceInfo.p_BatchMonth = s_batchMonth;
+                m_deviceInfo.p_DeviceType = (Enums.DeviceType)deviceType;
             }
         }
 
@@ -873,7 +872,7 @@ namespace MelviVik.GARRALIAChecker
                                 Console.WriteLine("GARRALIA Device found");
                                 // The firmware level must be read before the equipment number and
                                 // type, since those reads take m_oldFirmware.
-                                InitOldfirmware();
+                                InitOldFirmware();
                                 _pcbSerialId = serialID;
                                 m_serialID = serialID;
                                 Int64 equipNumber = m_checkerCommunication.ReadEquipmentNumber(m_oldFirmware);
@@ -999,14 +998,14 @@ namespace MelviVik.GARRALIAChecker
             {
                 Int64 s_EquipmentNumber = 0;
                 int s_PcbNumber = 0;
-                int s_year = 0;
-                int s_month = 0;
-                int s_deviceType = 0;
-                int firmware = 0;
-                int firmwareMinor = 0;
-                int firmwareMajor = 0;
-                byte deviceFirmwareMajor = 0;
-                m_checkerCommunication.ReadAllData(ref s_EquipmentNumber, ref s_PcbNumber, ref s_year, ref s_deviceType, ref s_month, ref deviceFirmwareMajor, ref firmwareMajor, ref firmwareMinor, ref firmware, m_oldFirmware);
+                int s_batchNumber = 0;
+                int s_batchMonth = 0;
+                int s_batchYear = 0;
+                int calibDay = 0;
+                int calibMonth = 0;
+                int calibYear = 0;
+                byte deviceType = 0;
+                m_checkerCommunication.ReadAllData(ref s_EquipmentNumber, ref s_PcbNumber, ref s_batchNumber, ref s_batchYear, ref s_batchMonth, ref deviceType, ref calibYear, ref calibMonth, ref calibDay, m_oldFirmware);
 
                 // Data read in the old layout is written back once in the new layout, unless the
                 // device reports no application.
@@ -1014,7 +1013,7 @@ namespace MelviVik.GARRALIAChecker
                 {
                     m_oldFirmware = false;
                     //Ecriture des valeurs en Aop1.0
-                    m_checkerCommunication.WriteAllData(s_EquipmentNumber, s_PcbNumber, s_year, s_deviceType, s_month, deviceFirmwareMajor, firmwareMajor, firmwareMinor, firmware, m_oldFirmware);
+                    m_checkerCommunication.WriteAllData(s_EquipmentNumber, s_PcbNumber, s_batchNumber, s_batchYear, s_batchMonth, deviceType, calibYear, calibMonth, calibDay, m_oldFirmware);
                 }
             }
             catch (Exception ex)

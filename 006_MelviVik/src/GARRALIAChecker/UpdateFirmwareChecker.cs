@@ -215,7 +215,7 @@ namespace MelviVik.GARRALIAChecker
                             {
                                 // A device reporting no application is put back through the
                                 // old-firmware initialisation before its settings are restored.
-                                checker.InitOldfirmware();
+                                checker.InitOldFirmware();
                             }
                             // Restores the stored settings after flashing.
                             ReadWriteDataChecker(ref checker);
