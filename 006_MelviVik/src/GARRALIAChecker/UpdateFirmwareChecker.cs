@@ -74,13 +74,13 @@ namespace MelviVik.GARRALIAChecker
         {
             try
             {
-                string garraliaFile = "checker-";
-                string[] fileLocal = System.IO.Directory.GetFiles(updateImageLocalPath, garraliaFile + "*.bin");
+                string imagePrefix = "checker-";
+                string[] fileLocal = System.IO.Directory.GetFiles(updateImageLocalPath, imagePrefix + "*.bin");
 
                 if (fileLocal != null && fileLocal.Length > 0)
                 {
                     int j = 0;
-                    int i2 = 0;
+                    int prefixIndex = 0;
                     // Keeps the index of the file with the highest x.y.z version in its name, so
                     // "checker-1.10.0.bin" outranks "checker-1.9.0.bin".
                     for (int i = 1; i < fileLocal.Length; i++)
@@ -91,13 +91,13 @@ namespace MelviVik.GARRALIAChecker
                         }
                     }
                     // The image is assumed to sit directly under a folder. If the path has no
-                    // separator before "checker-", i2 is -1, Substring throws and the exception is
+                    // separator before "checker-", prefixIndex is -1, Substring throws and the exception is
                     // swallowed.
-                    i2 = fileLocal[j].LastIndexOf(Path.DirectorySeparatorChar + garraliaFile);
+                    prefixIndex = fileLocal[j].LastIndexOf(Path.DirectorySeparatorChar + imagePrefix);
                     // Takes the first x.y.z group after the file name prefix. With no match Value
                     // is empty, and CheckVersion then returns false.
-                    Match mCheckedFilename = Regex.Match(fileLocal[j].Substring(i2), @"\d+\.\d+\.\d+");
-                    success = UpdateFirmwareInDevice(CheckVersion(mCheckedFilename.Value, checker.p_firmware, forceUpdate), success, fileLocal[j], ref checker);
+                    Match versionMatch = Regex.Match(fileLocal[j].Substring(prefixIndex), @"\d+\.\d+\.\d+");
+                    success = UpdateFirmwareInDevice(CheckVersion(versionMatch.Value, checker.p_firmware, forceUpdate), success, fileLocal[j], ref checker);
                 }
             }
             catch (Exception ex)
@@ -115,12 +115,12 @@ namespace MelviVik.GARRALIAChecker
         {
             try
             {
-                string garraliaFile = "checker-";
+                string imagePrefix = "checker-";
                 if (updateImageLocalPath != String.Empty)
                 {
-                    int i2 = updateImageLocalPath.LastIndexOf(Path.DirectorySeparatorChar + garraliaFile);
-                    Match mCheckedFilename = Regex.Match(updateImageLocalPath.Substring(i2), @"\d+\.\d+\.\d+");
-                    success = UpdateFirmwareInDevice(CheckVersion(mCheckedFilename.Value, checker.p_firmware, forceUpdate), success, updateImageLocalPath, ref checker);
+                    int prefixIndex = updateImageLocalPath.LastIndexOf(Path.DirectorySeparatorChar + imagePrefix);
+                    Match versionMatch = Regex.Match(updateImageLocalPath.Substring(prefixIndex), @"\d+\.\d+\.\d+");
+                    success = UpdateFirmwareInDevice(CheckVersion(versionMatch.Value, checker.p_firmware, forceUpdate), success, updateImageLocalPath, ref checker);
                 }
             }
             catch (Exception ex)
@@ -252,7 +252,7 @@ namespace MelviVik.GARRALIAChecker
             return success;
         }
 
-        private void Updatestatus(object msg)
+        private void UpdateStatus(object msg)
         {
             if (delegateUpdateStatus != null) delegateUpdateStatus(msg);
         }
@@ -269,7 +269,7 @@ namespace MelviVik.GARRALIAChecker
         {
             try
             {
-                Updatestatus(msg);
+                UpdateStatus(msg);
                 UpdateProgressBar(progress);
             }
             catch (Exception exc)
@@ -292,31 +292,29 @@ namespace MelviVik.GARRALIAChecker
         {
             try
             {
-                long timeoutTime = 0;
-                int timeoutMessage = 0;
-                int readTimeGntp = 0;
-                int gntptransmissionTime = 0;
-                int gntpinactivityTimeCounter = 0;
-                int decreaseValue = 0;
-                int accelerometer_enabled = 0;
-                int modemBridgesEthernet = 0;
-                byte keypadFunction = 0;
+                long equipmentNumber = 0;
+                int pcbNumber = 0;
+                int batchNumber = 0;
+                int batchYear = 0;
+                int batchMonth = 0;
+                int calibYear = 0;
+                int calibMonth = 0;
+                int calibDay = 0;
+                byte deviceType = 0;
                 if (checker.p_FirmwareRevision < UpdateChecker.OLD_FIRMWARE_VERSION && !checker.p_checkerCommunication.IsNoApp)
                 {
-                    checker.p_checkerCommunication.ReadAllData(ref timeoutTime
-                                , ref timeoutMessage      // only in standalone (not in ERMWin)
-                                , ref readTimeGntp
-                                , ref gntptransmissionTime
-                                , ref gntpinactivityTimeCounter
-                                , ref keypadFunction    // 0 - BACK key allowed in standalone
-                                                        // 1 - BACK key not allowed in standalone
-                                                        // 2 - keypad not available in standalone
-                                , ref decreaseValue
-                                , ref accelerometer_enabled
-                                , ref modemBridgesEthernet
+                    checker.p_checkerCommunication.ReadAllData(ref equipmentNumber
+                                , ref pcbNumber
+                                , ref batchNumber
+                                , ref batchYear
+                                , ref batchMonth
+                                , ref deviceType
+                                , ref calibYear
+                                , ref calibMonth
+                                , ref calibDay
                                 , checker.p_OldFirmware);
                     checker.p_OldFirmware = false;
-                    checker.p_checkerCommunication.WriteAllData(timeoutTime, timeoutMessage, readTimeGntp, gntptransmissionTime, gntpinactivityTimeCounter, keypadFunction, decreaseValue, accelerometer_enabled, modemBridgesEthernet
+                    checker.p_checkerCommunication.WriteAllData(equipmentNumber, pcbNumber, batchNumber, batchYear, batchMonth, deviceType, calibYear, calibMonth, calibDay
                         , checker.p_OldFirmware);
                 }
             }
