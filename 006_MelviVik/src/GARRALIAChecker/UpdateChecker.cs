@@ -48,7 +48,7 @@ namespace MelviVik.GARRALIAChecker
         private bool threadIsStart;
         bool m_forceUpdate;
         private bool m_oldFirmware;
-        private bool m_deviceChecker;
+        private bool m_checkerConnected;
         private int m_checkerFirmwareVersion;
         private int m_firmwareRevision;
         private List<string> listPortCom;
@@ -127,7 +127,7 @@ namespace MelviVik.GARRALIAChecker
         public CheckerCommunication p_checkerCommunication { get { return m_checkerCommunication; } }
         public bool p_UnauthorizedAccessPortCom { get { return m_checkerCommunication.UnauthorizedAccessPortCom; } }
         public string p_messageUnauthorizedAccessPortCom { get { return "Serial Port " + m_checkerCommunication.PortName + " is busy !!!"; } }
-        public bool IsCheckerConnected() { return m_deviceChecker; }
+        public bool IsCheckerConnected() { return m_checkerConnected; }
         public void Enable_Debug() { m_checkerCommunication.Enable_Debug(); }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace MelviVik.GARRALIAChecker
         /// </summary>
         public bool DeviceChecker
         {
-            get { return m_deviceChecker; }
+            get { return m_checkerConnected; }
         }
 
         /// <summary>
@@ -209,27 +209,27 @@ namespace MelviVik.GARRALIAChecker
                         {
                             try
                             {
-                                bool wasCheckerConnected = m_deviceChecker;
+                                bool wasCheckerConnected = m_checkerConnected;
 
                                 bool isPortOpen = m_checkerCommunication.IsOpen();
                                 // The port is reopened and the unique id read on every poll; both
                                 // must succeed for the checker to count as connected.
                                 bool gotUniqueId = ReadUniqueId();
-                                m_deviceChecker = isPortOpen && gotUniqueId;
+                                m_checkerConnected = isPortOpen && gotUniqueId;
 
                                 // A connected device with an equipment number of 0 is rescanned to
                                 // load its identity.
-                                if(m_deviceChecker && EquipmentNumber == 0)
+                                if(m_checkerConnected && EquipmentNumber == 0)
                                 {
                                     Scan();
                                 }
 
                                 //Debugger disconnected
-                                if (!m_deviceChecker)
+                                if (!m_checkerConnected)
                                 {
                                     // The disconnect event fires only on the transition from
                                     // connected to disconnected, not on every failed poll.
-                                    if (wasCheckerConnected != m_deviceChecker) // check if connected flag is changed, so checker disconnected
+                                    if (wasCheckerConnected != m_checkerConnected) // check if connected flag is changed, so checker disconnected
                                         CheckConnection(false);
                                     m_checkerCommunication.ModifyPortState((int)CheckerCommunication.PortState.Closed);
                                     Scan();
@@ -273,16 +273,16 @@ namespace MelviVik.GARRALIAChecker
                     int nResult = FindChecker();
                     // FindChecker returns an index into RS232.ListComPort, or -1 when nothing
                     // answered.
-                    m_deviceChecker = nResult == -1 ? false : true;
+                    m_checkerConnected = nResult == -1 ? false : true;
                     
                     //Find new port com
-                    if (m_deviceChecker)
+                    if (m_checkerConnected)
                     {
                         // The stored port name is the one the poll loop and the update path open.
                         Properties.Settings.Default.Input_CheckerCOMPort_DefaultValue = RS232.ListComPort[nResult];
                     }
 
-                    if (!m_deviceChecker)
+                    if (!m_checkerConnected)
                     {
                         if (m_checkerCommunication.IsConnected(Properties.Settings.Default.Input_CheckerCOMPort_DefaultValue))
                         {
@@ -411,7 +411,7 @@ namespace MelviVik.GARRALIAChecker
             bool isDone = m_checkerCommunication.readUniqueID(ref pcbSerialId);
             // The connected event fires only when the flag was false, so it is not raised on every
             // poll.
-            if (isDone && m_deviceChecker == false)
+            if (isDone && m_checkerConnected == false)
             {
                 CheckConnection(true);
             }
@@ -977,7 +977,7 @@ namespace MelviVik.GARRALIAChecker
         {
             try
             {
-                m_deviceChecker = connected;
+                m_checkerConnected = connected;
                 connectionChecker = uc.CheckerConnected;
                 // The handler is read from the control on every call, so reassigning it there
                 // takes effect on the next event.
