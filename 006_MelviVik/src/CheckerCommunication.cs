@@ -379,7 +379,7 @@ namespace MelviVik
                 // shorter one throws and nothing is sent.
                 for (int i = 0; i < length; i++)
                 {
-                    checksum += (System.UInt16)data[i];
+                    checksum += data[i];
                 }
                 array[0] = 0xAA;
                 array[1] = cmd;
@@ -474,7 +474,7 @@ namespace MelviVik
                 byte[] data = new byte[4];
                 Disable_EXT_EEPROM();
                 System.Threading.Thread.Sleep(100);
-                data = BitConverter.GetBytes((int)PCBNbr);
+                data = BitConverter.GetBytes(PCBNbr);
                 if (oldFirmware)
                 {
                     WriteEEPROM(0X5, data, 4);
@@ -514,7 +514,7 @@ namespace MelviVik
                 byte[] data = new byte[1];
                 Disable_EXT_EEPROM();
                 System.Threading.Thread.Sleep(100);
-                data = BitConverter.GetBytes((Int64)eqNbr);
+                data = BitConverter.GetBytes(eqNbr);
 
                 if (oldFirmware)
                 {
