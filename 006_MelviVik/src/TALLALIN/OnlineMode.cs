@@ -71,7 +71,7 @@ namespace MelviVik.TALLALIN
         private bool m_waitUpdateDevice;
         private ToolTip toolTip1;
         private bool waitThreadUpdateFinish = false;
-        private string ip_adress_device = "192.168.200.1";
+        private string ip_address_device = "192.168.200.1";
         private bool _returnValue = false;
         private Thread updateThread = null;
         private List<Thread> m_listThreadsForm;
@@ -428,7 +428,7 @@ namespace MelviVik.TALLALIN
             return _forceUpdate;
         }
 
-        public void ModifyButtonsWhithStyleOfGARRALIADeviceUserControl(Font font)
+        public void ModifyButtonsWithStyleOfGARRALIADeviceUserControl(Font font)
         {
             /* Resize this usercontrol*/
             Size = new System.Drawing.Size(Size.Width, 40);
@@ -471,7 +471,7 @@ namespace MelviVik.TALLALIN
         private void MainDeviceUserUpdate()
         {
             #region getIp Adresse
-            ip_adress_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
+            ip_address_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
             #endregion
 
             System.Windows.Forms.Application.DoEvents();
@@ -542,12 +542,12 @@ namespace MelviVik.TALLALIN
                     delegateEnabledUpdateSoftware?.Invoke(true);
                     return false;
                 }
-                ip_adress_device = mainDeviceUser.IpAdress;
+                ip_address_device = mainDeviceUser.IpAdress;
             }
             else
             {
                 mainDeviceUser.SetCurrentDeviceSelected(device_Family_Type);
-                ip_adress_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
+                ip_address_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
             }
             return UpdateDevice(false, appVersion);
         }
@@ -607,7 +607,7 @@ namespace MelviVik.TALLALIN
                 }
                 m_DelegateUpdateProgressBar?.Invoke(m_Progress = 0);
                 m_DbCache = new List<string>();
-                tf = new TransferForm(ip_adress_device, !m_ShowMessageBoxes,
+                tf = new TransferForm(ip_address_device, !m_ShowMessageBoxes,
                     mainDeviceUser.sshCp_OnTransferStart,
                     mainDeviceUser.sshCp_OnTransferProgress,
                     mainDeviceUser.sshCp_OnTransferEnd);
@@ -632,7 +632,7 @@ namespace MelviVik.TALLALIN
                 {
                     string deviceUser = GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(mainDeviceUser.CurrentConnectedDeviceFamily);
 
-                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceInfo = GetDeviceInfo(ip_adress_device, deviceUser, true);
+                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceInfo = GetDeviceInfo(ip_address_device, deviceUser, true);
 
                     /*
                      * Test if database has to be updated
@@ -796,12 +796,12 @@ namespace MelviVik.TALLALIN
 
                                         if (execGarralia270Image.Count() > 0)
                                         {
-                                            bool isPowerOfNeeded = false;
+                                            bool isPoweredOff = false;
                                             
                                             if (execGarralia270Image.Any(i => i.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.FirmwareFpga && deviceInfo.p_PcbIssue >= 9))
                                             {
                                                 Log.Instance.LogMsg("FPGA was updated, device will be powered off.", Log.Level.Info);
-                                                isPowerOfNeeded = PoweroffDevice();
+                                                isPoweredOff = PoweroffDevice();
                                             }
                                             else
                                             {
@@ -822,7 +822,7 @@ namespace MelviVik.TALLALIN
                                                 }
                                             }
 
-                                            if (isPowerOfNeeded)
+                                            if (isPoweredOff)
                                             {
                                                 LogMe(string.Empty, "z_msgUpdateCompletedPoweredOff", "z_capUpdateCompleted", Log.Level.Info, MessageBoxIcon.Exclamation);
                                             }
@@ -845,9 +845,9 @@ namespace MelviVik.TALLALIN
                                     }
 
                                     // Store IP- and Port number to xml
-                                    Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + ip_adress_device, Log.Level.Error);
+                                    Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + ip_address_device, Log.Level.Error);
                                     MelviVik.XML.XMLDeviceConnection deviceConnectionXml = new MelviVik.XML.XMLDeviceConnection();
-                                    deviceConnectionXml.StoreGARRALIA270IP(ip_adress_device);
+                                    deviceConnectionXml.StoreGARRALIA270IP(ip_address_device);
                                 }
                             }
                         }
@@ -1690,7 +1690,7 @@ namespace MelviVik.TALLALIN
                             break;
                         case GARRALIA.SharedClasses.Enums.UpdateImageType.UpdateTool:
                             m_DelegateUpdateStatus?.Invoke("Installing " + updateImage.imageTypeDisplayName + " (v" + updateImage.version + ").");
-                            m_update340Success = GARRALIA340DeviceUdpdate(updateImage);
+                            m_update340Success = GARRALIA340DeviceUpdate(updateImage);
                             if (!m_update340Success)
                             {
                                 throw new Exception("Error Installing " + updateImage.imageTypeDisplayName + ", aborting update process.");
@@ -1998,7 +1998,7 @@ namespace MelviVik.TALLALIN
             return response;
         }
 
-        public void ChangelocationButtonupdateDevice(int locationX)
+        public void ChangeLocationButtonUpdateDevice(int locationX)
         {
             if (!btn_UpdateDevice.InvokeRequired)
             {
@@ -2259,7 +2259,7 @@ namespace MelviVik.TALLALIN
             mainDeviceUser.p_GARRALIA340._waitForDevice(tsc, tscTimer);
         }
 
-        private bool GARRALIA340DeviceUdpdate(UpdateImage updateImage)
+        private bool GARRALIA340DeviceUpdate(UpdateImage updateImage)
         {
             bool isOk = false;
 
@@ -2320,7 +2320,7 @@ namespace MelviVik.TALLALIN
             return isOk;
         }
 
-        private void GARRALIA340DeviceUdpdateComplete()
+        private void GARRALIA340DeviceUpdateComplete()
         {
         }
 
