@@ -44,7 +44,7 @@ namespace MelviVik.TALLALIN
     /// OnlineMode's callbacks to its host.
     /// </summary>
     /// <param name="restarted">Whether the device was updated and restarts.</param>
-    public delegate void DelegateDoEventsStatus(bool restarted);
+    public delegate void DelegateDeviceRestarted(bool restarted);
     public delegate void DelegateEnabledForceUpdateCheckBox(bool enable);
     public delegate void DelegateEnabledUpdateSoftware(bool enable);
     public delegate void DelegateAddDeviceInList(GARRALIADeviceInfo deviceInfo);

@@ -36,7 +36,7 @@ namespace MelviVik.TALLALIN
         private DelegateUpdateProgressBar m_DelegateUpdateProgressBar;
         public DelegateUpdateStatus m_DelegateUpdateStatus;
         private DelegateThreadFinished m_DelegateThreadFinished;
-        private DelegateDoEventsStatus m_DelegateDeviceRestarted;
+        private DelegateDeviceRestarted m_DelegateDeviceRestarted;
         public DelegateEnabledForceUpdateCheckBox enabledForceUpdateCheckBoxDelegate;
         public DelegateEnabledUpdateSoftware delegateEnabledUpdateSoftware;
         public DelegateAddDeviceInList m_DelegateAddDeviceInList;
@@ -69,14 +69,14 @@ namespace MelviVik.TALLALIN
         private bool m_IgnoreInvalidLicense = false;
         private int m_Progress;
         private bool m_waitUpdateDevice;
-        private ToolTip toolTip1;
+        private ToolTip toolTipUpdateDevice;
         private bool waitThreadUpdateFinish = false;
         private string ip_address_device = "192.168.200.1";
         private bool _returnValue = false;
         private Thread updateThread = null;
         private List<Thread> m_listThreadsForm;
         private bool m_update340Success = false;
-        private bool m_updateAvailable = false;
+        private bool m_deviceIsUpToDate = false;
         private bool m_deviceRegistered = false;
         private bool m_updateSuccess;
         #endregion
@@ -159,7 +159,7 @@ namespace MelviVik.TALLALIN
             set { m_DelegateAddDeviceInList = value; }
         }
 
-        public DelegateDoEventsStatus p_DelegateDeviceRestarted
+        public DelegateDeviceRestarted p_DelegateDeviceRestarted
         {
             get { return m_DelegateDeviceRestarted; }
             set { m_DelegateDeviceRestarted = value; }
@@ -355,8 +355,8 @@ namespace MelviVik.TALLALIN
 
         public bool p_deviceIsUpToDate
         {
-            set { m_updateAvailable = value; }
-            get { return m_updateAvailable; }
+            set { m_deviceIsUpToDate = value; }
+            get { return m_deviceIsUpToDate; }
         }
 
         public bool p_deviceRegistered
@@ -386,7 +386,7 @@ namespace MelviVik.TALLALIN
 
             m_listThreadsForm = new List<Thread>();
 
-            toolTip1 = new ToolTip();
+            toolTipUpdateDevice = new ToolTip();
 
             EnableControls(enable: true);
 
@@ -630,9 +630,9 @@ namespace MelviVik.TALLALIN
 
                 if ((MainForm.SOFTWARECODE == GARRALIA.SharedClasses.Enums.SoftwareCode.SDTdynamicUpdate && licIsCorrect) == true || MainForm.SOFTWARECODE != GARRALIA.SharedClasses.Enums.SoftwareCode.SDTdynamicUpdate || mainDeviceUser.p_softwareCode != GARRALIA.SharedClasses.Enums.SoftwareCode.SDTdynamicUpdate)
                 {
-                    string deviceUser = GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(mainDeviceUser.CurrentConnectedDeviceFamily);
+                    string devicePwd = GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(mainDeviceUser.CurrentConnectedDeviceFamily);
 
-                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceInfo = GetDeviceInfo(ip_address_device, deviceUser, true);
+                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceInfo = GetDeviceInfo(ip_address_device, devicePwd, true);
 
                     /*
                      * Test if database has to be updated
@@ -1313,12 +1313,12 @@ namespace MelviVik.TALLALIN
                     mainDeviceUser.p_GARRALIA340.p_device340Info.p_FramVersion = tmpValue;
                     deviceInfo.p_FramVersion = tmpValue;
                 }
-                if (int.TryParse(GetValue(mainDeviceUser.p_GARRALIA340.p_device340Info.p_FirmwareVersionAsString), out tmpValue))
+                if (int.TryParse(GetVersionDigits(mainDeviceUser.p_GARRALIA340.p_device340Info.p_FirmwareVersionAsString), out tmpValue))
                 {
                     deviceInfo.p_FirmwareVersionNo = tmpValue;
                     xmlDeviceInfo.p_firmwareVersion = tmpValue.ToString();
                 }
-                if (int.TryParse(GetValue(mainDeviceUser.p_GARRALIA340.p_device340Info.p_UpdatePackageVersionAsString), out tmpValue))
+                if (int.TryParse(GetVersionDigits(mainDeviceUser.p_GARRALIA340.p_device340Info.p_UpdatePackageVersionAsString), out tmpValue))
                 {
                     deviceInfo.p_UpdatePackageVersionNo = tmpValue;
                 }
@@ -1330,7 +1330,7 @@ namespace MelviVik.TALLALIN
             return deviceInfo;
         }
 
-        private string GetValue(string tmpValue)
+        private string GetVersionDigits(string tmpValue)
         {
             string newTmpValue = string.Empty;
             int index = tmpValue.IndexOf("\r");
@@ -2023,7 +2023,7 @@ namespace MelviVik.TALLALIN
             p_waitUpdateDevice = true;
             mainDeviceUser.p_Checker.WaitUpdateFinish = true;
             mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware = false;
-            bool updateAvailable = false;
+            bool isUpToDate = false;
 
             try
             {
@@ -2096,7 +2096,7 @@ namespace MelviVik.TALLALIN
                             }
                             else
                             {
-                                updateAvailable = true;
+                                isUpToDate = true;
                                 m_DelegateUpdateStatus("Firmware of GARRALIA Checker is up to date.");
                             }
                         }
@@ -2147,7 +2147,7 @@ namespace MelviVik.TALLALIN
                 p_updateSuccess = mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware;
                 if (mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware)
                 {
-                    if (!updateAvailable)
+                    if (!isUpToDate)
                     {
                         m_DelegateUpdateStatus("GARRALIA Checker: Update completed.");
                     }
@@ -2218,13 +2218,13 @@ namespace MelviVik.TALLALIN
         {
             if (p_waitUpdateDevice)
             {
-                toolTip1.ShowAlways = true;
-                toolTip1.ToolTipIcon = ToolTipIcon.Warning;
-                toolTip1.SetToolTip(btn_UpdateDevice, "An update is running");
+                toolTipUpdateDevice.ShowAlways = true;
+                toolTipUpdateDevice.ToolTipIcon = ToolTipIcon.Warning;
+                toolTipUpdateDevice.SetToolTip(btn_UpdateDevice, "An update is running");
             }
             else
             {
-                toolTip1.Hide(btn_UpdateDevice);
+                toolTipUpdateDevice.Hide(btn_UpdateDevice);
             }
         }
 
@@ -2232,11 +2232,11 @@ namespace MelviVik.TALLALIN
         {
             try
             {
-                MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo m_KeyBitInfo = new MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo();
+                MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo keyBitInfo = new MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo();
 
                 MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer digMessTransfer = new MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx));
-                digMessTransfer.ReadKeyBitInformation(m_KeyBitInfo);
-                MessageBox.Show(m_KeyBitInfo.p_KeyBit[20].ToString(), "Webservice key enabled");
+                digMessTransfer.ReadKeyBitInformation(keyBitInfo);
+                MessageBox.Show(keyBitInfo.p_KeyBit[20].ToString(), "Webservice key enabled");
             }
             catch (Exception ex)
             {
@@ -2328,11 +2328,11 @@ namespace MelviVik.TALLALIN
         {
             try
             {
-                String webServiceIdentificationFileOnLinux = "/var/garralia280info/Log/updatePackageVersion.log";
-                if (tf.FileExistsOnLinux(webServiceIdentificationFileOnLinux))
+                String updatePackageVersionFileOnLinux = "/var/garralia280info/Log/updatePackageVersion.log";
+                if (tf.FileExistsOnLinux(updatePackageVersionFileOnLinux))
                 {
-                    string webServiceFile = BusinessLogic.p_DynamicUpdateFolder + "\\updatePackageVersion.log";
-                    tf.AddDownloadScpFile(webServiceFile, webServiceIdentificationFileOnLinux);
+                    string updatePackageVersionFile = BusinessLogic.p_DynamicUpdateFolder + "\\updatePackageVersion.log";
+                    tf.AddDownloadScpFile(updatePackageVersionFile, updatePackageVersionFileOnLinux);
                     tf.ShowDialog();
 
                     if (tf.p_result == false)
@@ -2342,7 +2342,7 @@ namespace MelviVik.TALLALIN
                     }
                     tf.ClearFiles();
 
-                    string[] fileContent = File.ReadAllText(webServiceFile).Split('#');
+                    string[] fileContent = File.ReadAllText(updatePackageVersionFile).Split('#');
 
                     if (fileContent.Length == 2)
                     {
