@@ -332,7 +332,7 @@ namespace MelviVik.Tests
         {
             using (DialogDriver driver = new DialogDriver(null))
             {
-                ((Button)m_online.Controls["button1"]).PerformClick();
+                ((Button)m_online.Controls["btn_WebserviceKey"]).PerformClick();
 
                 Assert.Equal("True", Assert.Single(driver.Messages));
             }

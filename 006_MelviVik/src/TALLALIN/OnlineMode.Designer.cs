@@ -30,7 +30,7 @@ namespace MelviVik.TALLALIN
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(OnlineMode));
             this.btn_UpdateDevice = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btn_WebserviceKey = new System.Windows.Forms.Button();
             this.worker = new System.ComponentModel.BackgroundWorker();
             this.SuspendLayout();
             // 
@@ -42,18 +42,18 @@ namespace MelviVik.TALLALIN
             this.btn_UpdateDevice.Click += new System.EventHandler(this.btn_UpdateDevice_Click);
             this.btn_UpdateDevice.MouseHover += new System.EventHandler(this.btn_UpdateDevice_MouseHover);
             // 
-            // button1
+            // btn_WebserviceKey
             // 
-            resources.ApplyResources(this.button1, "button1");
-            this.button1.Name = "button1";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            resources.ApplyResources(this.btn_WebserviceKey, "btn_WebserviceKey");
+            this.btn_WebserviceKey.Name = "btn_WebserviceKey";
+            this.btn_WebserviceKey.UseVisualStyleBackColor = true;
+            this.btn_WebserviceKey.Click += new System.EventHandler(this.btn_WebserviceKey_Click);
             // 
             // OnlineMode
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btn_WebserviceKey);
             this.Controls.Add(this.btn_UpdateDevice);
             this.Name = "OnlineMode";
             this.ResumeLayout(false);
@@ -62,7 +62,7 @@ namespace MelviVik.TALLALIN
 
         #endregion
         private System.Windows.Forms.Button btn_UpdateDevice;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btn_WebserviceKey;
         private System.ComponentModel.BackgroundWorker worker;
     }
 }

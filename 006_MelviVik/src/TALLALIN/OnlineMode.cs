@@ -445,11 +445,11 @@ namespace MelviVik.TALLALIN
             btn_UpdateDevice.Font = font;
             /* End Modify button updateDevice*/
 
-            button1.FlatStyle = FlatStyle.Flat;
-            button1.FlatAppearance.MouseOverBackColor = Colors.ORANGE_GENERAL;
-            button1.BackColor = Colors.BLUE_DARK_GENERAL;
-            button1.ForeColor = System.Drawing.Color.White;
-            button1.Font = font;
+            btn_WebserviceKey.FlatStyle = FlatStyle.Flat;
+            btn_WebserviceKey.FlatAppearance.MouseOverBackColor = Colors.ORANGE_GENERAL;
+            btn_WebserviceKey.BackColor = Colors.BLUE_DARK_GENERAL;
+            btn_WebserviceKey.ForeColor = System.Drawing.Color.White;
+            btn_WebserviceKey.Font = font;
         }
 
         private void LoadDefaultSettings()
@@ -2228,7 +2228,7 @@ namespace MelviVik.TALLALIN
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btn_WebserviceKey_Click(object sender, EventArgs e)
         {
             try
             {
