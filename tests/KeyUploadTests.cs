@@ -83,7 +83,7 @@ namespace MelviVik.Tests
                 {
                     if (customAddress != null)
                     {
-                        ((RadioButton)form.Controls["btn_Custom"]).Checked = true;
+                        ((RadioButton)form.Controls["rb_Custom"]).Checked = true;
                         form.Controls["txt_UploadIP"].Text = customAddress;
                     }
                     ((Button)form.Controls["btn_UploadKey"]).PerformClick();

@@ -17,11 +17,11 @@ namespace MelviVik.TALLALIN
     readonly DeviceFamilyType m_ConnectedDeviceFamily;
 
     IContainer components;
-    RadioButton btn_Custom;
-    RadioButton btn_USB;
+    RadioButton rb_Custom;
+    RadioButton rb_USB;
     Label lbl_progress;
     TextBox txt_UploadIP;
-    Button button2;
+    Button btn_Close;
     Button btn_UploadKey;
 
     public frmKeyUpload(DeviceFamilyType connectedDevice)
@@ -33,9 +33,9 @@ namespace MelviVik.TALLALIN
       // Prefilled so choosing a custom address starts from the default.
       txt_UploadIP.Text = Utils.GetDeviceIPAdresse(m_ConnectedDeviceFamily);
 
-      btn_USB.Checked = true;
+      rb_USB.Checked = true;
 
-      // btn_USB is already checked by InitializeComponent, so no CheckedChanged fires and the text
+      // rb_USB is already checked by InitializeComponent, so no CheckedChanged fires and the text
       // box has to be disabled here.
       txt_UploadIP.Enabled = false;
 
@@ -105,7 +105,7 @@ namespace MelviVik.TALLALIN
     private bool GetIPAddress()
     {
       // On USB the typed address is ignored and the family default is used.
-      if (btn_USB.Checked)
+      if (rb_USB.Checked)
       {
         m_IPAddress = Utils.GetDeviceIPAdresse(m_ConnectedDeviceFamily);
         return true;
@@ -225,14 +225,14 @@ namespace MelviVik.TALLALIN
       lbl_progress.Refresh();
     }
 
-    void button2_Click(object sender, EventArgs e)
+    void btn_Close_Click(object sender, EventArgs e)
     {
       Close();
     }
 
-    void btn_CheckedChanged(object sender, EventArgs e)
+    void rb_CheckedChanged(object sender, EventArgs e)
     {
-      if (btn_Custom.Checked)
+      if (rb_Custom.Checked)
       {
         txt_UploadIP.Enabled = true;
         txt_UploadIP.Focus();
@@ -240,7 +240,7 @@ namespace MelviVik.TALLALIN
       }
 
       txt_UploadIP.Enabled = false;
-      btn_USB.Focus();
+      rb_USB.Focus();
     }
 
     protected override void Dispose(bool disposing)
@@ -256,25 +256,25 @@ namespace MelviVik.TALLALIN
     void InitializeComponent()
     {
       ComponentResourceManager resources = new ComponentResourceManager(typeof(frmKeyUpload));
-      btn_Custom = new RadioButton();
-      btn_USB = new RadioButton();
+      rb_Custom = new RadioButton();
+      rb_USB = new RadioButton();
       lbl_progress = new Label();
       txt_UploadIP = new TextBox();
-      button2 = new Button();
+      btn_Close = new Button();
       btn_UploadKey = new Button();
       SuspendLayout();
 
-      resources.ApplyResources(btn_Custom, "btn_Custom");
-      btn_Custom.Name = "btn_Custom";
-      btn_Custom.UseVisualStyleBackColor = true;
-      btn_Custom.CheckedChanged += btn_CheckedChanged;
+      resources.ApplyResources(rb_Custom, "rb_Custom");
+      rb_Custom.Name = "rb_Custom";
+      rb_Custom.UseVisualStyleBackColor = true;
+      rb_Custom.CheckedChanged += rb_CheckedChanged;
 
-      resources.ApplyResources(btn_USB, "btn_USB");
-      btn_USB.Checked = true;
-      btn_USB.Name = "btn_USB";
-      btn_USB.TabStop = true;
-      btn_USB.UseVisualStyleBackColor = true;
-      btn_USB.CheckedChanged += btn_CheckedChanged;
+      resources.ApplyResources(rb_USB, "rb_USB");
+      rb_USB.Checked = true;
+      rb_USB.Name = "rb_USB";
+      rb_USB.TabStop = true;
+      rb_USB.UseVisualStyleBackColor = true;
+      rb_USB.CheckedChanged += rb_CheckedChanged;
 
       resources.ApplyResources(lbl_progress, "lbl_progress");
       lbl_progress.Name = "lbl_progress";
@@ -282,10 +282,10 @@ namespace MelviVik.TALLALIN
       resources.ApplyResources(txt_UploadIP, "txt_UploadIP");
       txt_UploadIP.Name = "txt_UploadIP";
 
-      resources.ApplyResources(button2, "button2");
-      button2.Name = "button2";
-      button2.UseVisualStyleBackColor = true;
-      button2.Click += button2_Click;
+      resources.ApplyResources(btn_Close, "btn_Close");
+      btn_Close.Name = "btn_Close";
+      btn_Close.UseVisualStyleBackColor = true;
+      btn_Close.Click += btn_Close_Click;
 
       resources.ApplyResources(btn_UploadKey, "btn_UploadKey");
       btn_UploadKey.Name = "btn_UploadKey";
@@ -295,11 +295,11 @@ namespace MelviVik.TALLALIN
       resources.ApplyResources(this, "$this");
       AutoScaleMode = AutoScaleMode.Font;
       BackColor = Color.White;
-      Controls.Add(btn_Custom);
-      Controls.Add(btn_USB);
+      Controls.Add(rb_Custom);
+      Controls.Add(rb_USB);
       Controls.Add(lbl_progress);
       Controls.Add(txt_UploadIP);
-      Controls.Add(button2);
+      Controls.Add(btn_Close);
       Controls.Add(btn_UploadKey);
       FormBorderStyle = FormBorderStyle.FixedDialog;
       MaximizeBox = false;
