@@ -116,16 +116,16 @@ namespace MelviVik.TALLALIN
         // Needs exactly four dot-separated fields, so "192.168.1" is refused. A non-numeric or
         // empty field throws FormatException from Convert.ToByte; a value above 255 throws
         // OverflowException, which falls to the general handler.
-        string[] len = txt_UploadIP.Text.Split('.');
-        if (len.Length == 4)
+        string[] fields = txt_UploadIP.Text.Split('.');
+        if (fields.Length == 4)
         {
-          int b = 1;
-          foreach (string s in len)
+          int fieldNumber = 1;
+          foreach (string s in fields)
           {
             if (Convert.ToByte(s) > 255)
-              throw new Exception($"IP address field {b} may not exceed 255.");
+              throw new Exception($"IP address field {fieldNumber} may not exceed 255.");
 
-            b++;
+            fieldNumber++;
           }
 
           m_IPAddress = txt_UploadIP.Text;
