@@ -67,11 +67,11 @@ namespace MelviVik.TALLALIN.Synchronisation
 
         }
 
-        public TransferForm(string ipAddress, bool HideMode, FileTransferEvent remoteHostActionStart, FileTransferEvent remoteHostActionProgress, FileTransferEvent remoteHostActionEnd)
+        public TransferForm(string ipAddress, bool silentMode, FileTransferEvent remoteHostActionStart, FileTransferEvent remoteHostActionProgress, FileTransferEvent remoteHostActionEnd)
         {
             InitializeComponent();
 
-            m_silentMode = HideMode;
+            m_silentMode = silentMode;
 
             m_DelegateSetupProgressBar = new DelegateSetupProgressBar(this.SetupProgressBar);
             m_DelegateUpdateProgressBar = new DelegateUpdateProgressBar(this.UpdateProgressBar);
@@ -90,8 +90,8 @@ namespace MelviVik.TALLALIN.Synchronisation
 
         }
 
-        public TransferForm(string ipAddress, bool HideMode)
-            : this(ipAddress, HideMode, null, null, null)
+        public TransferForm(string ipAddress, bool silentMode)
+            : this(ipAddress, silentMode, null, null, null)
         {
         }
 
@@ -99,8 +99,8 @@ namespace MelviVik.TALLALIN.Synchronisation
         /// The form frmKeyUpload opens around the key upgrade; it names its callbacks and passes
         /// none (all null), so none is hooked up.
         /// </summary>
-        public TransferForm(string ipAddress, bool HideMode, object currentFileTransfer, object totalFileTransfer, object log)
-            : this(ipAddress, HideMode)
+        public TransferForm(string ipAddress, bool silentMode, object currentFileTransfer, object totalFileTransfer, object log)
+            : this(ipAddress, silentMode)
         {
         }
 
@@ -364,12 +364,12 @@ namespace MelviVik.TALLALIN.Synchronisation
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TransferForm));
-            this.label1 = new System.Windows.Forms.Label();
+            this.lbl_Transferring = new System.Windows.Forms.Label();
             this.lbl_Status = new System.Windows.Forms.Label();
             this.progressBarSync = new System.Windows.Forms.ProgressBar();
             this.SuspendLayout();
-            resources.ApplyResources(this.label1, "label1");
-            this.label1.Name = "label1";
+            resources.ApplyResources(this.lbl_Transferring, "lbl_Transferring");
+            this.lbl_Transferring.Name = "lbl_Transferring";
             resources.ApplyResources(this.lbl_Status, "lbl_Status");
             this.lbl_Status.Name = "lbl_Status";
             resources.ApplyResources(this.progressBarSync, "progressBarSync");
@@ -378,7 +378,7 @@ namespace MelviVik.TALLALIN.Synchronisation
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.progressBarSync);
             this.Controls.Add(this.lbl_Status);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lbl_Transferring);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -390,7 +390,7 @@ namespace MelviVik.TALLALIN.Synchronisation
         }
         #endregion Windows Form Designer generated code
 
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lbl_Transferring;
         private System.Windows.Forms.Label lbl_Status;
         private System.Windows.Forms.ProgressBar progressBarSync;
     }
