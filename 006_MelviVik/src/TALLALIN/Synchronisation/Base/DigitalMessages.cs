@@ -21,8 +21,8 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         private const byte TYPE_EEPROMWRITEREQUESTACK = 0x71;
         private const byte TYPE_EEPROMWRITEDATA = 0x72;
         private const byte TYPE_EEPROMWRITEDATAREPLY = 0x73;
-        private const byte TYPE_DS2438IDREADREQUEST = 0x74;
-        private const byte TYPE_DS2438IDREADREPLY = 0x75;
+        private const byte TYPE_DS2431IDREADREQUEST = 0x74;
+        private const byte TYPE_DS2431IDREADREPLY = 0x75;
         private const byte TYPE_KEYSIZEUPLOADREQUEST = 0x76;
         private const byte TYPE_KEYSIZEUPLOADREPLY = 0x77;
         private const byte TYPE_KEYUPLOADREQUEST = 0x78;
@@ -800,7 +800,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x74;
+            message[3] = TYPE_DS2431IDREADREQUEST;
             message[4] = 0;
             message[5] = 0x03;
         }
@@ -834,7 +834,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-4);
             }
 
-            if (data[3] != 0x75)
+            if (data[3] != TYPE_DS2431IDREADREPLY)
             {
                 return (-5);
             }
@@ -881,7 +881,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x60;
+            message[3] = TYPE_EEPROMREADREQUEST;
             message[4] = 0x00;
             message[5] = 0x03;
         }
@@ -908,7 +908,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-4);
             }
 
-            if (data[3] != 0x61)
+            if (data[3] != TYPE_EEPROMREADREQUESTACK)
             {
                 return (-5);
             }
@@ -938,7 +938,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x62;
+            message[3] = TYPE_EEPROMREADDATA;
             message[4] = (byte)((a_address >> 8) & 0xff);
             message[5] = (byte)(a_address & 0xff);
             message[6] = (byte)((a_length >> 8) & 0xff);
@@ -963,7 +963,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-2);
             }
 
-            if (data[3] != 0x63)
+            if (data[3] != TYPE_EEPROMREADDATAREPLY)
             {
                 return (-5);
             }
@@ -991,7 +991,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x70;
+            message[3] = TYPE_EEPROMWRITEREQUEST;
             message[4] = 0x00;
             message[5] = 0x03;
         }
@@ -1018,7 +1018,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-4);
             }
 
-            if (data[3] != 0x71)
+            if (data[3] != TYPE_EEPROMWRITEREQUESTACK)
             {
                 return (-5);
             }
@@ -1049,7 +1049,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x72;
+            message[3] = TYPE_EEPROMWRITEDATA;
             message[4] = (byte)((a_address >> 8) & 0xff);
             message[5] = (byte)(a_address & 0xff);
             message[6] = (byte)((a_length >> 8) & 0xff);
@@ -1089,7 +1089,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-4);
             }
 
-            if (data[3] != 0x73)
+            if (data[3] != TYPE_EEPROMWRITEDATAREPLY)
             {
                 return (-5);
             }
@@ -1116,7 +1116,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x76;
+            message[3] = TYPE_KEYSIZEUPLOADREQUEST;
             // The announced size is keysize + 5, which matches the length field
             // CreateKeyUploadMessage will write for the same key. For a 32-byte key, bytes 4 and 5
             // are 0x00 0x25.
@@ -1147,7 +1147,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-4);
             }
 
-            if (data[3] != 0x77)
+            if (data[3] != TYPE_KEYSIZEUPLOADREPLY)
             {
                 return (-5);
             }
@@ -1175,7 +1175,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x78;
+            message[3] = TYPE_KEYUPLOADREQUEST;
 
             int i;
 
@@ -1203,7 +1203,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return ((-2));
             }
 
-            if (data[3] != 0x79)
+            if (data[3] != TYPE_KEYUPLOADREPLY)
             {
                 return ((-5));
             }
@@ -1280,7 +1280,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 return (-4);
             }
 
-            if (data[3] != 0x55)
+            if (data[3] != TYPE_DS18B20READREPLY)
             {
                 return (-5);
             }
@@ -1316,7 +1316,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             message[0] = 0x02;
             message[1] = (byte)((length >> 8) & 0xff);
             message[2] = (byte)(length & 0xff);
-            message[3] = 0x54;
+            message[3] = TYPE_DS18B20READREQUEST;
             message[4] = 0x00;
             message[5] = 0x03;
         }
