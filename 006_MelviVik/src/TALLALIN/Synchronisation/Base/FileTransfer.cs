@@ -166,16 +166,16 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         }
 
         //add process task to transfer list
-        public void AddProcess(string procesName)
+        public void AddProcess(string processName)
         {
-            TransferInfo transferinfo = new TransferInfo(procesName, null, 0, TransferInfo.Direction.Process, false);
+            TransferInfo transferinfo = new TransferInfo(processName, null, 0, TransferInfo.Direction.Process, false);
             m_filelist.Add(transferinfo);
         }
 
         //add process task to transfer list
-        public void AddProcessScp(string procesName)
+        public void AddProcessScp(string processName)
         {
-            TransferInfo transferinfo = new TransferInfo(procesName, null, 0, TransferInfo.Direction.ProcessScp, false);
+            TransferInfo transferinfo = new TransferInfo(processName, null, 0, TransferInfo.Direction.ProcessScp, false);
             m_filelist.Add(transferinfo);
         }
 
@@ -245,7 +245,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
                     int iCount = 0;
 
-                    for (int tesKCase = endTestCase; tesKCase < startTestCase; tesKCase++)
+                    for (int testCase = endTestCase; testCase < startTestCase; testCase++)
                     {
                         iCount++;
                         bool bTransferSucceed = false;
@@ -617,7 +617,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 {
                     var fileInfo = new FileInfo(localFile);
                     var client = new ScpClient(host, user, passwd);
-                    client.Uploading += Renci_client_UpLoading;
+                    client.Uploading += Renci_client_Uploading;
                     client.OperationTimeout = TimeSpan.FromMilliseconds(3000);
                     // SSH.NET has no start event here, so the start callback is raised by hand
                     // with the local file size before connecting.
@@ -669,7 +669,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         /// <summary>
         /// Adapts SSH.NET upload progress to the shared progress callback; sizes are cast to int.
         /// </summary>
-        private void Renci_client_UpLoading(object sender, ScpUploadEventArgs e)
+        private void Renci_client_Uploading(object sender, ScpUploadEventArgs e)
         {
             m_RemoteHostActionProgress?.Invoke(e.Filename, e.Filename, (int)e.Uploaded, (int)e.Size, string.Empty);
         }
@@ -758,7 +758,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     throw new Exception(localFile + msg);
                 }
 
-                int recebytes = 0;
+                int receivedBytes = 0;
                 byte[] transferbuffer = new byte[1024];
                 string oldmsg = null;
                 m_form.Invoke(m_form.m_DelegateSetupProgressBar, 0, filelength, 0);
@@ -768,7 +768,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                 client.Send(message, messageLength, SocketFlags.None);
                 try
                 {
-                    while (recebytes < filelength)
+                    while (receivedBytes < filelength)
                     {
                         bytes = client.Receive(transferbuffer, SocketFlags.None);
                         if (bytes < 1)
@@ -777,21 +777,21 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                             throw new Exception(localFile + msg);
                         }
                         localstream.Write(transferbuffer, 0, bytes);
-                        recebytes = recebytes + bytes;
-                        msg = ((int)((double)recebytes / filelength * 100)).ToString() + "% downloaded";
+                        receivedBytes = receivedBytes + bytes;
+                        msg = ((int)((double)receivedBytes / filelength * 100)).ToString() + "% downloaded";
 
                         if (msg != oldmsg)
                         {
                             m_form.Invoke(m_form.m_DelegateProcessInfo, msg);
-                            m_form.Invoke(m_form.m_DelegateUpdateProgressBar, recebytes);
+                            m_form.Invoke(m_form.m_DelegateUpdateProgressBar, receivedBytes);
                         }
                         oldmsg = msg;
                     }
-                    // The loop exits as soon as recebytes reaches filelength, so this only fires
+                    // The loop exits as soon as receivedBytes reaches filelength, so this only fires
                     // if the last chunk carried more bytes than expected.
-                    if (recebytes != filelength)
+                    if (receivedBytes != filelength)
                     {
-                        throw new Exception(string.Format("Did not receive correct number of bytes (received {0}, expected {1}", recebytes, filelength));
+                        throw new Exception(string.Format("Did not receive correct number of bytes (received {0}, expected {1}", receivedBytes, filelength));
                     }
                 }
                 catch (Exception ex)
@@ -1217,7 +1217,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         /// Device-side copy over the control protocol: copy request, source name and target name
         /// each need an ack, then the copy command itself waits up to 5 s.
         /// </summary>
-        public void CopyFile(string old_targetname, string new_targetname)
+        public void CopyFile(string sourceName, string targetName)
         {
             byte[] message = new byte[100];
             client.ReceiveTimeout = 100;
@@ -1243,7 +1243,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     ReportProcessInfo(msg);
                     throw new Exception(msg);
                 }
-                m_tm.CreateSourceFileMessage(old_targetname, ref message, out messageLength);
+                m_tm.CreateSourceFileMessage(sourceName, ref message, out messageLength);
                 client.Send(message, messageLength, SocketFlags.None);
                 try
                 {
@@ -1261,7 +1261,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     ReportProcessInfo(msg);
                     throw new Exception(msg);
                 }
-                m_tm.CreateTargetFileMessage(new_targetname, ref message, out messageLength);
+                m_tm.CreateTargetFileMessage(targetName, ref message, out messageLength);
                 client.Send(message, messageLength, SocketFlags.None);
                 try
                 {
@@ -1315,15 +1315,15 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             }
         }
 
-        public void CopyScpFile(string old_targetname, string new_targetname)
+        public void CopyScpFile(string sourceName, string targetName)
         {
             SshExec exe = null;
             try
             {
                 // The target is removed first and its exit status ignored, so a target that does
                 // not exist yet does not fail the copy.
-                String remove_command = "rm " + ShellQuote(new_targetname);
-                String copy_command = "cp " + ShellQuote(old_targetname) + " " + ShellQuote(new_targetname);
+                String remove_command = "rm " + ShellQuote(targetName);
+                String copy_command = "cp " + ShellQuote(sourceName) + " " + ShellQuote(targetName);
                 String host = m_ipAddress;
                 String user = Utils.GetDeviceUser(m_DeviceFamily);
                 String passwd = m_pwd;
@@ -1346,7 +1346,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
                 // The copied file gets the same 0777 permissions as an upload, on a second exec
                 // connection.
-                String chmod_command = "chmod 0777 " + ShellQuote(new_targetname);
+                String chmod_command = "chmod 0777 " + ShellQuote(targetName);
                 exe = new SshExec(host, user);
                 exe.Password = passwd;
                 exe.Connect();
@@ -1731,13 +1731,13 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     if (tcpClient.Available > 0)
                     {
                         List<byte> dataList = new List<byte>();
-                        byte[] recivedData = new byte[1024];
+                        byte[] receivedData = new byte[1024];
                         while (tcpClient.Available > 0)
                         {
-                            bytes = tcpClient.Receive(recivedData, 1024, SocketFlags.None);
+                            bytes = tcpClient.Receive(receivedData, 1024, SocketFlags.None);
                             for (int i = 0; i < bytes; i++)
                             {
-                                dataList.Add(recivedData[i]);
+                                dataList.Add(receivedData[i]);
                             }
                         }
 
