@@ -137,11 +137,11 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             }
             else if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA2xx))
             {
-                m_pwd = m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA2xx);
+                m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA2xx);
             }
             else if (m_ipAddress == Utils.GetDeviceIPAdresse(DeviceFamilyType.GARRALIA300))
             {
-                m_pwd = m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA300);
+                m_pwd = Utils.GetDevicePwd(DeviceFamilyType.GARRALIA300);
             }
             else
             {
