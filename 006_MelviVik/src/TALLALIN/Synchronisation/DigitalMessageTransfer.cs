@@ -19,7 +19,7 @@ namespace MelviVik.TALLALIN.Synchronisation
     public class DigitalMessageTransfer
     {
         private Socket                   client;
-        private const int                m_REMOTEPORT = 3491;
+        private const int                REMOTEPORT = 3491;
         /// <summary>
         /// Milliseconds. A Receive that waits longer than this throws a SocketException, which the
         /// methods below turn into an Exception.
@@ -189,7 +189,7 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             try
             {
-                IPEndPoint iep = new IPEndPoint(IPAddress.Parse(ipAddress), m_REMOTEPORT);
+                IPEndPoint iep = new IPEndPoint(IPAddress.Parse(ipAddress), REMOTEPORT);
                 client.Connect(iep);
             }
             catch (SocketException ex)

@@ -44,7 +44,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
         /// TCP port of the device's control protocol used by OpenConnection; the key upgrade in
         /// Upgrade340Key uses a separate port.
         /// </summary>
-        private const int m_REMOTEPORT = 3491;
+        private const int REMOTEPORT = 3491;
 
         private DigitalMessages m_tm;
 
@@ -412,7 +412,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
             Log.Instance.LogMsg(String.Format("Connecting.."), Log.Level.Info);
             try
             {
-                IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(ipAddress), m_REMOTEPORT);
+                IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(ipAddress), REMOTEPORT);
                 client.Connect(remoteEP);
                 Log.Instance.LogMsg(String.Format("Connected to TALLALIN."), Log.Level.Info);
             }
