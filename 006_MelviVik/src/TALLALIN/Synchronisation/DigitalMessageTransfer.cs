@@ -254,8 +254,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "DS2431 ID read completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("DS2431 ID read completed.");
             }
             catch (SocketException e)
             {
@@ -326,8 +325,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     pi.p_data = dataRead;
                     pi.p_valid = true;
                 }
-                string str = "Parameter synchronisation completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Parameter synchronisation completed.");
             }
             catch (SocketException e)
             {
@@ -387,8 +385,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "Parameter write synchronisation completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Parameter write synchronisation completed.");
             }
             catch (SocketException e)
             {
@@ -439,8 +436,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "Stored battery parameters.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Stored battery parameters.");
             }
             catch (SocketException e)
             {
@@ -491,8 +487,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                 bi.p_capacity = page[6];
                 bi.p_capacity = (bi.p_capacity << 8) | page[5];
 
-                string str = "Loaded battery parameters.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Loaded battery parameters.");
             }
             catch (SocketException e)
             {
@@ -577,8 +572,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     ReportProcessInfo(s);
                     throw new Exception(s);
                 }
-                string str = "Stored battery parameters.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Stored battery parameters.");
             }
             catch (SocketException e)
             {
@@ -1407,8 +1401,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "Key reply size message successful.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Key reply size message successful.");
 
                 // send key
                 ReportProcessInfo("Sending key to device");
@@ -1435,8 +1428,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                str = "Key reply message successful.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Key reply message successful.");
             }
             catch (SocketException e)
             {
@@ -1482,8 +1474,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "DS18B20 read completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("DS18B20 read completed.");
             }
             catch (SocketException e)
             {

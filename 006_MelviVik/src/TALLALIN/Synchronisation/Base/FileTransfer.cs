@@ -1279,8 +1279,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     ReportProcessInfo(msg);
                     throw new Exception(msg);
                 }
-                string dbgmsg = "Waiting for file copy acknowledgement";
-                ReportProcessInfo(dbgmsg);
+                ReportProcessInfo("Waiting for file copy acknowledgement");
                 // The copy itself can take longer than a protocol ack, so the timeout is widened
                 // only for this reply.
                 client.ReceiveTimeout = 5000;
@@ -1303,8 +1302,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     ReportProcessInfo(msg);
                     throw new Exception(msg);
                 }
-                dbgmsg = "File copied.";
-                ReportProcessInfo(dbgmsg);
+                ReportProcessInfo("File copied.");
                 // The timeout is left at 1 s afterwards; the next task opens a new socket anyway.
                 client.ReceiveTimeout = 1000;
             }
@@ -1642,8 +1640,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     Log.Instance.LogMsg(msg, Log.Level.Error);
                     throw new Exception(msg);
                 }
-                string dbgmsg = "Key reply size message successful.";
-                Log.Instance.LogMsg(dbgmsg, Log.Level.Info);
+                Log.Instance.LogMsg("Key reply size message successful.", Log.Level.Info);
 
                 Log.Instance.LogMsg("Sending key to device", Log.Level.Info);
                 m_tm.CreateKeyUploadMessage(key, ref message, out messageLength);
@@ -1664,8 +1661,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
                     Log.Instance.LogMsg(msg, Log.Level.Error);
                     throw new Exception(msg);
                 }
-                dbgmsg = "Key reply message successful.";
-                Log.Instance.LogMsg(dbgmsg, Log.Level.Info);
+                Log.Instance.LogMsg("Key reply message successful.", Log.Level.Info);
             }
             catch (SocketException ex)
             {
