@@ -611,12 +611,12 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             // Bytes 2-5 are read high byte first. For example 00 01 02 03 gives 0x00010203 =
             // 66051.
-            devInfo.p_PcbNr = (int)paramInfo.p_data[2];
+            devInfo.p_PcbNr = paramInfo.p_data[2];
             devInfo.p_PcbNr = (devInfo.p_PcbNr << 8) | paramInfo.p_data[3];
             devInfo.p_PcbNr = (devInfo.p_PcbNr << 8) | paramInfo.p_data[4];
             devInfo.p_PcbNr = (devInfo.p_PcbNr << 8) | paramInfo.p_data[5];
 
-            devInfo.p_EquipmentNr = (long)paramInfo.p_data[6];
+            devInfo.p_EquipmentNr = paramInfo.p_data[6];
             devInfo.p_EquipmentNr = (devInfo.p_EquipmentNr << 8) | paramInfo.p_data[7];
             devInfo.p_EquipmentNr = (devInfo.p_EquipmentNr << 8) | paramInfo.p_data[8];
             devInfo.p_EquipmentNr = (devInfo.p_EquipmentNr << 8) | paramInfo.p_data[9];
@@ -625,10 +625,10 @@ namespace MelviVik.TALLALIN.Synchronisation
             // 0x0000_1122_3344_5566 gives 0x22334455.
             devInfo.p_PcbSerialId = Convert.ToString((idValue >> 8) & 0xFFFFFFFF);
 
-            devInfo.p_PcbIssue = (int)paramInfo.p_data[18];
-            devInfo.p_BatchNr = (int)paramInfo.p_data[19];
-            devInfo.p_BatchMonth = (int)paramInfo.p_data[20];
-            devInfo.p_BatchYear = (int)paramInfo.p_data[21];
+            devInfo.p_PcbIssue = paramInfo.p_data[18];
+            devInfo.p_BatchNr = paramInfo.p_data[19];
+            devInfo.p_BatchMonth = paramInfo.p_data[20];
+            devInfo.p_BatchYear = paramInfo.p_data[21];
         }
 
         public void WriteDeviceInformation(GARRALIADeviceInfo devInfo)
@@ -826,9 +826,9 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             // The pot values are stored high byte first. For example bytes 0x01 0x2C give 0x012C =
             // 300.
-            comInfo.p_pot1 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot1 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot1 = (comInfo.p_pot1 << 8) | paramInfo.p_data[addrIdx++];
-            comInfo.p_pot2 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot2 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot2 = (comInfo.p_pot2 << 8) | paramInfo.p_data[addrIdx++];
 
             SingletonLogger.Logger.Log.Instance.LogMsg(string.Format("Loaded pot1 value 0x{0:X}", comInfo.p_pot1), SingletonLogger.Logger.Log.Level.INFO);
@@ -938,9 +938,9 @@ namespace MelviVik.TALLALIN.Synchronisation
             comInfo.p_stage3Amp30dB = cnv.fvalue;
 
             // Unlike the timestamps that follow, the pots are stored high byte first.
-            comInfo.p_pot1 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot1 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot1 = (comInfo.p_pot1 << 8) | paramInfo.p_data[addrIdx++];
-            comInfo.p_pot2 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot2 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot2 = (comInfo.p_pot2 << 8) | paramInfo.p_data[addrIdx++];
 
             int secondsSince1970 = 0;
@@ -1009,13 +1009,13 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)
-                comInfo.p_signature = (byte)17;
+                comInfo.p_signature = 17;
             paramInfo.p_data[addrIdx++] = comInfo.p_signature;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_mixer;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1064,13 +1064,13 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)
-                comInfo.p_signature = (byte)17;
+                comInfo.p_signature = 17;
             paramInfo.p_data[addrIdx++] = comInfo.p_signature;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage1Ch1Amp0dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1143,10 +1143,10 @@ namespace MelviVik.TALLALIN.Synchronisation
             paramInfo.p_data[addrIdx++] = cnv.byte2;
             paramInfo.p_data[addrIdx++] = cnv.byte3;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage3Amp20dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1201,13 +1201,13 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)
-                comInfo.p_signature = (byte)17;
+                comInfo.p_signature = 17;
             paramInfo.p_data[addrIdx++] = comInfo.p_signature;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage1Ch1Amp0dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1280,10 +1280,10 @@ namespace MelviVik.TALLALIN.Synchronisation
             paramInfo.p_data[addrIdx++] = cnv.byte2;
             paramInfo.p_data[addrIdx++] = cnv.byte3;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage3Amp20dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1343,7 +1343,7 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             paramInfo.p_data = new byte[ADDR_STATISTICS_SIZE];
             // Statistics blocks are always written with the signature 16, whatever value was read.
-            paramInfo.p_data[addrIdx++] = (byte)16;
+            paramInfo.p_data[addrIdx++] = 16;
 
             paramInfo.p_data[addrIdx++] = (byte)((statInfo.p_bootup) & 0x00FF);
             paramInfo.p_data[addrIdx++] = (byte)((statInfo.p_bootup >> 8) & 0x00FF);

@@ -1215,7 +1215,7 @@ namespace MelviVik.TALLALIN.Synchronisation.Base
 
             // Byte 4 is the device's reply code. UploadKey treats 0 as success and any other value
             // as failure.
-            replyCode = (int)(data[4]);
+            replyCode = data[4];
             // The text runs from byte 5 up to the ETX. A 6-byte reply gives an empty string, and a
             // 10-byte reply gives 4 characters.
             byte[] cmdString = new byte[size - 6];
