@@ -1,8 +1,6 @@
 using System.Windows.Forms;
-using MelviVik.Communication;
 using MelviVik.Properties;
 using GARRALIA.SharedClasses;
-using MelviVik.GARRALIAChecker;
 using MelviVik.Helpers;
 
 namespace MelviVik.TALLALIN

@@ -14,7 +14,6 @@ using System.Linq;
 using GARRALIA.SharedClasses.Helpers;
 using GARRALIA.SharedClasses.Style;
 using System.Net;
-using WelreDor;
 using MelviVik.RAPSODY;
 using SingletonLogger.Logger;
 using System.IO;

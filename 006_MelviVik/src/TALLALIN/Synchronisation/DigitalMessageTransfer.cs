@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections;
-using System.Windows.Forms;
 using MelviVik.TALLALIN.Synchronisation.Base;
 using MelviVik.TALLALIN.Synchronisation.Messages;
 using System.Runtime.InteropServices;

@@ -1,9 +1,6 @@
-using System.ComponentModel;
 using System;
 using System.Threading;
-using System.Drawing;
 using System.Windows.Forms;
-using GARRALIA.SharedClasses;
 using MelviVik.TALLALIN.Synchronisation.Base;
 using FSM.DotNetSSH;
 using GARRALIA.SharedClasses.Enums;
