@@ -521,14 +521,14 @@ namespace MelviVik.TALLALIN
             }
         }
 
-        public bool UpdateDevice(int appVersion, GARRALIA.SharedClasses.Enums.DeviceFamilyType device_Family_Type = GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
+        public bool UpdateDevice(int appVersion, GARRALIA.SharedClasses.Enums.DeviceFamilyType deviceFamilyType = GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
         {
             p_waitUpdateDevice = true;
             mainDeviceUser.p_versionApp = appVersion;
             m_update340Success = false;
             _returnValue = false;
 
-            if (device_Family_Type == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
+            if (deviceFamilyType == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
             {
                 mainDeviceUser.ValidateIPAddress(true);
                 if (mainDeviceUser.IpAdress == "?")
@@ -545,7 +545,7 @@ namespace MelviVik.TALLALIN
             }
             else
             {
-                mainDeviceUser.SetCurrentDeviceSelected(device_Family_Type);
+                mainDeviceUser.SetCurrentDeviceSelected(deviceFamilyType);
                 ip_address_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
             }
             return UpdateDevice(false, appVersion);
@@ -1345,10 +1345,10 @@ namespace MelviVik.TALLALIN
             return newTmpValue;
         }
 
-        private string GetDeviceXmlPath(string IpAdress)
+        private string GetDeviceXmlPath(string ipAddress)
         {
             mainDeviceUser.ValidateIPAddress(true);
-            if (IpAdress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
+            if (ipAddress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
             {
                 return "/var/garralia280info/sdtappInfo.xml";
             }
