@@ -913,8 +913,7 @@ namespace MelviVik.TALLALIN
                         Directory.CreateDirectory(DIRECTORY);
                 }
 
-                string PATH_UPDATE_DIRECTORY = string.Empty;
-                PATH_UPDATE_DIRECTORY = "/home/pi/";
+                string PATH_UPDATE_DIRECTORY = "/home/pi/";
 
                 UpdateRequestResponse update = null;
                 GARRALIARapsodyCommunicationSSH rapsodyCommunicationSSH = new GARRALIARapsodyCommunicationSSH(false, false);
@@ -1078,8 +1077,7 @@ namespace MelviVik.TALLALIN
                     p_DelegateUpdateProgressBar?.Invoke(35);
                 }
 
-                string PATH_UPDATE_DIRECTORY = string.Empty;
-                PATH_UPDATE_DIRECTORY = "/home/pi/";
+                string PATH_UPDATE_DIRECTORY = "/home/pi/";
 
                 string updateFolderWin = mainDeviceUser.p_softwareCode != GARRALIA.SharedClasses.Enums.SoftwareCode.GARRALIAUploadandApplyUpdateBin ? General.GetUpdateFolder(null) : General.GetUpdateFolder(RAPSODYBOX_APPNAME);
                 updateFolderWin += mainDeviceUser.p_softwareCode != GARRALIA.SharedClasses.Enums.SoftwareCode.GARRALIAUploadandApplyUpdateBin ? "\\" + RAPSODYBOX_APPNAME : string.Empty;
@@ -1155,8 +1153,7 @@ namespace MelviVik.TALLALIN
             bool result;
             try
             {
-                String webServiceIdentificationFileOnLinux = string.Empty;
-                webServiceIdentificationFileOnLinux = GetDeviceXmlPath(ipAddress);
+                String webServiceIdentificationFileOnLinux = GetDeviceXmlPath(ipAddress);
                 tf.AddDownloadScpFile(BusinessLogic.p_DynamicUpdateFolder + "\\device.xml", webServiceIdentificationFileOnLinux);
                 result = true;
                 System.Diagnostics.Stopwatch stopWatch = new System.Diagnostics.Stopwatch();
@@ -2028,9 +2025,7 @@ namespace MelviVik.TALLALIN
             {
                 if (mainDeviceUser.p_Checker.IsCheckerConnected())
                 {
-                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceCheckerInfo = new GARRALIA.SharedClasses.GARRALIADeviceInfo();
-
-                    deviceCheckerInfo = mainDeviceUser.p_Checker.p_deviceInfo;
+                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceCheckerInfo = mainDeviceUser.p_Checker.p_deviceInfo;
 
                     m_Environment = mainDeviceUser.p_Environment;
 
