@@ -14,7 +14,6 @@ using System.Linq;
 using GARRALIA.SharedClasses.Helpers;
 using GARRALIA.SharedClasses.Style;
 using System.Net;
-using WelreDor;
 using MelviVik.RAPSODY;
 using SingletonLogger.Logger;
 using System.IO;
@@ -36,7 +35,7 @@ namespace MelviVik.TALLALIN
         private DelegateUpdateProgressBar m_DelegateUpdateProgressBar;
         public DelegateUpdateStatus m_DelegateUpdateStatus;
         private DelegateThreadFinished m_DelegateThreadFinished;
-        private DelegateDoEventsStatus m_DelegateDeviceRestarted;
+        private DelegateDeviceRestarted m_DelegateDeviceRestarted;
         public DelegateEnabledForceUpdateCheckBox enabledForceUpdateCheckBoxDelegate;
         public DelegateEnabledUpdateSoftware delegateEnabledUpdateSoftware;
         public DelegateAddDeviceInList m_DelegateAddDeviceInList;
@@ -69,14 +68,14 @@ namespace MelviVik.TALLALIN
         private bool m_IgnoreInvalidLicense = false;
         private int m_Progress;
         private bool m_waitUpdateDevice;
-        private ToolTip toolTip1;
+        private ToolTip toolTipUpdateDevice;
         private bool waitThreadUpdateFinish = false;
-        private string ip_adress_device = "192.168.200.1";
+        private string ip_address_device = "192.168.200.1";
         private bool _returnValue = false;
         private Thread updateThread = null;
         private List<Thread> m_listThreadsForm;
         private bool m_update340Success = false;
-        private bool m_updateAvailable = false;
+        private bool m_deviceIsUpToDate = false;
         private bool m_deviceRegistered = false;
         private bool m_updateSuccess;
         #endregion
@@ -159,7 +158,7 @@ namespace MelviVik.TALLALIN
             set { m_DelegateAddDeviceInList = value; }
         }
 
-        public DelegateDoEventsStatus p_DelegateDeviceRestarted
+        public DelegateDeviceRestarted p_DelegateDeviceRestarted
         {
             get { return m_DelegateDeviceRestarted; }
             set { m_DelegateDeviceRestarted = value; }
@@ -355,8 +354,8 @@ namespace MelviVik.TALLALIN
 
         public bool p_deviceIsUpToDate
         {
-            set { m_updateAvailable = value; }
-            get { return m_updateAvailable; }
+            set { m_deviceIsUpToDate = value; }
+            get { return m_deviceIsUpToDate; }
         }
 
         public bool p_deviceRegistered
@@ -386,7 +385,7 @@ namespace MelviVik.TALLALIN
 
             m_listThreadsForm = new List<Thread>();
 
-            toolTip1 = new ToolTip();
+            toolTipUpdateDevice = new ToolTip();
 
             EnableControls(enable: true);
 
@@ -428,7 +427,7 @@ namespace MelviVik.TALLALIN
             return _forceUpdate;
         }
 
-        public void ModifyButtonsWhithStyleOfGARRALIADeviceUserControl(Font font)
+        public void ModifyButtonsWithStyleOfGARRALIADeviceUserControl(Font font)
         {
             /* Resize this usercontrol*/
             Size = new System.Drawing.Size(Size.Width, 40);
@@ -445,11 +444,11 @@ namespace MelviVik.TALLALIN
             btn_UpdateDevice.Font = font;
             /* End Modify button updateDevice*/
 
-            button1.FlatStyle = FlatStyle.Flat;
-            button1.FlatAppearance.MouseOverBackColor = Colors.ORANGE_GENERAL;
-            button1.BackColor = Colors.BLUE_DARK_GENERAL;
-            button1.ForeColor = System.Drawing.Color.White;
-            button1.Font = font;
+            btn_WebserviceKey.FlatStyle = FlatStyle.Flat;
+            btn_WebserviceKey.FlatAppearance.MouseOverBackColor = Colors.ORANGE_GENERAL;
+            btn_WebserviceKey.BackColor = Colors.BLUE_DARK_GENERAL;
+            btn_WebserviceKey.ForeColor = System.Drawing.Color.White;
+            btn_WebserviceKey.Font = font;
         }
 
         private void LoadDefaultSettings()
@@ -471,7 +470,7 @@ namespace MelviVik.TALLALIN
         private void MainDeviceUserUpdate()
         {
             #region getIp Adresse
-            ip_adress_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
+            ip_address_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
             #endregion
 
             System.Windows.Forms.Application.DoEvents();
@@ -522,14 +521,14 @@ namespace MelviVik.TALLALIN
             }
         }
 
-        public bool UpdateDevice(int appVersion, GARRALIA.SharedClasses.Enums.DeviceFamilyType device_Family_Type = GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
+        public bool UpdateDevice(int appVersion, GARRALIA.SharedClasses.Enums.DeviceFamilyType deviceFamilyType = GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
         {
             p_waitUpdateDevice = true;
             mainDeviceUser.p_versionApp = appVersion;
             m_update340Success = false;
             _returnValue = false;
 
-            if (device_Family_Type == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
+            if (deviceFamilyType == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
             {
                 mainDeviceUser.ValidateIPAddress(true);
                 if (mainDeviceUser.IpAdress == "?")
@@ -542,12 +541,12 @@ namespace MelviVik.TALLALIN
                     delegateEnabledUpdateSoftware?.Invoke(true);
                     return false;
                 }
-                ip_adress_device = mainDeviceUser.IpAdress;
+                ip_address_device = mainDeviceUser.IpAdress;
             }
             else
             {
-                mainDeviceUser.SetCurrentDeviceSelected(device_Family_Type);
-                ip_adress_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
+                mainDeviceUser.SetCurrentDeviceSelected(deviceFamilyType);
+                ip_address_device = GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(mainDeviceUser.CurrentConnectedDeviceFamily);
             }
             return UpdateDevice(false, appVersion);
         }
@@ -607,7 +606,7 @@ namespace MelviVik.TALLALIN
                 }
                 m_DelegateUpdateProgressBar?.Invoke(m_Progress = 0);
                 m_DbCache = new List<string>();
-                tf = new TransferForm(ip_adress_device, !m_ShowMessageBoxes,
+                tf = new TransferForm(ip_address_device, !m_ShowMessageBoxes,
                     mainDeviceUser.sshCp_OnTransferStart,
                     mainDeviceUser.sshCp_OnTransferProgress,
                     mainDeviceUser.sshCp_OnTransferEnd);
@@ -630,9 +629,9 @@ namespace MelviVik.TALLALIN
 
                 if ((MainForm.SOFTWARECODE == GARRALIA.SharedClasses.Enums.SoftwareCode.SDTdynamicUpdate && licIsCorrect) == true || MainForm.SOFTWARECODE != GARRALIA.SharedClasses.Enums.SoftwareCode.SDTdynamicUpdate || mainDeviceUser.p_softwareCode != GARRALIA.SharedClasses.Enums.SoftwareCode.SDTdynamicUpdate)
                 {
-                    string deviceUser = GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(mainDeviceUser.CurrentConnectedDeviceFamily);
+                    string devicePwd = GARRALIA.SharedClasses.Helpers.Utils.GetDevicePwd(mainDeviceUser.CurrentConnectedDeviceFamily);
 
-                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceInfo = GetDeviceInfo(ip_adress_device, deviceUser, true);
+                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceInfo = GetDeviceInfo(ip_address_device, devicePwd, true);
 
                     /*
                      * Test if database has to be updated
@@ -796,12 +795,12 @@ namespace MelviVik.TALLALIN
 
                                         if (execGarralia270Image.Count() > 0)
                                         {
-                                            bool isPowerOfNeeded = false;
+                                            bool isPoweredOff = false;
                                             
                                             if (execGarralia270Image.Any(i => i.imageType == GARRALIA.SharedClasses.Enums.UpdateImageType.FirmwareFpga && deviceInfo.p_PcbIssue >= 9))
                                             {
                                                 Log.Instance.LogMsg("FPGA was updated, device will be powered off.", Log.Level.Info);
-                                                isPowerOfNeeded = PoweroffDevice();
+                                                isPoweredOff = PoweroffDevice();
                                             }
                                             else
                                             {
@@ -822,7 +821,7 @@ namespace MelviVik.TALLALIN
                                                 }
                                             }
 
-                                            if (isPowerOfNeeded)
+                                            if (isPoweredOff)
                                             {
                                                 LogMe(string.Empty, "z_msgUpdateCompletedPoweredOff", "z_capUpdateCompleted", Log.Level.Info, MessageBoxIcon.Exclamation);
                                             }
@@ -845,9 +844,9 @@ namespace MelviVik.TALLALIN
                                     }
 
                                     // Store IP- and Port number to xml
-                                    Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + ip_adress_device, Log.Level.Error);
+                                    Log.Instance.LogMsg("Update process done, storing custom IP address to XML " + ip_address_device, Log.Level.Error);
                                     MelviVik.XML.XMLDeviceConnection deviceConnectionXml = new MelviVik.XML.XMLDeviceConnection();
-                                    deviceConnectionXml.StoreGARRALIA270IP(ip_adress_device);
+                                    deviceConnectionXml.StoreGARRALIA270IP(ip_address_device);
                                 }
                             }
                         }
@@ -914,8 +913,7 @@ namespace MelviVik.TALLALIN
                         Directory.CreateDirectory(DIRECTORY);
                 }
 
-                string PATH_UPDATE_DIRECTORY = string.Empty;
-                PATH_UPDATE_DIRECTORY = "/home/pi/";
+                string PATH_UPDATE_DIRECTORY = "/home/pi/";
 
                 UpdateRequestResponse update = null;
                 GARRALIARapsodyCommunicationSSH rapsodyCommunicationSSH = new GARRALIARapsodyCommunicationSSH(false, false);
@@ -1079,8 +1077,7 @@ namespace MelviVik.TALLALIN
                     p_DelegateUpdateProgressBar?.Invoke(35);
                 }
 
-                string PATH_UPDATE_DIRECTORY = string.Empty;
-                PATH_UPDATE_DIRECTORY = "/home/pi/";
+                string PATH_UPDATE_DIRECTORY = "/home/pi/";
 
                 string updateFolderWin = mainDeviceUser.p_softwareCode != GARRALIA.SharedClasses.Enums.SoftwareCode.GARRALIAUploadandApplyUpdateBin ? General.GetUpdateFolder(null) : General.GetUpdateFolder(RAPSODYBOX_APPNAME);
                 updateFolderWin += mainDeviceUser.p_softwareCode != GARRALIA.SharedClasses.Enums.SoftwareCode.GARRALIAUploadandApplyUpdateBin ? "\\" + RAPSODYBOX_APPNAME : string.Empty;
@@ -1156,8 +1153,7 @@ namespace MelviVik.TALLALIN
             bool result;
             try
             {
-                String webServiceIdentificationFileOnLinux = string.Empty;
-                webServiceIdentificationFileOnLinux = GetDeviceXmlPath(ipAddress);
+                String webServiceIdentificationFileOnLinux = GetDeviceXmlPath(ipAddress);
                 tf.AddDownloadScpFile(BusinessLogic.p_DynamicUpdateFolder + "\\device.xml", webServiceIdentificationFileOnLinux);
                 result = true;
                 System.Diagnostics.Stopwatch stopWatch = new System.Diagnostics.Stopwatch();
@@ -1313,12 +1309,12 @@ namespace MelviVik.TALLALIN
                     mainDeviceUser.p_GARRALIA340.p_device340Info.p_FramVersion = tmpValue;
                     deviceInfo.p_FramVersion = tmpValue;
                 }
-                if (int.TryParse(GetValue(mainDeviceUser.p_GARRALIA340.p_device340Info.p_FirmwareVersionAsString), out tmpValue))
+                if (int.TryParse(GetVersionDigits(mainDeviceUser.p_GARRALIA340.p_device340Info.p_FirmwareVersionAsString), out tmpValue))
                 {
                     deviceInfo.p_FirmwareVersionNo = tmpValue;
                     xmlDeviceInfo.p_firmwareVersion = tmpValue.ToString();
                 }
-                if (int.TryParse(GetValue(mainDeviceUser.p_GARRALIA340.p_device340Info.p_UpdatePackageVersionAsString), out tmpValue))
+                if (int.TryParse(GetVersionDigits(mainDeviceUser.p_GARRALIA340.p_device340Info.p_UpdatePackageVersionAsString), out tmpValue))
                 {
                     deviceInfo.p_UpdatePackageVersionNo = tmpValue;
                 }
@@ -1330,7 +1326,7 @@ namespace MelviVik.TALLALIN
             return deviceInfo;
         }
 
-        private string GetValue(string tmpValue)
+        private string GetVersionDigits(string tmpValue)
         {
             string newTmpValue = string.Empty;
             int index = tmpValue.IndexOf("\r");
@@ -1346,10 +1342,10 @@ namespace MelviVik.TALLALIN
             return newTmpValue;
         }
 
-        private string GetDeviceXmlPath(string IpAdress)
+        private string GetDeviceXmlPath(string ipAddress)
         {
             mainDeviceUser.ValidateIPAddress(true);
-            if (IpAdress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
+            if (ipAddress == GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA340))
             {
                 return "/var/garralia280info/sdtappInfo.xml";
             }
@@ -1690,7 +1686,7 @@ namespace MelviVik.TALLALIN
                             break;
                         case GARRALIA.SharedClasses.Enums.UpdateImageType.UpdateTool:
                             m_DelegateUpdateStatus?.Invoke("Installing " + updateImage.imageTypeDisplayName + " (v" + updateImage.version + ").");
-                            m_update340Success = GARRALIA340DeviceUdpdate(updateImage);
+                            m_update340Success = GARRALIA340DeviceUpdate(updateImage);
                             if (!m_update340Success)
                             {
                                 throw new Exception("Error Installing " + updateImage.imageTypeDisplayName + ", aborting update process.");
@@ -1998,7 +1994,7 @@ namespace MelviVik.TALLALIN
             return response;
         }
 
-        public void ChangelocationButtonupdateDevice(int locationX)
+        public void ChangeLocationButtonUpdateDevice(int locationX)
         {
             if (!btn_UpdateDevice.InvokeRequired)
             {
@@ -2023,15 +2019,13 @@ namespace MelviVik.TALLALIN
             p_waitUpdateDevice = true;
             mainDeviceUser.p_Checker.WaitUpdateFinish = true;
             mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware = false;
-            bool updateAvailable = false;
+            bool isUpToDate = false;
 
             try
             {
                 if (mainDeviceUser.p_Checker.IsCheckerConnected())
                 {
-                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceCheckerInfo = new GARRALIA.SharedClasses.GARRALIADeviceInfo();
-
-                    deviceCheckerInfo = mainDeviceUser.p_Checker.p_deviceInfo;
+                    GARRALIA.SharedClasses.GARRALIADeviceInfo deviceCheckerInfo = mainDeviceUser.p_Checker.p_deviceInfo;
 
                     m_Environment = mainDeviceUser.p_Environment;
 
@@ -2096,7 +2090,7 @@ namespace MelviVik.TALLALIN
                             }
                             else
                             {
-                                updateAvailable = true;
+                                isUpToDate = true;
                                 m_DelegateUpdateStatus("Firmware of GARRALIA Checker is up to date.");
                             }
                         }
@@ -2147,7 +2141,7 @@ namespace MelviVik.TALLALIN
                 p_updateSuccess = mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware;
                 if (mainDeviceUser.p_updateFirmwareChecker.SuccessUpdateFirmware)
                 {
-                    if (!updateAvailable)
+                    if (!isUpToDate)
                     {
                         m_DelegateUpdateStatus("GARRALIA Checker: Update completed.");
                     }
@@ -2218,25 +2212,25 @@ namespace MelviVik.TALLALIN
         {
             if (p_waitUpdateDevice)
             {
-                toolTip1.ShowAlways = true;
-                toolTip1.ToolTipIcon = ToolTipIcon.Warning;
-                toolTip1.SetToolTip(btn_UpdateDevice, "An update is running");
+                toolTipUpdateDevice.ShowAlways = true;
+                toolTipUpdateDevice.ToolTipIcon = ToolTipIcon.Warning;
+                toolTipUpdateDevice.SetToolTip(btn_UpdateDevice, "An update is running");
             }
             else
             {
-                toolTip1.Hide(btn_UpdateDevice);
+                toolTipUpdateDevice.Hide(btn_UpdateDevice);
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btn_WebserviceKey_Click(object sender, EventArgs e)
         {
             try
             {
-                MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo m_KeyBitInfo = new MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo();
+                MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo keyBitInfo = new MelviVik.TALLALIN.Synchronisation.Messages.KeyBitInfo();
 
                 MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer digMessTransfer = new MelviVik.TALLALIN.Synchronisation.DigitalMessageTransfer(GARRALIA.SharedClasses.Helpers.Utils.GetDeviceIPAdresse(GARRALIA.SharedClasses.Enums.DeviceFamilyType.GARRALIA2xx));
-                digMessTransfer.ReadKeyBitInformation(m_KeyBitInfo);
-                MessageBox.Show(m_KeyBitInfo.p_KeyBit[20].ToString(), "Webservice key enabled");
+                digMessTransfer.ReadKeyBitInformation(keyBitInfo);
+                MessageBox.Show(keyBitInfo.p_KeyBit[20].ToString(), "Webservice key enabled");
             }
             catch (Exception ex)
             {
@@ -2259,7 +2253,7 @@ namespace MelviVik.TALLALIN
             mainDeviceUser.p_GARRALIA340._waitForDevice(tsc, tscTimer);
         }
 
-        private bool GARRALIA340DeviceUdpdate(UpdateImage updateImage)
+        private bool GARRALIA340DeviceUpdate(UpdateImage updateImage)
         {
             bool isOk = false;
 
@@ -2320,7 +2314,7 @@ namespace MelviVik.TALLALIN
             return isOk;
         }
 
-        private void GARRALIA340DeviceUdpdateComplete()
+        private void GARRALIA340DeviceUpdateComplete()
         {
         }
 
@@ -2328,11 +2322,11 @@ namespace MelviVik.TALLALIN
         {
             try
             {
-                String webServiceIdentificationFileOnLinux = "/var/garralia280info/Log/updatePackageVersion.log";
-                if (tf.FileExistsOnLinux(webServiceIdentificationFileOnLinux))
+                String updatePackageVersionFileOnLinux = "/var/garralia280info/Log/updatePackageVersion.log";
+                if (tf.FileExistsOnLinux(updatePackageVersionFileOnLinux))
                 {
-                    string webServiceFile = BusinessLogic.p_DynamicUpdateFolder + "\\updatePackageVersion.log";
-                    tf.AddDownloadScpFile(webServiceFile, webServiceIdentificationFileOnLinux);
+                    string updatePackageVersionFile = BusinessLogic.p_DynamicUpdateFolder + "\\updatePackageVersion.log";
+                    tf.AddDownloadScpFile(updatePackageVersionFile, updatePackageVersionFileOnLinux);
                     tf.ShowDialog();
 
                     if (tf.p_result == false)
@@ -2342,7 +2336,7 @@ namespace MelviVik.TALLALIN
                     }
                     tf.ClearFiles();
 
-                    string[] fileContent = File.ReadAllText(webServiceFile).Split('#');
+                    string[] fileContent = File.ReadAllText(updatePackageVersionFile).Split('#');
 
                     if (fileContent.Length == 2)
                     {

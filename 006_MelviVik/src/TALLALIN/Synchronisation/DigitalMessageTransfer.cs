@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections;
-using System.Windows.Forms;
 using MelviVik.TALLALIN.Synchronisation.Base;
 using MelviVik.TALLALIN.Synchronisation.Messages;
 using System.Runtime.InteropServices;
@@ -19,7 +18,7 @@ namespace MelviVik.TALLALIN.Synchronisation
     public class DigitalMessageTransfer
     {
         private Socket                   client;
-        private const int                m_REMOTEPORT = 3491;
+        private const int                REMOTEPORT = 3491;
         /// <summary>
         /// Milliseconds. A Receive that waits longer than this throws a SocketException, which the
         /// methods below turn into an Exception.
@@ -189,7 +188,7 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             try
             {
-                IPEndPoint iep = new IPEndPoint(IPAddress.Parse(ipAddress), m_REMOTEPORT);
+                IPEndPoint iep = new IPEndPoint(IPAddress.Parse(ipAddress), REMOTEPORT);
                 client.Connect(iep);
             }
             catch (SocketException ex)
@@ -254,8 +253,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "DS2431 ID read completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("DS2431 ID read completed.");
             }
             catch (SocketException e)
             {
@@ -326,8 +324,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     pi.p_data = dataRead;
                     pi.p_valid = true;
                 }
-                string str = "Parameter synchronisation completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Parameter synchronisation completed.");
             }
             catch (SocketException e)
             {
@@ -387,8 +384,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "Parameter write synchronisation completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Parameter write synchronisation completed.");
             }
             catch (SocketException e)
             {
@@ -439,8 +435,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "Stored battery parameters.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Stored battery parameters.");
             }
             catch (SocketException e)
             {
@@ -491,8 +486,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                 bi.p_capacity = page[6];
                 bi.p_capacity = (bi.p_capacity << 8) | page[5];
 
-                string str = "Loaded battery parameters.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Loaded battery parameters.");
             }
             catch (SocketException e)
             {
@@ -577,8 +571,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     ReportProcessInfo(s);
                     throw new Exception(s);
                 }
-                string str = "Stored battery parameters.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Stored battery parameters.");
             }
             catch (SocketException e)
             {
@@ -617,12 +610,12 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             // Bytes 2-5 are read high byte first. For example 00 01 02 03 gives 0x00010203 =
             // 66051.
-            devInfo.p_PcbNr = (int)paramInfo.p_data[2];
+            devInfo.p_PcbNr = paramInfo.p_data[2];
             devInfo.p_PcbNr = (devInfo.p_PcbNr << 8) | paramInfo.p_data[3];
             devInfo.p_PcbNr = (devInfo.p_PcbNr << 8) | paramInfo.p_data[4];
             devInfo.p_PcbNr = (devInfo.p_PcbNr << 8) | paramInfo.p_data[5];
 
-            devInfo.p_EquipmentNr = (long)paramInfo.p_data[6];
+            devInfo.p_EquipmentNr = paramInfo.p_data[6];
             devInfo.p_EquipmentNr = (devInfo.p_EquipmentNr << 8) | paramInfo.p_data[7];
             devInfo.p_EquipmentNr = (devInfo.p_EquipmentNr << 8) | paramInfo.p_data[8];
             devInfo.p_EquipmentNr = (devInfo.p_EquipmentNr << 8) | paramInfo.p_data[9];
@@ -631,10 +624,10 @@ namespace MelviVik.TALLALIN.Synchronisation
             // 0x0000_1122_3344_5566 gives 0x22334455.
             devInfo.p_PcbSerialId = Convert.ToString((idValue >> 8) & 0xFFFFFFFF);
 
-            devInfo.p_PcbIssue = (int)paramInfo.p_data[18];
-            devInfo.p_BatchNr = (int)paramInfo.p_data[19];
-            devInfo.p_BatchMonth = (int)paramInfo.p_data[20];
-            devInfo.p_BatchYear = (int)paramInfo.p_data[21];
+            devInfo.p_PcbIssue = paramInfo.p_data[18];
+            devInfo.p_BatchNr = paramInfo.p_data[19];
+            devInfo.p_BatchMonth = paramInfo.p_data[20];
+            devInfo.p_BatchYear = paramInfo.p_data[21];
         }
 
         public void WriteDeviceInformation(GARRALIADeviceInfo devInfo)
@@ -832,9 +825,9 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             // The pot values are stored high byte first. For example bytes 0x01 0x2C give 0x012C =
             // 300.
-            comInfo.p_pot1 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot1 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot1 = (comInfo.p_pot1 << 8) | paramInfo.p_data[addrIdx++];
-            comInfo.p_pot2 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot2 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot2 = (comInfo.p_pot2 << 8) | paramInfo.p_data[addrIdx++];
 
             SingletonLogger.Logger.Log.Instance.LogMsg(string.Format("Loaded pot1 value 0x{0:X}", comInfo.p_pot1), SingletonLogger.Logger.Log.Level.INFO);
@@ -944,9 +937,9 @@ namespace MelviVik.TALLALIN.Synchronisation
             comInfo.p_stage3Amp30dB = cnv.fvalue;
 
             // Unlike the timestamps that follow, the pots are stored high byte first.
-            comInfo.p_pot1 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot1 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot1 = (comInfo.p_pot1 << 8) | paramInfo.p_data[addrIdx++];
-            comInfo.p_pot2 = (int)paramInfo.p_data[addrIdx++];
+            comInfo.p_pot2 = paramInfo.p_data[addrIdx++];
             comInfo.p_pot2 = (comInfo.p_pot2 << 8) | paramInfo.p_data[addrIdx++];
 
             int secondsSince1970 = 0;
@@ -1015,13 +1008,13 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)
-                comInfo.p_signature = (byte)17;
+                comInfo.p_signature = 17;
             paramInfo.p_data[addrIdx++] = comInfo.p_signature;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_mixer;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1070,13 +1063,13 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)
-                comInfo.p_signature = (byte)17;
+                comInfo.p_signature = 17;
             paramInfo.p_data[addrIdx++] = comInfo.p_signature;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage1Ch1Amp0dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1149,10 +1142,10 @@ namespace MelviVik.TALLALIN.Synchronisation
             paramInfo.p_data[addrIdx++] = cnv.byte2;
             paramInfo.p_data[addrIdx++] = cnv.byte3;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage3Amp20dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1207,13 +1200,13 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             //Write back info from structure back to TALLALIN
             if (comInfo.p_signature != 17)
-                comInfo.p_signature = (byte)17;
+                comInfo.p_signature = 17;
             paramInfo.p_data[addrIdx++] = comInfo.p_signature;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage1Ch1Amp0dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1286,10 +1279,10 @@ namespace MelviVik.TALLALIN.Synchronisation
             paramInfo.p_data[addrIdx++] = cnv.byte2;
             paramInfo.p_data[addrIdx++] = cnv.byte3;
 
-            cnv.byte0 = (byte)0;
-            cnv.byte1 = (byte)0;
-            cnv.byte2 = (byte)0;
-            cnv.byte3 = (byte)0;
+            cnv.byte0 = 0;
+            cnv.byte1 = 0;
+            cnv.byte2 = 0;
+            cnv.byte3 = 0;
             cnv.fvalue = comInfo.p_stage3Amp20dB;
             paramInfo.p_data[addrIdx++] = cnv.byte0;
             paramInfo.p_data[addrIdx++] = cnv.byte1;
@@ -1349,7 +1342,7 @@ namespace MelviVik.TALLALIN.Synchronisation
 
             paramInfo.p_data = new byte[ADDR_STATISTICS_SIZE];
             // Statistics blocks are always written with the signature 16, whatever value was read.
-            paramInfo.p_data[addrIdx++] = (byte)16;
+            paramInfo.p_data[addrIdx++] = 16;
 
             paramInfo.p_data[addrIdx++] = (byte)((statInfo.p_bootup) & 0x00FF);
             paramInfo.p_data[addrIdx++] = (byte)((statInfo.p_bootup >> 8) & 0x00FF);
@@ -1407,8 +1400,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "Key reply size message successful.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Key reply size message successful.");
 
                 // send key
                 ReportProcessInfo("Sending key to device");
@@ -1435,8 +1427,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                str = "Key reply message successful.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("Key reply message successful.");
             }
             catch (SocketException e)
             {
@@ -1482,8 +1473,7 @@ namespace MelviVik.TALLALIN.Synchronisation
                     throw new Exception(s);
                 }
 
-                string str = "DS18B20 read completed.";
-                ReportProcessInfo(str);
+                ReportProcessInfo("DS18B20 read completed.");
             }
             catch (SocketException e)
             {
