@@ -81,7 +81,7 @@ namespace MelviVik
                 LogMessageEvent("Plugin code updated.", false);
         }
 
-        public void UpdataData(bool update)
+        public void UpdateData(bool update)
         {
             if (update)
                 LogMessageEvent("Data updated.", false);

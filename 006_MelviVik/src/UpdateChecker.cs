@@ -133,7 +133,7 @@ namespace MelviVik
                 MethodCallUpdate miCall = new MethodCallUpdate(mainForm.UpdatePluginCode);
                 miCall(true);
 
-                MethodCallUpdate miCall2 = new MethodCallUpdate(mainForm.UpdataData);
+                MethodCallUpdate miCall2 = new MethodCallUpdate(mainForm.UpdateData);
                 miCall2(true);
             }
         }
