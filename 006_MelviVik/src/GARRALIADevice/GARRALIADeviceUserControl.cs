@@ -32,7 +32,7 @@ namespace MelviVik.GARRALIADevice
         private readonly bool m_Hidden;
         private DeviceFamilyType m_CurrentConnectedDeviceFamily = DeviceFamilyType.Unknown;
         private DeviceTypeDetected m_DeviceConnect = DeviceTypeDetected.GARRALIA_NONE;
-        private string m_IpAdress = "?";
+        private string m_IpAddress = "?";
         private string m_LastStatus = string.Empty;
         private readonly List<Thread> m_ListThreadsForm = new List<Thread>();
 
@@ -89,7 +89,7 @@ namespace MelviVik.GARRALIADevice
         /// The address the update goes to: the family's default or the typed one, "?" when the typed
         /// one is no IPv4 address.
         /// </summary>
-        public string IpAdress { get { return m_IpAdress; } }
+        public string IpAddress { get { return m_IpAddress; } }
 
         protected override void OnLoad(EventArgs e)
         {
@@ -176,17 +176,17 @@ namespace MelviVik.GARRALIADevice
             {
                 if (!rb_Custom.Checked)
                 {
-                    m_IpAdress = Utils.GetDeviceIPAdresse(m_CurrentConnectedDeviceFamily);
+                    m_IpAddress = Utils.GetDeviceIPAdresse(m_CurrentConnectedDeviceFamily);
                     return;
                 }
                 IPAddress address;
                 if (IPAddress.TryParse(txt_IpAddress.Text, out address) && address.AddressFamily == AddressFamily.InterNetwork
                     && txt_IpAddress.Text.Split('.').Length == 4)
                 {
-                    m_IpAdress = txt_IpAddress.Text;
+                    m_IpAddress = txt_IpAddress.Text;
                     return;
                 }
-                m_IpAdress = "?";
+                m_IpAddress = "?";
                 if (showMessage)
                 {
                     MessageBox.Show("No correct IP address: " + txt_IpAddress.Text, "Custom address", MessageBoxButtons.OK, MessageBoxIcon.Warning);

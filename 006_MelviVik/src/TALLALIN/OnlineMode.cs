@@ -532,7 +532,7 @@ namespace MelviVik.TALLALIN
             if (device_Family_Type == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
             {
                 mainDeviceUser.ValidateIPAddress(true);
-                if (mainDeviceUser.IpAdress == "?")
+                if (mainDeviceUser.IpAddress == "?")
                 {
                     // The Update button and the address are given back, so a corrected address can be updated.
                     p_waitUpdateDevice = false;
@@ -542,7 +542,7 @@ namespace MelviVik.TALLALIN
                     delegateEnabledUpdateSoftware?.Invoke(true);
                     return false;
                 }
-                ip_adress_device = mainDeviceUser.IpAdress;
+                ip_adress_device = mainDeviceUser.IpAddress;
             }
             else
             {
@@ -1717,7 +1717,7 @@ namespace MelviVik.TALLALIN
 
             mainDeviceUser.ValidateIPAddress(true);
 
-            if (mainDeviceUser.IpAdress == String.Empty)
+            if (mainDeviceUser.IpAddress == String.Empty)
             {
                 return false;
             }
