@@ -1166,7 +1166,7 @@ namespace MelviVik.RAPSODY
         /// </summary>
         /// <param name="getUpdatePackageVersion">also read the update package version</param>
         /// <returns>The information of the device</returns>
-        public GARRALIADeviceInfo GetEquipementAndPcbInfo(bool getUpdatePackageVersion = false)
+        public GARRALIADeviceInfo GetEquipmentAndPcbInfo(bool getUpdatePackageVersion = false)
         {
             GARRALIADeviceInfo deviceInfo = new GARRALIADeviceInfo();
             deviceInfo.p_DeviceType = DeviceType.RAPsody;
