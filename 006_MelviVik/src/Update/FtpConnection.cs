@@ -241,15 +241,15 @@ namespace MelviVik.Update
 
     public class DownloadProgressChangedArgs : EventArgs
     {
-        private long _BytesDownload;
+        private long _BytesDownloaded;
         private long _TotalBytes;
-        public DownloadProgressChangedArgs(long BytesDownload, long TotleBytes)
+        public DownloadProgressChangedArgs(long bytesDownloaded, long totalBytes)
         {
-            _BytesDownload = BytesDownload;
-            _TotalBytes = TotleBytes;
+            _BytesDownloaded = bytesDownloaded;
+            _TotalBytes = totalBytes;
         }
 
-        public long BytesDownloaded { get { return _BytesDownload; } }
-        public long TotleBytes { get { return _TotalBytes; } }
+        public long BytesDownloaded { get { return _BytesDownloaded; } }
+        public long TotalBytes { get { return _TotalBytes; } }
     }    
 }
