@@ -54,7 +54,7 @@ namespace MelviVik.Tests
 
             info.LoadDeviceInfo();
 
-            Assert.Equal(new[] { "905", "4711", "321" }, new[] { info.p_firmwareVersion, info.p_eqNr, info.p_procesId });
+            Assert.Equal(new[] { "905", "4711", "321" }, new[] { info.p_firmwareVersion, info.p_eqNr, info.p_processId });
         }
 
         [Fact]

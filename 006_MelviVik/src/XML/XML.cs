@@ -616,7 +616,7 @@ namespace MelviVik.XML
         private string m_eqNr = null;
         private string m_bleVersion = null;
         private string m_PCBIssue = null;
-        private string m_procesId = null;
+        private string m_processId = null;
 
         // Device information element
         // Device element name
@@ -628,7 +628,7 @@ namespace MelviVik.XML
         private string m_ubootVersionTag = "UBootVersion";
         private string m_PCBSerialIdTag = "SerialNr";
         private string m_PCBIssueTag = "PcbIssue";
-        private string m_procesIdTag = "ProcesID";
+        private string m_processIdTag = "ProcesID";
         private string m_PCBNrTag = "PcbNr";
         private string m_eqNrTag = "EqNr";
         private string m_bleVersionTag = "BluetoothVersion";
@@ -793,11 +793,11 @@ namespace MelviVik.XML
                 node = m_xmlDoc.SelectSingleNode("/Device/Apps/App[@name='garralia280']");
                 if (node != null)
                 {
-                    this.p_procesId = node.Attributes["process_id"].Value;
+                    this.p_processId = node.Attributes["process_id"].Value;
                 }
                 else
                 {
-                    this.p_procesId = this.ReadElement(m_procesIdTag);
+                    this.p_processId = this.ReadElement(m_processIdTag);
                 }
 
             }
@@ -829,7 +829,7 @@ namespace MelviVik.XML
                     ", PCBNr " + this.p_PCBNr +
                     ", eqNr " + this.p_eqNr +
                     ", PCBIssue " + this.p_PCBIssue +
-                    ", procesId " + this.p_procesId;
+                    ", procesId " + this.p_processId;
         }
 
         #region Properties
@@ -898,10 +898,10 @@ namespace MelviVik.XML
             set { m_PCBIssue = value; }
         }
 
-        public string p_procesId
+        public string p_processId
         {
-            get { return m_procesId; }
-            set { m_procesId = value; }
+            get { return m_processId; }
+            set { m_processId = value; }
         }
 
         public string p_bleVersion
