@@ -521,10 +521,10 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Returns hexadecimal data at the specified address
         /// </summary>
-        /// <param name="adress">address</param>
+        /// <param name="address">address</param>
         /// <param name="nbByte">Number of byte to read</param>
         /// <returns></returns>
-        public List<string> ReadMemory(string adress, int nbByte)
+        public List<string> ReadMemory(string address, int nbByte)
         {
             string[] returnData = new string[nbByte];
 
@@ -532,15 +532,15 @@ namespace MelviVik.RAPSODY
             {
                 // Each byte is a separate i2cget on bus 1 at chip address 0x50, run through the
                 // interactive shell, so every byte costs at least the 200 ms wait in Read.
-                returnData[i] = RunCommand("i2cget -y 1 0x50 " + adress);
+                returnData[i] = RunCommand("i2cget -y 1 0x50 " + address);
 
                 // remove the return line
                 ReplaceReturnLine(ref returnData[i]);
 
                 // add 1 to the address hexadecimal
-                int addressInt = int.Parse(adress.Substring(2));
+                int addressInt = int.Parse(address.Substring(2));
                 addressInt++;
-                adress = "0x" + addressInt.ToString();
+                address = "0x" + addressInt.ToString();
             }
 
 
@@ -550,7 +550,7 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Records hexadecimal data in memory at a specified address
         /// </summary>
-        /// <param name="adress">address</param>
+        /// <param name="address">address</param>
         /// <param name="data">data in hexadecimal</param>
         /// <param name="isHexa">data is in hexadecimal</param>
         public void WriteMemory(string address, string data, bool isHexa = false)
