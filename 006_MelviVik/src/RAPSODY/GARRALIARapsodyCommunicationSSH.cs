@@ -1053,7 +1053,7 @@ namespace MelviVik.RAPSODY
         /// <returns>true if the transfer is success</returns>
         public bool CopyFileWindowsToLinux(string pathLinux, string pathLocalFile, string pathCopyFilePublic = "", string wavNameDirectory = "")
         {
-            DateTime dateActuelle = DateTime.Now;
+            DateTime transferStart = DateTime.Now;
 
             bool fileTransferSuccess = false;
             // Shell-escaped spaces ("\ ") are turned back into plain spaces, because SFTP paths
@@ -1072,7 +1072,7 @@ namespace MelviVik.RAPSODY
 
                 if (client.IsConnected)
                 {
-                    Console.WriteLine("Time : " + (DateTime.Now - dateActuelle).TotalMilliseconds);
+                    Console.WriteLine("Time : " + (DateTime.Now - transferStart).TotalMilliseconds);
 
                     // The file stream is opened only after the SFTP connection exists, and closed
                     // also when UploadFile throws.
@@ -1088,7 +1088,7 @@ namespace MelviVik.RAPSODY
                         fileTransferSuccess = true;
 
                         fs.Close();
-                        Console.WriteLine("Time : " + (DateTime.Now - dateActuelle).TotalMilliseconds);
+                        Console.WriteLine("Time : " + (DateTime.Now - transferStart).TotalMilliseconds);
                     }
                 }
             }
