@@ -863,10 +863,10 @@ namespace MelviVik.RAPSODY
         public void SetEqNbr(long eqNo)
         {
             //convert int in hexadecimal
-            string hexIntPcbNo = ConvertIntToHex(int.Parse(eqNo.ToString()));
+            string hexIntEqNo = ConvertIntToHex(int.Parse(eqNo.ToString()));
 
             //write the command to set pcbNo
-            WriteMemory("0x01 ", hexIntPcbNo, true);
+            WriteMemory("0x01 ", hexIntEqNo, true);
         }
 
         /// <summary>
@@ -915,20 +915,20 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Convert int in hexadecimal
         /// </summary>
-        /// <param name="int_">integer</param>
+        /// <param name="number">integer</param>
         /// <returns>Hexadecimal result</returns>
-        public static string ConvertIntToHex(int int_)
+        public static string ConvertIntToHex(int number)
         {
-            string hexIntPcbNo = string.Empty;
+            string hexNumber = string.Empty;
 
             try
             {
                 // Uppercase hex padded to the 4 bytes the getters read, e.g. 255 becomes "000000FF".
-                hexIntPcbNo = int_.ToString("X8");
+                hexNumber = number.ToString("X8");
             }
             catch (Exception e) { }
 
-            return hexIntPcbNo;
+            return hexNumber;
         }
 
         private string ReadShellStream()
