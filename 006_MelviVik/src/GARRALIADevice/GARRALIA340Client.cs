@@ -54,7 +54,7 @@ namespace MelviVik.GARRALIADevice
             TaskCompletionSource<bool> tsc = new TaskCompletionSource<bool>();
             TaskCompletionSource<bool> tscTimer = new TaskCompletionSource<bool>();
             WaitTimeout(timeout, tsc, tscTimer);
-            _waitForDevice(tsc, tscTimer);
+            WaitForDevice(tsc, tscTimer);
             return tsc.Task.Result;
         }
 
@@ -63,7 +63,7 @@ namespace MelviVik.GARRALIADevice
             Task.Delay((int)second * 1000).ContinueWith(t => tscTimer.TrySetResult(true));
         }
 
-        public void _waitForDevice(TaskCompletionSource<bool> tsc, TaskCompletionSource<bool> tscTimer)
+        public void WaitForDevice(TaskCompletionSource<bool> tsc, TaskCompletionSource<bool> tscTimer)
         {
             Task.Run(() =>
             {

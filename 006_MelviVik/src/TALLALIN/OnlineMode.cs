@@ -2256,7 +2256,7 @@ namespace MelviVik.TALLALIN
         }
         private void _waitForDevice(TaskCompletionSource<bool> tsc, TaskCompletionSource<bool> tscTimer)
         {
-            mainDeviceUser.p_GARRALIA340._waitForDevice(tsc, tscTimer);
+            mainDeviceUser.p_GARRALIA340.WaitForDevice(tsc, tscTimer);
         }
 
         private bool GARRALIA340DeviceUdpdate(UpdateImage updateImage)
