@@ -94,8 +94,7 @@ namespace MelviVik.Helpers
         /// <returns>The path for the GARRALIA Checker.</returns>
         public static string GetCheckerUpdateFolder()
         {
-            string garraliaCheckerFolder = Path.Combine(GetUpdateFolder(), "GARRALIAChecker");
-            return garraliaCheckerFolder;
+            return Path.Combine(GetUpdateFolder(), "GARRALIAChecker");
         }
 
         /// <summary>
@@ -104,8 +103,7 @@ namespace MelviVik.Helpers
         /// <returns>The path for the update folder.</returns>
         public static string GetUpdateFolder()
         {
-            string updateDir = Path.Combine(GetSaveStorageFolder(), "Update");
-            return updateDir;
+            return Path.Combine(GetSaveStorageFolder(), "Update");
         }
 
         /// <summary>
