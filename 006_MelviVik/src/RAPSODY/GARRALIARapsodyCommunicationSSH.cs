@@ -86,7 +86,7 @@ namespace MelviVik.RAPSODY
                     string username = Utils.GetDeviceUser(DeviceFamilyType.Rapsody);
                     string pwd = Utils.GetDevicePwd(DeviceFamilyType.Rapsody);
 
-                    sshClient = new SshClient(ip, Convert.ToInt32(22), username, pwd);
+                    sshClient = new SshClient(ip, 22, username, pwd);
 
                     // Configuration du timeout
                     sshClient.ConnectionInfo.Timeout = System.TimeSpan.FromMilliseconds(timeout);

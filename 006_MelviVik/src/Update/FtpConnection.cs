@@ -151,8 +151,7 @@ namespace MelviVik.Update
                     bytesRead = responseStream.Read(buffer, 0, buffer.Length);
                     totalBytesRead += bytesRead;
 
-                    var proParam = new DownloadProgressChangedArgs(totalBytesRead, size);
-                    m_DelegateUpdateProgressBarWithProgressChanged(proParam);
+                    m_DelegateUpdateProgressBarWithProgressChanged(new DownloadProgressChangedArgs(totalBytesRead, size));
                     Application.DoEvents();              
                 }
 
@@ -193,7 +192,7 @@ namespace MelviVik.Update
 
         private void setProperties()
         {
-            ftp.Port = Convert.ToInt32("21");
+            ftp.Port = 21;
             ftp.Host = m_server;
 
             ftp.FileTransferType = TransferType.Binary;
