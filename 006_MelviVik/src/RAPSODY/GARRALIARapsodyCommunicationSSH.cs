@@ -1032,9 +1032,9 @@ namespace MelviVik.RAPSODY
                 }
 
                 // An existing file is overwritten from the start and cut to the new length.
-                using (Stream file1 = File.Create(pathWindows))
+                using (Stream localFile = File.Create(pathWindows))
                 {
-                    client.DownloadFile(pathLinux, file1);
+                    client.DownloadFile(pathLinux, localFile);
                 }
 
                 client.Disconnect();
