@@ -131,7 +131,7 @@ namespace MelviVik.RAPSODY
         /// <returns></returns>
         public string RunCommandSimple(string command, ref string stdOut)
         {
-            bool catch_ = false;
+            bool hasStdErr = false;
             string catchMessage = string.Empty;
 
             try
@@ -149,7 +149,7 @@ namespace MelviVik.RAPSODY
                 // caller still gets both.
                 if (sc.Error != string.Empty)
                 {
-                    catch_ = true;
+                    hasStdErr = true;
                     catchMessage = sc.Error;
                     stdOut = catchMessage;
 
@@ -180,7 +180,7 @@ namespace MelviVik.RAPSODY
             {
                 Console.WriteLine("Exception : " + e.Message);
 
-                throw new Exception(catch_ ? catchMessage : e.Message);
+                throw new Exception(hasStdErr ? catchMessage : e.Message);
             }
 
             return stdOut;
@@ -190,12 +190,12 @@ namespace MelviVik.RAPSODY
         /// Variant without console echo that never throws: returns stdout, or stderr when stdout is
         /// empty, or an empty string when the call itself fails.
         /// </summary>
-        public string RunCommandSimple(string command_)
+        public string RunCommandSimple(string command)
         {
             string result = string.Empty;
             try
             {
-                SshCommand sc = sshClient.RunCommand(command_);
+                SshCommand sc = sshClient.RunCommand(command);
                 result = sc.Result;
 
                 // Callers such as GetVersion detect failures by looking for the tool's own prefix
@@ -215,9 +215,9 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Run a command and get result
         /// </summary>
-        /// <param name="command_">command</param>
+        /// <param name="command">command</param>
         /// <returns>result</returns>
-        public string RunCommand(string command_)
+        public string RunCommand(string command)
         {
             // result
             this.stdOut = string.Empty;
@@ -227,9 +227,9 @@ namespace MelviVik.RAPSODY
                 readDataEvent = false;
 
                 // write the command in the shell and read the result
-                shellStream.Write(command_ + "\n");
+                shellStream.Write(command + "\n");
                 shellStream.Flush();
-                Read(command_);
+                Read(command);
             }
             catch (Exception e)
             {
@@ -245,10 +245,10 @@ namespace MelviVik.RAPSODY
             return stdOut;
         }
         /// <summary>
-        /// Read the command_ response in the shell
+        /// Read the command response in the shell
         /// </summary>
-        /// <param name="command_">command</param>
-        private void Read(string command_)
+        /// <param name="command">command</param>
+        private void Read(string command)
         {
             try
             {
@@ -257,7 +257,7 @@ namespace MelviVik.RAPSODY
                 // after the echoed command, waiting at most the connection timeout.
                 System.Threading.Thread.Sleep(200);
                 if (shellStream != null)
-                    this.stdOut += shellStream.Expect(new Regex(Regex.Escape(command_) + "[\\s\\S]*?:~\\$"), sshClient.ConnectionInfo.Timeout);
+                    this.stdOut += shellStream.Expect(new Regex(Regex.Escape(command) + "[\\s\\S]*?:~\\$"), sshClient.ConnectionInfo.Timeout);
                 // Read the result 
                 while (shellStream != null && shellStream.DataAvailable)
                 {
@@ -268,12 +268,12 @@ namespace MelviVik.RAPSODY
                 if (stdOut != string.Empty)
                 {
                     //remove the command content a the start
-                    if (stdOut.IndexOf(command_) != -1)
+                    if (stdOut.IndexOf(command) != -1)
                     {
                         // Skips the echoed command plus the two characters after it, which assumes
                         // the shell echoes the command followed by a "\r\n" pair; a single "\n"
                         // echo would eat the first character of the real output.
-                        stdOut = stdOut.Substring(stdOut.IndexOf(command_) + command_.Length + 2);
+                        stdOut = stdOut.Substring(stdOut.IndexOf(command) + command.Length + 2);
                     }
 
                     //remove the command content a the end
