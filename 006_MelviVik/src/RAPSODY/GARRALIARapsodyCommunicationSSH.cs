@@ -86,7 +86,7 @@ namespace MelviVik.RAPSODY
                     string username = Utils.GetDeviceUser(DeviceFamilyType.Rapsody);
                     string pwd = Utils.GetDevicePwd(DeviceFamilyType.Rapsody);
 
-                    sshClient = new SshClient(ip, Convert.ToInt32(22), username, pwd);
+                    sshClient = new SshClient(ip, 22, username, pwd);
 
                     // Configuration du timeout
                     sshClient.ConnectionInfo.Timeout = System.TimeSpan.FromMilliseconds(timeout);
@@ -131,7 +131,7 @@ namespace MelviVik.RAPSODY
         /// <returns></returns>
         public string RunCommandSimple(string command, ref string stdOut)
         {
-            bool catch_ = false;
+            bool hasStdErr = false;
             string catchMessage = string.Empty;
 
             try
@@ -149,7 +149,7 @@ namespace MelviVik.RAPSODY
                 // caller still gets both.
                 if (sc.Error != string.Empty)
                 {
-                    catch_ = true;
+                    hasStdErr = true;
                     catchMessage = sc.Error;
                     stdOut = catchMessage;
 
@@ -180,7 +180,7 @@ namespace MelviVik.RAPSODY
             {
                 Console.WriteLine("Exception : " + e.Message);
 
-                throw new Exception(catch_ ? catchMessage : e.Message);
+                throw new Exception(hasStdErr ? catchMessage : e.Message);
             }
 
             return stdOut;
@@ -190,12 +190,12 @@ namespace MelviVik.RAPSODY
         /// Variant without console echo that never throws: returns stdout, or stderr when stdout is
         /// empty, or an empty string when the call itself fails.
         /// </summary>
-        public string RunCommandSimple(string command_)
+        public string RunCommandSimple(string command)
         {
             string result = string.Empty;
             try
             {
-                SshCommand sc = sshClient.RunCommand(command_);
+                SshCommand sc = sshClient.RunCommand(command);
                 result = sc.Result;
 
                 // Callers such as GetVersion detect failures by looking for the tool's own prefix
@@ -215,9 +215,9 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Run a command and get result
         /// </summary>
-        /// <param name="command_">command</param>
+        /// <param name="command">command</param>
         /// <returns>result</returns>
-        public string RunCommand(string command_)
+        public string RunCommand(string command)
         {
             // result
             this.stdOut = string.Empty;
@@ -227,9 +227,9 @@ namespace MelviVik.RAPSODY
                 readDataEvent = false;
 
                 // write the command in the shell and read the result
-                shellStream.Write(command_ + "\n");
+                shellStream.Write(command + "\n");
                 shellStream.Flush();
-                Read(command_);
+                Read(command);
             }
             catch (Exception e)
             {
@@ -245,10 +245,10 @@ namespace MelviVik.RAPSODY
             return stdOut;
         }
         /// <summary>
-        /// Read the command_ response in the shell
+        /// Read the command response in the shell
         /// </summary>
-        /// <param name="command_">command</param>
-        private void Read(string command_)
+        /// <param name="command">command</param>
+        private void Read(string command)
         {
             try
             {
@@ -257,7 +257,7 @@ namespace MelviVik.RAPSODY
                 // after the echoed command, waiting at most the connection timeout.
                 System.Threading.Thread.Sleep(200);
                 if (shellStream != null)
-                    this.stdOut += shellStream.Expect(new Regex(Regex.Escape(command_) + "[\\s\\S]*?:~\\$"), sshClient.ConnectionInfo.Timeout);
+                    this.stdOut += shellStream.Expect(new Regex(Regex.Escape(command) + "[\\s\\S]*?:~\\$"), sshClient.ConnectionInfo.Timeout);
                 // Read the result 
                 while (shellStream != null && shellStream.DataAvailable)
                 {
@@ -268,12 +268,12 @@ namespace MelviVik.RAPSODY
                 if (stdOut != string.Empty)
                 {
                     //remove the command content a the start
-                    if (stdOut.IndexOf(command_) != -1)
+                    if (stdOut.IndexOf(command) != -1)
                     {
                         // Skips the echoed command plus the two characters after it, which assumes
                         // the shell echoes the command followed by a "\r\n" pair; a single "\n"
                         // echo would eat the first character of the real output.
-                        stdOut = stdOut.Substring(stdOut.IndexOf(command_) + command_.Length + 2);
+                        stdOut = stdOut.Substring(stdOut.IndexOf(command) + command.Length + 2);
                     }
 
                     //remove the command content a the end
@@ -521,10 +521,10 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Returns hexadecimal data at the specified address
         /// </summary>
-        /// <param name="adress">address</param>
+        /// <param name="address">address</param>
         /// <param name="nbByte">Number of byte to read</param>
         /// <returns></returns>
-        public List<string> ReadMemory(string adress, int nbByte)
+        public List<string> ReadMemory(string address, int nbByte)
         {
             string[] returnData = new string[nbByte];
 
@@ -532,15 +532,15 @@ namespace MelviVik.RAPSODY
             {
                 // Each byte is a separate i2cget on bus 1 at chip address 0x50, run through the
                 // interactive shell, so every byte costs at least the 200 ms wait in Read.
-                returnData[i] = RunCommand("i2cget -y 1 0x50 " + adress);
+                returnData[i] = RunCommand("i2cget -y 1 0x50 " + address);
 
                 // remove the return line
                 ReplaceReturnLine(ref returnData[i]);
 
                 // add 1 to the address hexadecimal
-                int addressInt = int.Parse(adress.Substring(2));
+                int addressInt = int.Parse(address.Substring(2));
                 addressInt++;
-                adress = "0x" + addressInt.ToString();
+                address = "0x" + addressInt.ToString();
             }
 
 
@@ -550,7 +550,7 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Records hexadecimal data in memory at a specified address
         /// </summary>
-        /// <param name="adress">address</param>
+        /// <param name="address">address</param>
         /// <param name="data">data in hexadecimal</param>
         /// <param name="isHexa">data is in hexadecimal</param>
         public void WriteMemory(string address, string data, bool isHexa = false)
@@ -863,10 +863,10 @@ namespace MelviVik.RAPSODY
         public void SetEqNbr(long eqNo)
         {
             //convert int in hexadecimal
-            string hexIntPcbNo = ConvertIntToHex(int.Parse(eqNo.ToString()));
+            string hexIntEqNo = ConvertIntToHex(int.Parse(eqNo.ToString()));
 
             //write the command to set pcbNo
-            WriteMemory("0x01 ", hexIntPcbNo, true);
+            WriteMemory("0x01 ", hexIntEqNo, true);
         }
 
         /// <summary>
@@ -915,20 +915,20 @@ namespace MelviVik.RAPSODY
         /// <summary>
         /// Convert int in hexadecimal
         /// </summary>
-        /// <param name="int_">integer</param>
+        /// <param name="number">integer</param>
         /// <returns>Hexadecimal result</returns>
-        public static string ConvertIntToHex(int int_)
+        public static string ConvertIntToHex(int number)
         {
-            string hexIntPcbNo = string.Empty;
+            string hexNumber = string.Empty;
 
             try
             {
                 // Uppercase hex padded to the 4 bytes the getters read, e.g. 255 becomes "000000FF".
-                hexIntPcbNo = int_.ToString("X8");
+                hexNumber = number.ToString("X8");
             }
             catch (Exception e) { }
 
-            return hexIntPcbNo;
+            return hexNumber;
         }
 
         private string ReadShellStream()
@@ -1032,9 +1032,9 @@ namespace MelviVik.RAPSODY
                 }
 
                 // An existing file is overwritten from the start and cut to the new length.
-                using (Stream file1 = File.Create(pathWindows))
+                using (Stream localFile = File.Create(pathWindows))
                 {
-                    client.DownloadFile(pathLinux, file1);
+                    client.DownloadFile(pathLinux, localFile);
                 }
 
                 client.Disconnect();
@@ -1053,7 +1053,7 @@ namespace MelviVik.RAPSODY
         /// <returns>true if the transfer is success</returns>
         public bool CopyFileWindowsToLinux(string pathLinux, string pathLocalFile, string pathCopyFilePublic = "", string wavNameDirectory = "")
         {
-            DateTime dateActuelle = DateTime.Now;
+            DateTime transferStart = DateTime.Now;
 
             bool fileTransferSuccess = false;
             // Shell-escaped spaces ("\ ") are turned back into plain spaces, because SFTP paths
@@ -1072,7 +1072,7 @@ namespace MelviVik.RAPSODY
 
                 if (client.IsConnected)
                 {
-                    Console.WriteLine("Time : " + (DateTime.Now - dateActuelle).TotalMilliseconds);
+                    Console.WriteLine("Time : " + (DateTime.Now - transferStart).TotalMilliseconds);
 
                     // The file stream is opened only after the SFTP connection exists, and closed
                     // also when UploadFile throws.
@@ -1088,7 +1088,7 @@ namespace MelviVik.RAPSODY
                         fileTransferSuccess = true;
 
                         fs.Close();
-                        Console.WriteLine("Time : " + (DateTime.Now - dateActuelle).TotalMilliseconds);
+                        Console.WriteLine("Time : " + (DateTime.Now - transferStart).TotalMilliseconds);
                     }
                 }
             }
@@ -1166,7 +1166,7 @@ namespace MelviVik.RAPSODY
         /// </summary>
         /// <param name="getUpdatePackageVersion">also read the update package version</param>
         /// <returns>The information of the device</returns>
-        public GARRALIADeviceInfo GetEquipementAndPcbInfo(bool getUpdatePackageVersion = false)
+        public GARRALIADeviceInfo GetEquipmentAndPcbInfo(bool getUpdatePackageVersion = false)
         {
             GARRALIADeviceInfo deviceInfo = new GARRALIADeviceInfo();
             deviceInfo.p_DeviceType = DeviceType.RAPsody;

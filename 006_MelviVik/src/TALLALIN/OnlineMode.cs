@@ -531,7 +531,7 @@ namespace MelviVik.TALLALIN
             if (deviceFamilyType == GARRALIA.SharedClasses.Enums.DeviceFamilyType.Unknown)
             {
                 mainDeviceUser.ValidateIPAddress(true);
-                if (mainDeviceUser.IpAdress == "?")
+                if (mainDeviceUser.IpAddress == "?")
                 {
                     // The Update button and the address are given back, so a corrected address can be updated.
                     p_waitUpdateDevice = false;
@@ -541,7 +541,7 @@ namespace MelviVik.TALLALIN
                     delegateEnabledUpdateSoftware?.Invoke(true);
                     return false;
                 }
-                ip_address_device = mainDeviceUser.IpAdress;
+                ip_address_device = mainDeviceUser.IpAddress;
             }
             else
             {
@@ -1713,7 +1713,7 @@ namespace MelviVik.TALLALIN
 
             mainDeviceUser.ValidateIPAddress(true);
 
-            if (mainDeviceUser.IpAdress == String.Empty)
+            if (mainDeviceUser.IpAddress == String.Empty)
             {
                 return false;
             }
@@ -2250,7 +2250,7 @@ namespace MelviVik.TALLALIN
         }
         private void _waitForDevice(TaskCompletionSource<bool> tsc, TaskCompletionSource<bool> tscTimer)
         {
-            mainDeviceUser.p_GARRALIA340._waitForDevice(tsc, tscTimer);
+            mainDeviceUser.p_GARRALIA340.WaitForDevice(tsc, tscTimer);
         }
 
         private bool GARRALIA340DeviceUpdate(UpdateImage updateImage)

@@ -151,8 +151,7 @@ namespace MelviVik.Update
                     bytesRead = responseStream.Read(buffer, 0, buffer.Length);
                     totalBytesRead += bytesRead;
 
-                    var proParam = new DownloadProgressChangedArgs(totalBytesRead, size);
-                    m_DelegateUpdateProgressBarWithProgressChanged(proParam);
+                    m_DelegateUpdateProgressBarWithProgressChanged(new DownloadProgressChangedArgs(totalBytesRead, size));
                     Application.DoEvents();              
                 }
 
@@ -193,7 +192,7 @@ namespace MelviVik.Update
 
         private void setProperties()
         {
-            ftp.Port = Convert.ToInt32("21");
+            ftp.Port = 21;
             ftp.Host = m_server;
 
             ftp.FileTransferType = TransferType.Binary;
@@ -241,15 +240,15 @@ namespace MelviVik.Update
 
     public class DownloadProgressChangedArgs : EventArgs
     {
-        private long _BytesDownload;
+        private long _BytesDownloaded;
         private long _TotalBytes;
-        public DownloadProgressChangedArgs(long BytesDownload, long TotleBytes)
+        public DownloadProgressChangedArgs(long bytesDownloaded, long totalBytes)
         {
-            _BytesDownload = BytesDownload;
-            _TotalBytes = TotleBytes;
+            _BytesDownloaded = bytesDownloaded;
+            _TotalBytes = totalBytes;
         }
 
-        public long BytesDownloaded { get { return _BytesDownload; } }
-        public long TotleBytes { get { return _TotalBytes; } }
+        public long BytesDownloaded { get { return _BytesDownloaded; } }
+        public long TotalBytes { get { return _TotalBytes; } }
     }    
 }
