@@ -23,7 +23,7 @@ namespace MelviVik.Tests
 
             IDownload stored = DownloadController.GetData().Single(d => d.FolderName == "dl-one");
             Assert.Equal(Path.Combine(Settings.DataFolder, "dl-one", "tanktest.db"), stored.GetDbPath());
-            Assert.Equal("7-00003  Depot" + System.Environment.NewLine, stored.ReportSummary);
+            Assert.Equal("7-00003  Depot" + System.Environment.NewLine, stored.GetReportSummary);
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace TankTest.Common
         /// One summary line per report, each ending in a newline; Reports must be set or this
         /// throws.
         /// </summary>
-        public virtual string ReportSummary 
+        public virtual string GetReportSummary 
         { 
             get
             {

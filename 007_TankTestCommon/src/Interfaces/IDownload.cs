@@ -22,6 +22,6 @@ namespace TankTest.Common.Interfaces
 
         string GetDataPath();
         string GetDbPath();
-        string ReportSummary { get; }
+        string GetReportSummary { get; }
     }
 }
